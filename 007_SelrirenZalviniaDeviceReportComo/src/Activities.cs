@@ -1,0 +1,13 @@
+namespace Selriren.Zalvinia.DeviceReport.Comon
+{
+	/// <summary>
+	/// Values are cast from parsed integers, so reordering members changes how stored numbers are
+	/// read.
+	/// </summary>
+	public enum Activities {
+		Rest,
+		Ready,
+		Work,
+		Driving
+	}
+}

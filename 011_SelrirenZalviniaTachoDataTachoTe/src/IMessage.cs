@@ -1,0 +1,7 @@
+namespace Selriren.Zalvinia.TachoData.TachoTerminal
+{
+	public interface IMessage
+	{
+		IDeviceInfo DeviceInfo { get; }
+	}
+}

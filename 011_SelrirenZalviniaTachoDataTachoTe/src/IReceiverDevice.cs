@@ -1,0 +1,7 @@
+namespace Selriren.Zalvinia.TachoData.TachoTerminal
+{
+    public interface IReceiverDevice:IDevice
+    {
+        ITerminalReceiver GetReceiver(byte[] data, ITerminalReceiver oldReceiver,string protocol);
+    }
+}

@@ -1,0 +1,45 @@
+using System.Runtime.Serialization;
+using System.Xml;
+
+namespace drv2
+{
+    [DataContract]
+    public class ControllerActivityData : ChildElement
+    {
+        [DataMember]
+        public short ControllerPointerNewestRecord { get; private set; }
+        [DataMember]
+        public System.Collections.Generic.List<CardControlActivityRecord> ControllerActivityRecords { get; private set; } = new System.Collections.Generic.List<CardControlActivityRecord>();
+        public ControllerActivityData(byte[] data) : base(data) {
+            ControllerPointerNewestRecord = DddParser.GetInt16(data, 0);
+            int l = data.Length;
+            // Runs while any byte remains after the pointer, so the data length must be 2 plus a
+            // multiple of 46 or Array.Copy throws.
+            for (int b = 2; b < l; b += 46) {
+                var stroke = new byte[46];
+                System.Array.Copy(data, b, stroke, 0, 46);
+                var car = new CardControlActivityRecord(stroke, TachoBlockType.Unknown);
+                // Since only records passing Correct are added, the Correct property below is
+                // always true for the list as built.
+                if(car.Correct)
+                    ControllerActivityRecords.Add(car);
+            }
+        }
+
+        /// <summary>
+        /// Emits sibling elements only; the caller supplies the enclosing element.
+        /// </summary>
+        public override void Write(XmlWriter writer) {
+            writer.WriteElementString("controlPointerNewestRecord", ControllerPointerNewestRecord.ToString());
+            foreach(var record in ControllerActivityRecords) {
+                record.Write(writer);
+            }
+        }
+
+        public override bool Correct {
+            get {
+               return  ControllerActivityRecords.TrueForAll((e) => e.Correct);
+            }
+        }
+    }
+}
