@@ -20,7 +20,7 @@ namespace Selriren.Zalvinia.Device.Server
         public DeviceRow(int deviceId, string deviceNumber, string description, bool enterpriseRight,
             int deviceTypeId, string manufactureName, string vehicleNumber, DateTime? dateNextService,
             string deviceOwnerTelephone, string deviceOwnerEmail, DateTime? loadingDate,
-            IEnumerable<Enterprise> enterprises, DateTime? uploadDate, string id) : base(deviceId)
+            IEnumerable<TachoDataService.DataModel.Enterprise> enterprises, DateTime? uploadDate, string id) : base(deviceId)
         {
             DeviceNumber = deviceNumber;
             Description = description;

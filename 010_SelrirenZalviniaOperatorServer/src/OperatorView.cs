@@ -209,7 +209,7 @@ namespace Selriren.Zalvinia.Operator.Server
 
             using (var db = new TachoDataEntities())
             {
-                foreach (var enterprise in savedChangesEventArgs.ModifiedRows.Select(r => r.Entity).OfType<Enterprise>())
+                foreach (var enterprise in savedChangesEventArgs.ModifiedRows.Select(r => r.Entity).OfType<TachoDataService.DataModel.Enterprise>())
                 {
                     var r = Operators.FirstOrDefault(o => o.EnterpriseIds.Contains(enterprise.EnterpriseId));
                     if (r != null)

@@ -125,6 +125,12 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 						_receivers.Add(receiver);
 					}
 				}
+				catch (ObjectDisposedException)
+				{
+					// Stop() has closed the listener: leave the loop instead of spinning until the
+					// abort lands, which crashes Mono.
+					break;
+				}
 				catch (ThreadAbortException)
 				{
 					Trace.WriteLineIf(TsTerm.TraceInfo, "Listening thread has closed", TsTerm.DisplayName);

@@ -1,0 +1,61 @@
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Selriren.Zalvinia.TachoData.TachoTerminal;
+using Xunit;
+
+namespace TachoDataService.Tests
+{
+    public class TerminalTests
+    {
+        /// <summary>
+        /// Connects once the terminal's listener thread is up.
+        /// </summary>
+        internal static TcpClient Connect(int port)
+        {
+            for (var attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return new TcpClient("127.0.0.1", port);
+                }
+                catch (SocketException) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        internal static string Exchange(int port, byte[] data)
+        {
+            using (var client = Connect(port))
+            {
+                var stream = client.GetStream();
+                stream.ReadTimeout = 10000;
+                stream.Write(data, 0, data.Length);
+                var answer = new MemoryStream();
+                var buffer = new byte[256];
+                int read;
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    answer.Write(buffer, 0, read);
+                }
+                return Encoding.ASCII.GetString(answer.ToArray());
+            }
+        }
+
+        [Fact]
+        public void OnlyListedTerminalsStartAndUnrecognisedDataIsRefused()
+        {
+            using (new TerminalManager(new TachoDataService()))
+            {
+                // TestTerminal is listed in appSettings "Terminals"; IdleTerminal is only in the section.
+                Assert.Equal("Error! Can't recognize this.", Exchange(17101, Encoding.ASCII.GetBytes("hello")));
+                // Both listeners start together, so IdleTerminal would be up by now.
+                var refused = Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 17102));
+                Assert.Equal(SocketError.ConnectionRefused, refused.SocketErrorCode);
+            }
+        }
+    }
+}
