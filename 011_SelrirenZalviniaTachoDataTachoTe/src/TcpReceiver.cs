@@ -83,6 +83,9 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 					}
 					else
 					{
+						// The terminal subscribes just after the constructor has started receiving,
+						// so the first bytes can arrive before it has.
+						SpinWait.SpinUntil(() => OnData != null, 1000);
 						if (OnData != null)
 						{
 							var tcpEvArgs = new TcpOnDataEventArgs
