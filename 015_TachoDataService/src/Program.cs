@@ -17,6 +17,7 @@ namespace TachoDataService
 
             Trace.WriteLine("TachoDataService starting");
             var service = new TachoDataService();
+            Trace.WriteLine("Database available: " + service.DbAvailable);
             using (new TerminalManager(service))
             {
                 Console.WriteLine("TachoDataService started; Ctrl+C stops it.");

@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using Selriren.Base.Server;
+using Selriren.Zalvinia.TachoDataService.DataModel;
 
 namespace TachoDataService
 {
@@ -7,6 +10,24 @@ namespace TachoDataService
     /// </summary>
     public class TachoDataService : Service
     {
-        public override bool DbAvailable => false;
+        public override bool DbAvailable
+        {
+            get
+            {
+                try
+                {
+                    using (var db = new TachoDataEntities())
+                    {
+                        db.Database.Connection.Open();
+                        return true;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("DbAvailable: " + ex.Message);
+                    return false;
+                }
+            }
+        }
     }
 }
