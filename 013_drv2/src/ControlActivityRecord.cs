@@ -39,10 +39,9 @@ namespace drv2
             ControlType = data[0];
             ControlTime = DddParser.GetStringTime(data, 1);
             ControlCardNumber = new FullCardNumber(data, 5, blockType, "controlCardNumber");
-            // The period is read with GetStringDate, not GetStringTime; StrToTime accepts only the
-            // full date-and-time pattern, so Correct depends on that format.
-            DownloadPeriodBeginTime = DddParser.GetStringDate(data, 23);
-            DownloadPeriodEndTime = DddParser.GetStringDate(data, 27);
+            // The period bounds are 4-byte times like the control time.
+            DownloadPeriodBeginTime = DddParser.GetStringTime(data, 23);
+            DownloadPeriodEndTime = DddParser.GetStringTime(data, 27);
 
             
             DtControlTime = StrToTime(ControlTime);

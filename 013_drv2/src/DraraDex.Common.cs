@@ -8,6 +8,8 @@ namespace drv2
     [DataContract]
     public class WorkshopCardCalibrationRecord : ChildElement
     {
+        public const int SizeOf = 105;
+
         [System.Runtime.Serialization.DataMemberAttribute()]
         public string VuPartNumber { get; private set; }
 
@@ -180,9 +182,9 @@ namespace drv2
         /// not on the order shown.
         /// </summary>
         Driver = 1,
-        Company = 3,
+        Company = 4,
         Workshop = 2,
-        Control = 4,
+        Control = 3,
         Unknown = 5
     }
 

@@ -8,6 +8,8 @@ namespace drv2
     /// </summary>
     public class SpecificConditionRecord : TachoChildElement
     {
+        public const int SizeOf = 5;
+
         private readonly string _entryTime;
         private readonly byte _specificConditionType;
 

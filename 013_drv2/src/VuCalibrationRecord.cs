@@ -62,7 +62,9 @@ namespace drv2
             writer.WriteElementString("workshopAddress", WorkshopAddress);
             WorkshopCardNumber.Write(writer);
             writer.WriteElementString("workshopCardExpiryDate", WorkshopCardExpiryDate);
-            VehicleIdentificationNumber.Write(writer);
+            writer.WriteElementString("vehicleIdentificationNumber", VehicleIdentificationNumber.IdentificationNumber);
+            writer.WriteElementString("vehicleRegistrationNation", VehicleIdentificationNumber.RegistrationIdentification.VehicleRegistrationNation.ToString());
+            writer.WriteElementString("vehicleRegistrationNumber", VehicleIdentificationNumber.RegistrationIdentification.VehicleRegistrationNumber);
             writer.WriteElementString("wVehicleCharacteristicConstant", WVehicleCharacteristicConstant.ToString());
             writer.WriteElementString("kConstantOfRecordingEquipment", KConstantOfRecordingEquipment.ToString());
             writer.WriteElementString("lTyreCircumference", LTyreCircumference.ToString());

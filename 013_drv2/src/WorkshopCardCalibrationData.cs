@@ -22,9 +22,8 @@ namespace drv2
             CalibrationTotalNumber = DddParser.GetInt16(data, 0);
             CalibrationPointerNewestRecord = data[2];
 
-            // The strict "<" skips a record that would end exactly at the last byte: with SizeOf
-            // 105 and 213 bytes the loop reads only offset 3, because 108 + 105 equals 213.
-            for (int i = 3; i + WorkshopCardCalibrationRecord.SizeOf < data.Length; i += WorkshopCardCalibrationRecord.SizeOf)
+            // Reads every whole record, including one that ends exactly at the last byte.
+            for (int i = 3; i + WorkshopCardCalibrationRecord.SizeOf <= data.Length; i += WorkshopCardCalibrationRecord.SizeOf)
             {
                 var bytes = new byte[WorkshopCardCalibrationRecord.SizeOf];
                 Array.Copy(data, i, bytes, 0, WorkshopCardCalibrationRecord.SizeOf);

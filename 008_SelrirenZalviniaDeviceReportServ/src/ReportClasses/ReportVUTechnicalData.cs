@@ -514,7 +514,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server.ReportClasses
         }
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute("VuSoftwareIdentification", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        [System.Xml.Serialization.XmlElementAttribute("vuSoftwareIdentification", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public ReportVUTechnicalDataVuIdentificationVuSoftwareIdentification[] VuSoftwareIdentification {
             get {
                 return this._vuSoftwareIdentificationField;
