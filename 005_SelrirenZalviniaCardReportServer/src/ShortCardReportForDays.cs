@@ -369,7 +369,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 case (int)Activities.Rest:
                                     activityItem.RestTime += time1 - time;
                                     break;
-                                case (int)Activities.Available:
+                                case (int)Activities.Ready:
                                     activityItem.ReadyTime += time1 - time;
                                     break;
                                 case (int)Activities.Work:
@@ -400,7 +400,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 case (int)Activities.Rest:
                                     activityItem.RestTime += time1 - time;
                                     break;
-                                case (int)Activities.Available:
+                                case (int)Activities.Ready:
                                     activityItem.ReadyTime += time1 - time;
                                     break;
                                 case (int)Activities.Work:

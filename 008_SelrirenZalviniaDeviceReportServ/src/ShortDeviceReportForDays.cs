@@ -245,7 +245,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                             // Only a single uninterrupted driving interval longer than 4 hours
                             // counts; exactly 4 hours does not. The breach is filed under the day
                             // the interval begins, even if it runs past midnight.
-                            if (activityInterval.Activity == Activities.Vehicle && activityInterval.End - activityInterval.Begin > TimeSpan.FromHours(4))
+                            if (activityInterval.Activity == Activities.Driving && activityInterval.End - activityInterval.Begin > TimeSpan.FromHours(4))
                             {
                                 DateTime dt = activityInterval.Begin;
                                 if (dt.Date == currDateTime.Date)
@@ -262,7 +262,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                             }
 
-                            if (activityInterval.Activity == Activities.Vehicle)
+                            if (activityInterval.Activity == Activities.Driving)
                             {
                                 DateTime dt = activityInterval.Begin;
                                 if ((dt.Date == currDateTime.Date) && (activityInterval.Slot == 0))
@@ -288,7 +288,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 }
                             }
 
-                            if (activityInterval.Activity == Activities.Vehicle)
+                            if (activityInterval.Activity == Activities.Driving)
                             {
                                 DateTime dt = activityInterval.Begin;
                                 if ((dt.Date == currDateTime.Date) && (activityInterval.Slot == 1))

@@ -34,7 +34,7 @@ namespace Selriren.Zalvinia.Enterprise.Server
                 }
                 // An identity missing from OperatorSet gets a SecurityException here, so the view
                 // is never built for it.
-                if ((from op in db.OperatorSet where op.Login == ServiceSecurityContext.Current.PrimaryIdentity.Name select op.OperatorId).ToArray().Length == 0)
+                if ((from op in db.OperatorSet where op.Login == OperationContext.Current.ServiceSecurityContext.PrimaryIdentity.Name select op.OperatorId).ToArray().Length == 0)
                 {
                     throw new SecurityException("User not found in database.");
                 }

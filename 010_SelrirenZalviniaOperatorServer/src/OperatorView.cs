@@ -55,7 +55,7 @@ namespace Selriren.Zalvinia.Operator.Server
 
                 if (
                     db.OperatorSet.Where(
-                        op => op.Login == ServiceSecurityContext.Current.PrimaryIdentity.Name)
+                        op => op.Login == OperationContext.Current.ServiceSecurityContext.PrimaryIdentity.Name)
                         .Select(op => op.OperatorId)
                         .ToArray()
                         .Length == 0)

@@ -2,16 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
+using System.ServiceModel;
 using Selriren.Base.Server;
+using Selriren.Zalvinia.TachoDataService.DataModel;
 using Xunit;
 
 namespace TachoDataService.Tests
 {
     /// <summary>
-    /// A new database made from the shipped TachoData.sql, beside the tests (|DataDirectory|).
+    /// A new database made from the shipped TachoData.sql, beside the tests (|DataDirectory|),
+    /// with the operators the tests log in as, and the service hosted at ServiceClient.Address.
     /// </summary>
-    public class TestDatabase
+    public class TestDatabase : IDisposable
     {
+        public const string Password = "secret";
+
+        private readonly ServiceHost _host;
+
+        public TachoDataService Service { get; } = new TachoDataService();
+
         public TestDatabase()
         {
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TachoData.sqlite");
@@ -22,6 +32,28 @@ namespace TachoDataService.Tests
                 connection.Open();
                 command.ExecuteNonQuery();
             }
+
+            using (var db = new TachoDataEntities())
+            {
+                var administrator = db.OperatorRole.Single(r => r.Name == "Administrator").OperatorRoleId;
+                var operatorRole = db.OperatorRole.Single(r => r.Name == "Operator").OperatorRoleId;
+                var active = db.OperatorStatus.Single().OperatorStatusId;
+                var clerks = new Enterprise { Name = "Clerks" };
+                db.OperatorSet.Add(new OperatorSet { Login = "admini$trator", Name = "Administrator", Password = Password, OperatorRoleId = administrator, OperatorStatusId = active });
+                db.OperatorSet.Add(new OperatorSet { Login = "demo", Name = "Demo", Password = Password, OperatorRoleId = administrator, OperatorStatusId = active });
+                var clerk = new OperatorSet { Login = "clerk", Name = "Clerk", Password = Password, OperatorRoleId = operatorRole, OperatorStatusId = active };
+                clerk.Enterprise.Add(clerks);
+                db.OperatorSet.Add(clerk);
+                db.SaveChanges();
+            }
+
+            _host = new ServiceHost(Service);
+            _host.Open();
+        }
+
+        public void Dispose()
+        {
+            _host.Abort();
         }
     }
 
