@@ -4,8 +4,10 @@
 // WS-Security UsernameToken header; the service side checks them with the host's configured
 // UserNamePasswordValidator and gives the operation the login as its
 // ServiceSecurityContext.PrimaryIdentity. Nothing is encrypted: use it on a trusted network.
-// It also closes the operation's channel (OperationContext.Channel) when the client's session
-// ends, which Mono does not do by itself, so that the channel's Closed event tells the service.
+// It also fills in two things Mono's net.tcp transport leaves out: it closes the operation's
+// channel (OperationContext.Channel) when the client's session ends, so that the channel's Closed
+// event tells the service, and it gives each message the client's address
+// (RemoteEndpointMessageProperty).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -13,6 +15,8 @@ using System.Configuration;
 using System.IdentityModel.Policy;
 using System.IdentityModel.Selectors;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Security.Principal;
@@ -209,21 +213,35 @@ namespace Stubs.UserNameSecurity
                 typeof(ServiceSecurityContext).GetField("primary_identity", BindingFlags.NonPublic | BindingFlags.Instance)
                     .SetValue(securityContext, new GenericIdentity(userName));
                 context.IncomingMessageProperties.Security = new SecurityMessageProperty { ServiceSecurityContext = securityContext };
-                CloseWithSession(context.Channel);
+
+                var transport = Transport(context.Channel);
+                var remote = (transport?.GetType().GetField("client", NonPublicField)?.GetValue(transport) as TcpClient)?.Client.RemoteEndPoint as IPEndPoint;
+                if (remote != null && !context.IncomingMessageProperties.ContainsKey(RemoteEndpointMessageProperty.Name))
+                {
+                    context.IncomingMessageProperties.Add(RemoteEndpointMessageProperty.Name, new RemoteEndpointMessageProperty(remote.Address.ToString(), remote.Port));
+                }
+                CloseWithSession(context.Channel, transport);
+            }
+
+            private const BindingFlags NonPublicField = BindingFlags.NonPublic | BindingFlags.Instance;
+
+            /// <summary>
+            /// Mono's service channel is a proxy over a runtime channel over the transport channel.
+            /// </summary>
+            private static ICommunicationObject Transport(IContextChannel channel)
+            {
+                var proxy = RemotingServices.GetRealProxy(channel);
+                var runtimeChannel = proxy?.GetType().GetField("channel", NonPublicField)?.GetValue(proxy);
+                return runtimeChannel?.GetType().BaseType?.GetField("channel", NonPublicField)?.GetValue(runtimeChannel) as ICommunicationObject;
             }
 
             private static readonly HashSet<ICommunicationObject> Watched = new HashSet<ICommunicationObject>();
 
             /// <summary>
-            /// Mono's service channel is a proxy over its transport channel and keeps its state
-            /// when that closes: abort it then.
+            /// Mono's service channel keeps its state when its transport channel closes: abort it then.
             /// </summary>
-            private static void CloseWithSession(IContextChannel channel)
+            private static void CloseWithSession(IContextChannel channel, ICommunicationObject transport)
             {
-                const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
-                var proxy = RemotingServices.GetRealProxy(channel);
-                var runtimeChannel = proxy?.GetType().GetField("channel", field)?.GetValue(proxy);
-                var transport = runtimeChannel?.GetType().BaseType?.GetField("channel", field)?.GetValue(runtimeChannel) as ICommunicationObject;
                 lock (Watched)
                 {
                     if (transport == null || !Watched.Add(transport))

@@ -176,7 +176,7 @@ namespace TachoDataService.Tests
                 using (var clerk = new ServiceClient("clerk", TestDatabase.Password))
                 {
                     clerk.Service.GetHelp();
-                    Assert.Contains(_database.Service.Sessions, s => s.Login == "clerk");
+                    Assert.Contains(_database.Service.Sessions, s => s.Login == "clerk" && s.Address.StartsWith("127.0.0.1:"));
                     ViewChanges started;
                     Assert.True(watcher.Changes.TryTake(out started, TimeSpan.FromSeconds(60)));
                     Assert.False(string.IsNullOrEmpty(started.ModifiedRows.OfType<OperatorRowData>().Single(o => o.Login == "clerk").Sessions));
