@@ -247,8 +247,8 @@ namespace Selriren.Zalvinia.CardReport.Server
               cardData.DateFrom, cardData.DateTo);
             try
             {
-              // ASCII encoding turns any character outside ASCII into '?'.
-              using (var ms = new MemoryStream(Encoding.ASCII.GetBytes(DriverHelper.ParseBuffer(cardData.Data, cardData.Data.Length))))
+              // UTF-8, the encoding an XML file without a declaration is read in.
+              using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(DriverHelper.ParseBuffer(cardData.Data, cardData.Data.Length))))
               {
                 using (var zip = new ZipFile())
                 {
@@ -449,6 +449,10 @@ namespace Selriren.Zalvinia.CardReport.Server
           cardDatas.DateFrom = timeFrom;
           cardDatas.CardCardId = cardSet.CardId;
           cardDatas.UploadDate = DateTime.UtcNow;
+          if (cardDownloadDateTimeElement != null)
+          {
+            cardDatas.LoadingDate = DateTime.Parse(cardDownloadDateTimeElement.Value);
+          }
           db.CardDatas.Add(cardDatas);
 
           db.SaveChanges();

@@ -120,12 +120,12 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         // other files are still returned.
                         try
                         {
-                            // The parsed text is encoded as ASCII, so any character outside ASCII
-                            // ends up as '?' in the zipped XML.
+                            // The parsed text is encoded as UTF-8, the encoding an XML file
+                            // without a declaration is read in.
                             using (
                                 var ms1 =
                                     new MemoryStream(
-                                        Encoding.ASCII.GetBytes(DriverHelper.ParseBuffer(dD.Data, dD.Data.Length))))
+                                        Encoding.UTF8.GetBytes(DriverHelper.ParseBuffer(dD.Data, dD.Data.Length))))
                             {
                                 using (var zip1 = new ZipFile())
                                 {
