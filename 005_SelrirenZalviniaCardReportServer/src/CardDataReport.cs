@@ -281,6 +281,42 @@ namespace Selriren.Zalvinia.CardReport.Server
     }
 
     /// <summary>
+    /// The card's vehicle records whose first and last use lie inside the range, from the stored
+    /// downloads that overlap it, in order of first use. A record found in several downloads is
+    /// given once, as the newest of them has it. Returns null if the query fails.
+    /// </summary>
+    public static CardVehiclesUsedElement GetVehicleUsed(int cardId, DateTime timeFrom, DateTime timeTo)
+    {
+      try
+      {
+        using (var db = new TachoDataEntities())
+        {
+          var records = new SortedDictionary<DateTime, CardVehicleRecord>();
+          foreach (var cardData in db.CardDatas.Where(dd => dd.CardCardId == cardId && dd.DateFrom <= timeTo && dd.DateTo >= timeFrom).OrderBy(dd => dd.DateTo).ToList())
+          {
+            var dddElements = DddParser.ParseToObjects(cardData.Data) ?? new List<DddElement>();
+            foreach (var record in dddElements.SelectMany(e => e.ChildElements).OfType<CardVehiclesUsedElement>().SelectMany(v => v.CardVehicleRecords))
+            {
+              DateTime timeFirstUse, timeLastUse;
+              if (DateTime.TryParseExact(record.VehicleFirstUse, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out timeFirstUse)
+                && DateTime.TryParseExact(record.VehicleLastUse, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out timeLastUse)
+                && timeFirstUse >= timeFrom && timeLastUse <= timeTo)
+                records[timeFirstUse] = record;
+            }
+          }
+          var result = new CardVehiclesUsedElement(null);
+          result.CardVehicleRecords.AddRange(records.Values);
+          return result;
+        }
+      }
+      catch (Exception ex)
+      {
+        Trace.WriteLine(ex);
+      }
+      return null;
+    }
+
+    /// <summary>
     /// Parses an uploaded card file, updates or creates the card and its enterprise links, and
     /// stores the raw bytes. Returns null if parsing does not yield a list of elements.
     /// </summary>

@@ -330,7 +330,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                     // One ActivityItem is created for each daily record within the range.
                     var activityItem = new ActivityItem(date);
 
-                    for (var i = 0; i < d1.activityChangeInfo.Length; i++)
+                    for (var i = 0; i < (d1.activityChangeInfo?.Length ?? 0); i++)
                     {
                         // Every change except the last one lasts until the time of the following
                         // change.

@@ -81,7 +81,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                             {
                                 var activity = new ActivityItem(date);
 
-                                for (int i = 0; i < driverActivityDataItem.activityChangeInfo.Length; i++)
+                                for (int i = 0; i < (driverActivityDataItem.activityChangeInfo?.Length ?? 0); i++)
                                 {
                                     if (i < driverActivityDataItem.activityChangeInfo.Length - 1)
                                     {

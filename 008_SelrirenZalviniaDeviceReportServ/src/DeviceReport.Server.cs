@@ -157,6 +157,72 @@ namespace Selriren.Zalvinia.DeviceReport.Server
             return null;
         }
 
+        /// <summary>
+        /// For each day of the stored downloads from timeFrom up to timeTo, the cards inserted
+        /// that day: the holder's name ("Surname FirstNames"), insertion and withdrawal with the
+        /// odometer at each, and the driving of the card's slot while it was inserted (each change
+        /// lasts until the slot's next change, the last one until midnight). Returns null if the
+        /// query fails.
+        /// </summary>
+        public static ReportDriverWork[] GetDriverWork(int deviceId, DateTime timeFrom, DateTime timeTo)
+        {
+            try
+            {
+                using (var dd = new TachoDataEntities())
+                {
+                    var dataList = dd.DeviceDatas.Where(dd3 => dd3.DeviceDeviceId == deviceId && dd3.DateFrom <= timeTo && dd3.DateTo >= timeFrom)
+                        .Select(dd3 => dd3.Data).ToList();
+                    var xmlData = DriverHelper.MergeDeviceDddFiles(dataList, timeFrom, timeTo);
+                    var result = new List<ReportDriverWork>();
+                    if (xmlData == null)
+                    {
+                        return result.ToArray();
+                    }
+                    foreach (var day in XDocument.Parse(xmlData).Root.Element("VU").Element("Activities").Elements("Activity"))
+                    {
+                        var work = new ReportDriverWork
+                        {
+                            Date = DateTime.ParseExact(day.Element("TimeReal").Value, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)
+                        };
+                        var changes = day.Elements("VuActivityDailyData").Elements("ActivityChangeInfo").ToList();
+                        foreach (var card in day.Elements("VuCardIWData").Elements("VuCardIWRecord"))
+                        {
+                            var record = new DriverWorkRecord
+                            {
+                                CardInsertionTime = DateTime.ParseExact(card.Element("cardInsertionTime").Value, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture),
+                                CardWithdrawalTime = DateTime.ParseExact(card.Element("cardWithdrawalTime").Value, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture),
+                                DriverName = string.Format("{0} {1}", card.Element("CardHolderName").Element("holderSurname").Value.Trim(),
+                                    card.Element("CardHolderName").Element("holderFirstNames").Value.Trim()),
+                                OdometerBegin = (uint)card.Element("vehicleOdometerValueAtInsertion"),
+                                OdometerEnd = (uint)card.Element("vehicleOdometerValueAtWithdrawal")
+                            };
+                            var slotChanges = changes.Where(c => c.Element("Slot").Value == card.Element("cardSlotNumber").Value).ToList();
+                            for (var i = 0; i < slotChanges.Count; i++)
+                            {
+                                if (slotChanges[i].Element("Activity").Value != "3")
+                                {
+                                    continue;
+                                }
+                                var begin = work.Date + TimeSpan.Parse(slotChanges[i].Element("Time").Value);
+                                var end = i < slotChanges.Count - 1 ? work.Date + TimeSpan.Parse(slotChanges[i + 1].Element("Time").Value) : work.Date.AddDays(1);
+                                if (begin < record.CardInsertionTime) begin = record.CardInsertionTime;
+                                if (end > record.CardWithdrawalTime) end = record.CardWithdrawalTime;
+                                if (end > begin) record.DrivingTime += end - begin;
+                            }
+                            work.DriverWorkRecords.Add(record);
+                        }
+                        result.Add(work);
+                    }
+                    return result.ToArray();
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine(ex);
+            }
+            return null;
+        }
+
         public static void AddDeviceData(byte[] data, int? enterpriseId, Service server)
         {
 

@@ -217,9 +217,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     // Each entry becomes an interval running from its own time to the next entry's
                     // time, whatever slot that next entry belongs to. Keys and Values come from
                     // the same dictionary, so index i matches in both arrays. The last entry has
-                    // no successor and yields no interval. With zero or one entry the list stays
+                    // no successor and runs to the midnight after it. With no entry the list stays
                     // empty.
-                    for (int i = 0; i < keys.Length - 1; i++)
+                    for (int i = 0; i < keys.Length; i++)
                     {
                         activityIntervals.Add(
                             new ActivityInterval(
@@ -227,7 +227,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 infos[i].Activity,
                                 infos[i].Inserted,
                                 infos[i].Crew,
-                                keys[i].Time, keys[i + 1].Time, infos[i].Tag));
+                                keys[i].Time, i < keys.Length - 1 ? keys[i + 1].Time : keys[i].Time.Date.AddDays(1), infos[i].Tag));
                     }
 
                     var disturbances = new CategoryIntervalCollectionServer();
@@ -347,9 +347,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         var activityItem = new ActivityItem(date);
                         foreach (ReportVUActivitiesActivityVuActivityDailyData data in activity.VuActivityDailyData)
                         {
-                            // The last change of a day only closes the previous one, so it starts
-                            // no interval of its own.
-                            for (int i = 0; i < data.ActivityChangeInfo.Length - 1; i++)
+                            // The last change of a day runs to midnight. A day without changes
+                            // adds nothing.
+                            for (int i = 0; i < (data.ActivityChangeInfo?.Length ?? 0); i++)
                             {
                                 ReportVUActivitiesActivityVuActivityDailyDataActivityChangeInfo info = data.ActivityChangeInfo[i];
                                 int activityId;
@@ -359,9 +359,8 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 {
                                     continue;
                                 }
-                                info = data.ActivityChangeInfo[i + 1];
-                                TimeSpan timeEnd;
-                                if (!TimeSpan.TryParse(info.Time, out timeEnd))
+                                TimeSpan timeEnd = TimeSpan.FromDays(1);
+                                if (i < data.ActivityChangeInfo.Length - 1 && !TimeSpan.TryParse(data.ActivityChangeInfo[i + 1].Time, out timeEnd))
                                 {
                                     continue;
                                 }

@@ -54,9 +54,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         fileNames.Add(deviceDatas.Data);
                     }
 
-                    // All selected files are merged into one XML report limited to the month span.
-                    // A null result ends the constructor with no items.
-                    var xml = DriverHelper.MergeDeviceDddFiles(fileNames, minDate, maxDate);
+                    // All selected files are merged into one XML report limited to the month span,
+                    // its last day included. A null result ends the constructor with no items.
+                    var xml = DriverHelper.MergeDeviceDddFiles(fileNames, minDate, maxDate.AddDays(1));
 
                     if (xml == null)
                         return;
@@ -231,12 +231,12 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     var timeAndSlots = dictionary.Keys.ToArray();
                     // Each interval runs from one entry's time to the time of the entry after it,
                     // in the order the entries were added to the dictionary. Both slots share that
-                    // sequence, and the last entry produces no interval.
-                    for (int i = 0; i < timeAndSlots.Length - 1; i++)
+                    // sequence, and the last entry runs to the midnight after it.
+                    for (int i = 0; i < timeAndSlots.Length; i++)
                     {
                         activityIntervals.Add(new ActivityInterval(activityChangeInfos[i].Slot,
                             activityChangeInfos[i].Activity, activityChangeInfos[i].Inserted, activityChangeInfos[i].Crew,
-                            timeAndSlots[i].Time, timeAndSlots[i + 1].Time, activityChangeInfos[i].Tag));
+                            timeAndSlots[i].Time, i < timeAndSlots.Length - 1 ? timeAndSlots[i + 1].Time : timeAndSlots[i].Time.Date.AddDays(1), activityChangeInfos[i].Tag));
                     }
 
                     //формируем нарушения
@@ -342,9 +342,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         var activityItem = new ActivityItem(realTime);
                         foreach (var vuActivityInfo in reportXmlVu.VuActivityDailyData)
                         {
-                            // Each change lasts until the next change in the same daily list, so
-                            // the last change in a list adds no time.
-                            for (var i = 0; i < vuActivityInfo.ActivityChangeInfo.Length - 1; i++ )
+                            // Each change lasts until the next change in the same daily list, and
+                            // the last change in a list until midnight.
+                            for (var i = 0; i < (vuActivityInfo.ActivityChangeInfo?.Length ?? 0); i++ )
                             {
                                 var ac = vuActivityInfo.ActivityChangeInfo[i];
 
@@ -356,9 +356,8 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                                 // If the following change has an unreadable time, the current
                                 // change is skipped and its duration is lost.
-                                ac = vuActivityInfo.ActivityChangeInfo[i + 1];
-                                TimeSpan timeSpanTemp;
-                                if (!TimeSpan.TryParse(ac.Time, out timeSpanTemp))
+                                var timeSpanTemp = TimeSpan.FromDays(1);
+                                if (i < vuActivityInfo.ActivityChangeInfo.Length - 1 && !TimeSpan.TryParse(vuActivityInfo.ActivityChangeInfo[i + 1].Time, out timeSpanTemp))
                                     continue;
 
                                 //если активность продолжается до конца суток

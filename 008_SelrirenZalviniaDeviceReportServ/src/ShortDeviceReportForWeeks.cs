@@ -276,13 +276,13 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     var times = activitites.Keys.ToArray();
 
                     // Each interval runs from one entry to the next entry in the collection,
-                    // whatever its slot. The last entry opens no interval. With fewer than two
+                    // whatever its slot. The last entry runs to the midnight after it. With no
                     // entries, no intervals exist.
-                    for (var i = 0; i < times.Length - 1; ++i)
+                    for (var i = 0; i < times.Length; ++i)
                     {
 
                         activityIntervals.Add(new ActivityInterval(activityTimes[i].Slot, activityTimes[i].Activity,
-                            activityTimes[i].Inserted, activityTimes[i].Crew, times[i].Time, times[i + 1].Time, activityTimes[i].Tag));
+                            activityTimes[i].Inserted, activityTimes[i].Crew, times[i].Time, i < times.Length - 1 ? times[i + 1].Time : times[i].Time.Date.AddDays(1), activityTimes[i].Tag));
                     }
 
                     DateTime trueBeginDateTime;
@@ -395,9 +395,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         var item = new ActivityItem(activityDateTime);
                         foreach (var reportVuActivitiesActivityVuActivityDailyData in reportVuActivitiesActivity.VuActivityDailyData)
                         {
-                            // Each change runs until the next one in the same daily block. The
-                            // last change of the block starts no interval.
-                            for (var i = 0; i < reportVuActivitiesActivityVuActivityDailyData.ActivityChangeInfo.Length - 1; i++)
+                            // Each change runs until the next one in the same daily block, the
+                            // last one until midnight. A block without changes adds nothing.
+                            for (var i = 0; i < (reportVuActivitiesActivityVuActivityDailyData.ActivityChangeInfo?.Length ?? 0); i++)
                             {
                                 var beginInterval = reportVuActivitiesActivityVuActivityDailyData.ActivityChangeInfo[i];
 
@@ -410,9 +410,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                     || !TimeSpan.TryParse(beginInterval.Time, out time))
                                     continue;
 
-                                var endInterval = reportVuActivitiesActivityVuActivityDailyData.ActivityChangeInfo[i + 1];
-                                TimeSpan time2;
-                                if (!TimeSpan.TryParse(endInterval.Time, out time2))
+                                var time2 = TimeSpan.FromDays(1);
+                                if (i < reportVuActivitiesActivityVuActivityDailyData.ActivityChangeInfo.Length - 1
+                                    && !TimeSpan.TryParse(reportVuActivitiesActivityVuActivityDailyData.ActivityChangeInfo[i + 1].Time, out time2))
                                     continue;
                                 // A later change at 00:00 marks the end of the day, so it is read
                                 // as 24:00. For example, 22:00 to 00:00 gives 2h, not minus 22h.

@@ -317,7 +317,7 @@ namespace TachoDataService
 
         public ReportDriverWork[] GetDriverWork(int deviceId, DateTime begin, DateTime end)
         {
-            return null;
+            return DeviceDataReport.GetDriverWork(deviceId, begin, end);
         }
 
         #endregion
@@ -372,7 +372,7 @@ namespace TachoDataService
 
         public CardVehiclesUsedElement GetVehicleUsed(int cardId, DateTime begin, DateTime end)
         {
-            return null;
+            return CardDataReport.GetVehicleUsed(cardId, begin, end);
         }
 
         #endregion

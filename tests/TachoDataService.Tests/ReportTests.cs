@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+using Selriren.Zalvinia.TachoDataService.DataModel;
+using Xunit;
+using static TachoDataService.Tests.DddBuilder;
+using CardItem = Selriren.Zalvinia.CardReport.Server.ActivityItem;
+using DeviceItem = Selriren.Zalvinia.DeviceReport.Server.ActivityItem;
+
+namespace TachoDataService.Tests
+{
+    /// <summary>
+    /// The reports of a card and of a vehicle unit, each with two uploaded downloads that share
+    /// 31 March (the newer one has it complete), round the end of March 2024.
+    /// </summary>
+    [Collection("Database"), Trait("Category", "Database")]
+    public class ReportTests
+    {
+        private const string CardNumber = "D700000000000001";
+
+        private static readonly DateTime Mar29 = new DateTime(2024, 3, 29), Mar30 = Mar29.AddDays(1), Mar31 = Mar29.AddDays(2),
+            Apr1 = Mar29.AddDays(3), Apr2 = Mar29.AddDays(4), Apr3 = Mar29.AddDays(5);
+
+        private static readonly Lazy<(int Card, int Device)> Ids = new Lazy<(int, int)>(Upload);
+
+        /// <summary>Changes of slot 0 such as "R0:00 D6:00": Rest, Available, Work or Driving from a time.</summary>
+        private static int[] Changes(string changes) => changes.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+            .Select(c => Change(0, 0, true, "RAWD".IndexOf(c[0]), (int)TimeSpan.Parse(c.Substring(1)).TotalMinutes)).ToArray();
+
+        private static readonly Dictionary<DateTime, string> Day = new Dictionary<DateTime, string>
+        {
+            // 5 h of driving at a stretch, then rest to midnight.
+            { Mar29, "R0:00 D6:00 W11:00 R12:00" },
+            // 10 h of driving in stretches of 2 h.
+            { Mar30, "R0:00 D6:00 R8:00 D8:30 R10:30 D11:00 R13:00 D13:30 R15:30 D16:00 R18:00" },
+            { Mar31, "W0:00 D1:00 R3:00" },
+            { Apr1, "" },
+            // 5 h of driving up to midnight.
+            { Apr2, "A0:00 D19:00" }
+        };
+
+        /// <summary>The changes of a day in the download that begins with first: the older one lacks 31 March's last.</summary>
+        private static int[] Changes(DateTime day, DateTime first) => Changes(day == Mar31 && first == Mar29 ? "W0:00 D1:00" : Day[day]);
+
+        private static byte[] Card(params DateTime[] days)
+        {
+            var records = new List<byte[]>();
+            foreach (var day in days)
+                records.Add(DailyRecord(records.Count == 0 ? 0 : records.Last().Length, day, Changes(day, days[0])));
+            return DriverCard(CardNumber, new DateTime(2028, 1, 31), Activity(300, 0, records.ToArray())).ToArray();
+        }
+
+        private static byte[] Vu(params (DateTime Day, double In, double Out)[] days)
+        {
+            var vu = DddBuilder.Vu(days[0].Day, days.Last().Day.AddHours(20), days.Select(d => VuDay(d.Day, d.Day.AddHours(d.In), d.Day.AddHours(d.Out), Changes(d.Day, days[0].Day))).ToArray()).ToArray();
+            // A serial number of its own, so that no other test's downloads join this unit.
+            var serial = Enumerable.Range(0, vu.Length).First(i => vu[i] == 0x01 && vu[i + 1] == 0x23 && vu[i + 2] == 0x45 && vu[i + 3] == 0x67);
+            vu[serial] = 0x70;
+            return vu;
+        }
+
+        private static (int, int) Upload()
+        {
+            using (var client = new ServiceClient("admini$trator", TestDatabase.Password))
+            {
+                client.Service.UploadData(Card(Mar29, Mar30, Mar31), null);
+                client.Service.UploadData(Card(Mar31, Apr1, Apr2), null);
+                client.Service.UploadData(Vu((Mar29, 5, 10), (Mar30, 5, 20), (Mar31, 5, 6)), null);
+                client.Service.UploadData(Vu((Mar31, 0.5, 2), (Apr1, 7, 8), (Apr2, 18, 25)), null);
+            }
+            using (var db = new TachoDataEntities())
+                return (db.CardSet.Single(c => c.CardNumber == CardNumber).CardId, db.DeviceSet.Single(d => d.DeviceNumber == "7023456789ABCDEF").DeviceId);
+        }
+
+        /// <summary>
+        /// The downloads are uploaded first: under Mono a client's first call hangs while another
+        /// client's channel is made but not yet opened.
+        /// </summary>
+        private static ServiceClient Client()
+        {
+            var _ = Ids.Value;
+            return new ServiceClient("admini$trator", TestDatabase.Password);
+        }
+
+        private static string Row(DateTime date, TimeSpan rest, TimeSpan ready, TimeSpan work, TimeSpan driving, int marks) =>
+            string.Format(CultureInfo.InvariantCulture, "{0:dd.MM} R{1} A{2} W{3} D{4} x{5}", date, rest.TotalHours, ready.TotalHours, work.TotalHours, driving.TotalHours, marks);
+
+        private static string[] Rows(IEnumerable<CardItem> items) => items.Select(i => Row(i.Date, i.RestTime, i.ReadyTime, i.WorkTime, i.DrivingTime, i.DisturbancesCount)).ToArray();
+
+        private static string[] Rows(IEnumerable<DeviceItem> items) => items.Select(i => Row(i.Date, i.RestTime, i.ReadyTime, i.WorkTime, i.DrivingTime, i.DisturbancesCount)).ToArray();
+
+        private static string[] Days(string xml, string path) =>
+            XDocument.Parse(xml).Root.Descendants(path).Where(d => d.HasElements).Select(d => d.Elements().First().Value.Substring(0, 5) + " " + d.Descendants().Count(e => e.Name.LocalName.ToLower() == "activitychangeinfo")).ToArray();
+
+        [Fact]
+        public void CardDataReportHoldsEachDayOnceAndWithoutFilterTwoWeeksMore()
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Assert.Equal(new[] { "30/03 11", "31/03 3", "01/04 0", "02/04 2" },
+                    Days(service.GetCardDataReportFiltered(Ids.Value.Card, Mar30, Apr3).XmlData, "ActivityDailyRecord"));
+                Assert.Equal(new[] { "29/03 4", "30/03 11", "31/03 3", "01/04 0", "02/04 2" },
+                    Days(service.GetCardDataReport(Ids.Value.Card, Mar30, Apr3).XmlData, "ActivityDailyRecord"));
+            }
+        }
+
+        [Fact]
+        public void DeviceDataReportHoldsEachDayOnce()
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                var expected = new[] { "30/03 11", "31/03 3", "01/04 0", "02/04 2" };
+                Assert.Equal(expected, Days(service.GetDeviceDataReport(Ids.Value.Device, Mar30, Apr3).XmlData, "Activity"));
+                Assert.Equal(expected, Days(service.GetDeviceDataReportFiltered(Ids.Value.Device, Mar30, Apr3).XmlData, "Activity"));
+            }
+        }
+
+        /// <summary>
+        /// Each day's last activity runs to midnight; a day without changes counts nothing; a
+        /// driving stretch over 4 h and daily driving over 9 h are marked.
+        /// </summary>
+        [Theory, InlineData(true), InlineData(false)]
+        public void ShortReportsForDaysGiveEachDaysTotalsAndMarks(bool card)
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Assert.Equal(new[] { "29.03 R18 A0 W1 D5 x1", "30.03 R14 A0 W0 D10 x1",
+                    "31.03 R21 A0 W1 D2 x0", "01.04 R0 A0 W0 D0 x0",
+                    "02.04 R0 A19 W0 D5 x1" },
+                    card ? Rows(service.GetShortCardReportForDays(Ids.Value.Card, Mar29, Apr3).ActivityItems)
+                        : Rows(service.GetShortDeviceReportForDays(Ids.Value.Device, Mar29, Apr3).ActivityItems));
+            }
+        }
+
+        [Theory, InlineData(true), InlineData(false)]
+        public void ShortReportsForWeeksSumTheWeeksStartingOnTheGivenDay(bool card)
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Func<DayOfWeek, string[]> weeks = first => card ? Rows(service.GetShortCardReportForWeeks(first, Ids.Value.Card, Mar29, Apr3).ActivityItems)
+                    : Rows(service.GetShortDeviceReportForWeeks(first, Ids.Value.Device, Mar29, Apr3).ActivityItems);
+                Assert.Equal(new[] { "25.03 R53 A0 W2 D17 x2", "01.04 R0 A19 W0 D5 x1" },
+                    weeks(DayOfWeek.Monday));
+                Assert.Equal(new[] { "23.03 R18 A0 W1 D5 x1", "30.03 R35 A19 W1 D17 x2" },
+                    weeks(DayOfWeek.Saturday));
+            }
+        }
+
+        [Theory, InlineData(true), InlineData(false)]
+        public void ShortReportsForMonthsSumTheMonthsWithTheirLastDay(bool card)
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Func<DateTime, string[]> months = to => card ? Rows(service.GetShortCardReportForMonths(Ids.Value.Card, Mar29, to).ActivityItems)
+                    : Rows(service.GetShortDeviceReportForMonths(Ids.Value.Device, Mar29, to).ActivityItems);
+                var march = "01.03 R53 A0 W2 D17 x2";
+                Assert.Equal(new[] { march, "01.04 R0 A19 W0 D5 x1" }, months(Apr3));
+                // A period ending in March still counts 31 March.
+                Assert.Equal(new[] { march }, months(Apr1.AddSeconds(-1)));
+            }
+        }
+
+        [Fact]
+        public void DriverWorkGivesEachDaysCardsWithTheirSlotsDrivingWhileInserted()
+        {
+            using (var client = Client())
+            {
+                var days = client.Service.GetDriverWork(Ids.Value.Device, Mar29, Apr3);
+                Assert.Equal(new[] { Mar29, Mar30, Mar31, Apr1, Apr2 }, days.Select(d => d.Date));
+                var cards = days.Select(d => d.DriverWorkRecords.Single()).ToList();
+                // The withdrawal at 10:00 cuts the 5 h of 29 March; 2 April's driving runs to midnight.
+                Assert.Equal(new double[] { 4, 10, 1, 0, 5 }, cards.Select(c => c.DrivingTime.TotalHours));
+                Assert.Equal(new[] { Apr2.AddHours(18), Apr3.AddHours(1) }, new[] { cards[4].CardInsertionTime, cards[4].CardWithdrawalTime });
+                Assert.All(cards, c => Assert.Equal("Müller Hans Peter 5000 5100", c.DriverName + " " + c.OdometerBegin + " " + c.OdometerEnd));
+            }
+        }
+
+        [Fact]
+        public void VehicleUsedGivesTheCardsVehicleRecordsInThePeriodOnce()
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                // Two downloads of another card (its days 11 and 12 March) hold the same two vehicles.
+                var day = new DateTime(2024, 3, 11);
+                service.UploadData(DriverCard("D700000000000002", new DateTime(2028, 1, 31), Activity(50, 0, DailyRecord(0, day, Changes("D6:00")))).ToArray(), null);
+                service.UploadData(DriverCard("D700000000000002", new DateTime(2028, 1, 31), Activity(50, 0, DailyRecord(0, day.AddDays(1), Changes("D6:00")))).ToArray(), null);
+                int cardId;
+                using (var db = new TachoDataEntities())
+                    cardId = db.CardSet.Single(c => c.CardNumber == "D700000000000002").CardId;
+
+                var vehicles = service.GetVehicleUsed(cardId, day, day.AddDays(2)).CardVehicleRecords;
+                Assert.Equal(new[] { "AB 123 1000 1250", "CD 456 1250 1400" },
+                    vehicles.Select(v => v.VehicleRegistration.VehicleRegistrationNumber + " " + v.VehicleOdometerBegin + " " + v.VehicleOdometerEnd));
+                Assert.Equal("12/03/2024 12:00:00", vehicles[1].VehicleLastUse);
+                Assert.Equal(new[] { "CD 456" }, service.GetVehicleUsed(cardId, day.AddDays(1), day.AddDays(2)).CardVehicleRecords.Select(v => v.VehicleRegistration.VehicleRegistrationNumber));
+            }
+        }
+
+        [Fact]
+        public void PeriodWithoutDownloadsGivesEmptyReports()
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                int card = Ids.Value.Card, device = Ids.Value.Device;
+                DateTime from = new DateTime(2020, 1, 1), to = new DateTime(2020, 2, 1);
+                Assert.Null(service.GetCardDataReport(card, from, to).XmlData);
+                Assert.Empty(service.GetShortCardReportForDays(card, from, to).ActivityItems);
+                Assert.Empty(service.GetShortCardReportForWeeks(DayOfWeek.Monday, card, from, to).ActivityItems);
+                Assert.Empty(service.GetShortCardReportForMonths(card, from, to).ActivityItems);
+                Assert.Empty(service.GetVehicleUsed(card, from, to).CardVehicleRecords);
+                Assert.Null(service.GetDeviceDataReport(device, from, to).XmlData);
+                Assert.Empty(service.GetShortDeviceReportForDays(device, from, to).ActivityItems);
+                Assert.Empty(service.GetShortDeviceReportForWeeks(DayOfWeek.Monday, device, from, to).ActivityItems);
+                Assert.Empty(service.GetShortDeviceReportForMonths(device, from, to).ActivityItems);
+                Assert.Empty(service.GetDriverWork(device, from, to));
+            }
+        }
+    }
+}
