@@ -624,7 +624,8 @@ namespace SolvaTec
                 else if (buffer.Length <= info.RestBytesCount)
                 {
                     info.RestBytesCount -= buffer.Length;
-                    info.Data.AddRange(buffer);
+                    // The chunk that ends the part ends with the part's checksum, which is not data.
+                    info.Data.AddRange(info.RestBytesCount > 0 ? buffer : buffer.Take(buffer.Length - 1));
                     Trace.WriteLineIf(_tsSolvaTec.TraceInfo, $@"next chunk of data received. length = {buffer.Length}");
                     Trace.WriteLineIf(_tsSolvaTec.TraceInfo, @" number: " + (info.CardId != 0 ? info.CardNumber : info.DeviceNumber));
                 }
@@ -651,10 +652,6 @@ namespace SolvaTec
 
                     client.Send(ackMess.ToArray(), ackMess.Count);
                     info.RestBytesCount = 0;
-
-                    if (info.Data.Count > 512 && info.Data.Count%512 != 0)
-
-                        info.Data.RemoveAt(info.Data.Count - 1);
 
 
                     Trace.WriteLineIf(_tsSolvaTec.TraceInfo, $@"Received data length = {info.Data.Count}");

@@ -76,6 +76,9 @@ namespace SolvaTec
 
     class SolvaTecReceiver : TcpReceiver
     {
+        // Each read fills the state's buffer, so it may take as much as the buffer holds.
+        private const int BUFFER_SIZE = StateObject.BufferSize;
+
         public SolvaTecReceiver(TcpClient client) : base(client)
         {
             Initialization();

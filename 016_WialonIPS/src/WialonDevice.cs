@@ -58,7 +58,8 @@ namespace WialonIPS
             for (int i = 0; i < messages.Length; i++)
             {
                 var message_sub = messages[i].Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
-                if (message_sub.Length >= 2)
+                // A ping ("#P#") has no body.
+                if (message_sub.Length >= 2 || messages[i] == "#P#")
                 {
 
                     var message_type = message_sub[0];
