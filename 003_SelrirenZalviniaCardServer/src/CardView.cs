@@ -65,8 +65,10 @@ namespace Selriren.Zalvinia.Card.Server
                 var addedRows = new List<Row>();
                 foreach (var row in savedChangesEventArgs.AddedRows
                     .Select(r => r.Entity).OfType<CardSet>()
+                    .Select(addedCard => context.CardSet.Find(addedCard.CardId))
                     .Select(card => new CardRow(card.CardId, card.CardNumber, card.Description, card.CardHolderName,
-                        card.ExpiryDate, null, false, card.CardHolderTelephone, card.CardHolderEmail, card.LoadingDate, card.UploadDate)))
+                        card.ExpiryDate, card.Enterprise, card.Enterprise.Any(e => e.EnterpriseId == _enterpriseId),
+                        card.CardHolderTelephone, card.CardHolderEmail, card.LoadingDate, card.UploadDate)))
                 {
                     addedRows.Add(row);
                     _cards.Add(row);
@@ -81,6 +83,7 @@ namespace Selriren.Zalvinia.Card.Server
                     .Select(card => new CardRow(card.CardId, card.CardNumber, card.Description, card.CardHolderName,
                         card.ExpiryDate, card.Enterprise, card.Enterprise.Any(e => e.EnterpriseId == _enterpriseId),
                         card.CardHolderTelephone, card.CardHolderEmail, card.LoadingDate, card.UploadDate)).Cast<Row>().ToList();
+                _cards.RemoveAll(c => delelatedRows.Any(d => d.Id == c.Id));
                 modifiedRows.AddRange(savedChangesEventArgs.AddedRows.Select(r => r.Entity).OfType<CardDatas>().Select(
                     cardData =>
                         new CardRow(cardData.CardCardId, cardData.CardSet.CardNumber, cardData.CardSet.Description,
@@ -105,6 +108,7 @@ namespace Selriren.Zalvinia.Card.Server
                         .Contains(cardRow.Id)).ToList())
                     {
                         addedRows.Remove(cardRow);
+                        _cards.Remove(cardRow);
                     }
                 }
                 return new ViewChangedEventArgs(

@@ -82,8 +82,8 @@ namespace Selriren.Zalvinia.Device.Server
             using (var context = new TachoDataEntities())
             {
                 var addedRows = new List<Row>();
-                // Added types are stored in the cached list and also reported. Deleted types are
-                // reported but never removed from that list.
+                // Added types are stored in the cached list and also reported. Modified and deleted
+                // types are reported and replaced in, or removed from, that list.
                 foreach (var deviceTypeRow in savedChangesEventArgs.AddedRows.Select(r => r.Entity).OfType<DeviceType>().Select(deviceType => new DeviceTypeRow(deviceType.DeviceTypeId, deviceType.Name, deviceType.Description)))
                 {
                     addedRows.Add(deviceTypeRow);
@@ -95,6 +95,8 @@ namespace Selriren.Zalvinia.Device.Server
                 var modifiedRows = savedChangesEventArgs.ModifiedRows.Select(r => r.Entity).OfType<DeviceType>().Select(modRow => context.DeviceType.Find(modRow.DeviceTypeId)).Select(deviceType => new DeviceTypeRow(deviceType.DeviceTypeId, deviceType.Name, deviceType.Description)).Cast<Row>().ToList();
 
                 var deletedRows = savedChangesEventArgs.DeletedRows.Select(r => r.Entity).OfType<DeviceType>().Select(deviceType => new DeviceTypeRow(deviceType.DeviceTypeId, deviceType.Name, deviceType.Description)).Cast<Row>().ToList();
+                _deviceTypes.RemoveAll(t => modifiedRows.Concat(deletedRows).Any(r => r.Id == t.Id));
+                _deviceTypes.AddRange(modifiedRows.OfType<DeviceTypeRow>());
 
                 return new ViewChangedEventArgs(ViewId, addedRows, modifiedRows, deletedRows);
             }

@@ -116,9 +116,8 @@ namespace Selriren.Zalvinia.Device.Server
 
                 var addedRows = new List<Row>();
                 // Added devices are appended to _devices before the visibility filter below runs,
-                // so the cached list can gain rows that are never sent to this operator.
-                // EnterpriseRight is always false for them here.
-                foreach (var deviceRow in savedChangesEventArgs.AddedRows.Select(r => r.Entity).OfType<DeviceSet>().Select(deviceSet => new DeviceRow(deviceSet.DeviceId, deviceSet.DeviceNumber, deviceSet.Description, false, deviceSet.DeviceTypeId, deviceSet.ManufactureName, deviceSet.VehicleNumber, deviceSet.DateNextService, deviceSet.DeviceOwnerTelephone, deviceSet.DeviceOwnerEmail, deviceSet.LoadingDate, context.DeviceSet.Find(deviceSet.DeviceId).Enterprise, deviceSet.UploadDate, deviceSet.Id)))
+                // which takes the rows it drops out of _devices again.
+                foreach (var deviceRow in savedChangesEventArgs.AddedRows.Select(r => r.Entity).OfType<DeviceSet>().Select(deviceSet => new DeviceRow(deviceSet.DeviceId, deviceSet.DeviceNumber, deviceSet.Description, context.DeviceSet.Find(deviceSet.DeviceId).Enterprise.Any(opRow => _enterpriseId == opRow.EnterpriseId), deviceSet.DeviceTypeId, deviceSet.ManufactureName, deviceSet.VehicleNumber, deviceSet.DateNextService, deviceSet.DeviceOwnerTelephone, deviceSet.DeviceOwnerEmail, deviceSet.LoadingDate, context.DeviceSet.Find(deviceSet.DeviceId).Enterprise, deviceSet.UploadDate, deviceSet.Id)))
                 {
                     _devices.Add(deviceRow);
                     addedRows.Add(deviceRow);
@@ -129,8 +128,9 @@ namespace Selriren.Zalvinia.Device.Server
                 var modifiedRows = savedChangesEventArgs.ModifiedRows.Select(r => r.Entity).OfType<DeviceSet>().Select(modRow => context.DeviceSet.Find(modRow.DeviceId)).Select(device => new DeviceRow(device.DeviceId, device.DeviceNumber, device.Description, device.Enterprise.Any(opRow => _enterpriseId == opRow.EnterpriseId), device.DeviceTypeId, device.ManufactureName, device.VehicleNumber, device.DateNextService, device.DeviceOwnerTelephone, device.DeviceOwnerEmail, device.LoadingDate, context.DeviceSet.Find(device.DeviceId).Enterprise, device.UploadDate, device.Id)).Cast<Row>().ToList();
 
                 // Deleted devices are built from the entity in the event with no enterprise list,
-                // because the database row no longer exists. They are not taken out of _devices.
+                // because the database row no longer exists. They are taken out of _devices.
                 var deletedRows = savedChangesEventArgs.DeletedRows.Select(r => r.Entity).OfType<DeviceSet>().Select(deviceSet => new DeviceRow(deviceSet.DeviceId, deviceSet.DeviceNumber, deviceSet.Description, deviceSet.Enterprise.Any(opRow => _enterpriseId == opRow.EnterpriseId), deviceSet.DeviceTypeId, deviceSet.ManufactureName, deviceSet.VehicleNumber, deviceSet.DateNextService, deviceSet.DeviceOwnerTelephone, deviceSet.DeviceOwnerEmail, deviceSet.LoadingDate, null, deviceSet.UploadDate, deviceSet.Id)).Cast<Row>().ToList();
+                _devices.RemoveAll(d => deletedRows.Any(r => r.Id == d.Id));
 
                 // A newly added DeviceDatas entry is reported as a change to its parent device,
                 // carrying the data's upload date.
@@ -139,15 +139,16 @@ namespace Selriren.Zalvinia.Device.Server
                 // Deleted rows are not filtered, so every operator receives every device deletion.
                 if (currentOperator.Login != "admini$trator")
                 {
-                    // ToList materialises the parallel query before any removal from modifiedRows.
-                    // The parallel query does not keep the original order.
-                    foreach (var mod in modifiedRows.OfType<DeviceRow>().AsParallel().Where(deviceRow => !currentOperator.Enterprise.SelectMany(e => e.DeviceSet).Select(d => d.DeviceId).Contains(deviceRow.Id)).ToList())
+                    // ToList materialises the query before any removal from modifiedRows. It runs
+                    // on this thread: the operator's enterprises load lazily from one context.
+                    foreach (var mod in modifiedRows.OfType<DeviceRow>().Where(deviceRow => !currentOperator.Enterprise.SelectMany(e => e.DeviceSet).Select(d => d.DeviceId).Contains(deviceRow.Id)).ToList())
                     {
                         modifiedRows.Remove(mod);
                     }
-                    foreach (var add in addedRows.OfType<DeviceRow>().AsParallel().Where(deviceRow => !currentOperator.Enterprise.SelectMany(e => e.DeviceSet).Select(d => d.DeviceId).Contains(deviceRow.Id)).ToList())
+                    foreach (var add in addedRows.OfType<DeviceRow>().Where(deviceRow => !currentOperator.Enterprise.SelectMany(e => e.DeviceSet).Select(d => d.DeviceId).Contains(deviceRow.Id)).ToList())
                     {
                         addedRows.Remove(add);
+                        _devices.Remove(add);
                     }
                 }
 

@@ -93,10 +93,10 @@ namespace Selriren.Zalvinia.Enterprise.Server
             foreach (var row in savedChangesEventArgs.AddedRows)
             {
                 var enterprise = row.Entity as Zalvinia.TachoDataService.DataModel.Enterprise;
-                if (enterprise != null)
+                if (enterprise != null && Visible(enterprise.EnterpriseId))
                 {
-                    // Added companies are always appended with OperatorRight false and without the
-                    // per-operator filter applied at construction.
+                    // Added companies are appended with OperatorRight false; the per-operator filter
+                    // of the construction applies to them too.
                     var enterpriseRow = new EnterpriseRow(enterprise.EnterpriseId, enterprise.Name, enterprise.Description, enterprise.Address, enterprise.Telephone, false, enterprise.Email, enterprise.CardNumber, enterprise.TaxpayerId);
                     Enterprises.Add(enterpriseRow);
                     inserted.Add(enterpriseRow);
@@ -123,11 +123,12 @@ namespace Selriren.Zalvinia.Enterprise.Server
 
             foreach (var enterprise in savedChangesEventArgs.DeletedRows.Select(r => r.Entity).OfType<Zalvinia.TachoDataService.DataModel.Enterprise>())
             {
-                // A deleted company stays in Enterprises; its row only carries the last values and
-                // is reported as deleted.
+                // A deleted company leaves Enterprises; its row carries the last values and is
+                // reported as deleted.
                 var enterpriseRow = Enterprises.FirstOrDefault(c => c.Id == enterprise.EnterpriseId);
                 if (enterpriseRow != null)
                 {
+                    Enterprises.Remove(enterpriseRow);
                     enterpriseRow.Name = enterprise.Name;
                     enterpriseRow.Description = enterprise.Description;
                     enterpriseRow.Address = enterprise.Address;
@@ -144,6 +145,19 @@ namespace Selriren.Zalvinia.Enterprise.Server
             if (inserted.Count == 0 && updated.Count == 0 && deleted.Count == 0)
                 return null;
             return new ViewChangedEventArgs(_guid, inserted, updated, deleted);
+        }
+
+        /// <summary>
+        /// Whether the view's operator sees the company: "admini$trator" sees all, the others the
+        /// companies linked to them.
+        /// </summary>
+        private bool Visible(int enterpriseId)
+        {
+            using (var db = new TachoDataEntities())
+            {
+                var currentOperator = db.OperatorSet.Find(ViewOperatorId);
+                return currentOperator == null || currentOperator.Login == "admini$trator" || currentOperator.Enterprise.Any(e => e.EnterpriseId == enterpriseId);
+            }
         }
     }
 

@@ -55,7 +55,8 @@ namespace Selriren.Zalvinia.Operator.Server
             op.Login = login;
             op.Name = name;
             op.Description = description;
-            op.Password = password;
+            // The clients do not get the stored password: none given keeps it.
+            op.Password = password ?? op.Password;
             op.OperatorStatusId = operatorStatusId;
             op.OperatorRoleId = operatorRoleId;
             op.Telephone = telephone;

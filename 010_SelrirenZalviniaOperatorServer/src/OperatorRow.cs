@@ -37,7 +37,9 @@ namespace Selriren.Zalvinia.Operator.Server
         [DataMember]
         public string Description { get; set; }
 
-        [DataMember]
+        /// <summary>
+        /// Kept on the service: the stored password is not sent to the clients.
+        /// </summary>
         public string Password { get; set; }
 
         [DataMember]

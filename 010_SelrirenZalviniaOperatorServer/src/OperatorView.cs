@@ -138,7 +138,8 @@ namespace Selriren.Zalvinia.Operator.Server
                 foreach (var r in savedChangesEventArgs.AddedRows)
                 {
                     var s = r.Entity as OperatorSet;
-                    if (s != null)
+                    // As at construction, only "admini$trator" sees the other operators.
+                    if (s != null && db.OperatorSet.Find(ViewOperatorId)?.Login == "admini$trator")
                     {
                         var set = db.OperatorSet.Find(s.OperatorId);
                         var row = new OperatorRow(s.OperatorId, s.Login, s.Name, s.Description, s.Password,
@@ -211,8 +212,7 @@ namespace Selriren.Zalvinia.Operator.Server
             {
                 foreach (var enterprise in savedChangesEventArgs.ModifiedRows.Select(r => r.Entity).OfType<TachoDataService.DataModel.Enterprise>())
                 {
-                    var r = Operators.FirstOrDefault(o => o.EnterpriseIds.Contains(enterprise.EnterpriseId));
-                    if (r != null)
+                    foreach (var r in Operators.Where(o => o.EnterpriseIds.Contains(enterprise.EnterpriseId)))
                     {
                         var set = db.OperatorSet.Find(r.Id);
                         if (set != null)

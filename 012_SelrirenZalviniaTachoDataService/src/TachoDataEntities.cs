@@ -64,14 +64,12 @@ public partial class TachoDataEntities : DbContext
         }
         catch (Exception e)
         {
-            // Any save exception, validation and concurrency ones included, is traced here and not
-            // rethrown.
+            // Any save exception, validation and concurrency ones included, is traced here and
+            // rethrown, so the caller does not go on as if the data were stored.
             Trace.WriteLine("SaveChanges: " + e.Message);
             Trace.WriteLine(e.InnerException);
+            throw;
         }
-
-        // Reached only on failure; callers see zero rows saved and get no exception.
-        return 0;
     }
 }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Data.Entity.Infrastructure;
 using System.IO;
 using System.Linq;
 using Selriren.Zalvinia.TachoDataService.DataModel;
@@ -81,14 +82,14 @@ namespace TachoDataService.Tests
         }
 
         [Fact]
-        public void FailingSaveReturnsZeroAndTellsTheServiceNothing()
+        public void FailingSaveThrowsAndTellsTheServiceNothing()
         {
             var service = new RecordingService();
             using (var db = new TachoDataEntities(service))
             {
                 // No device type has this id, so the foreign key refuses the row.
                 db.DeviceSet.Add(new DeviceSet { DeviceNumber = "NO-TYPE", DeviceTypeId = -1 });
-                Assert.Equal(0, db.SaveChanges());
+                Assert.ThrowsAny<DbUpdateException>(() => db.SaveChanges());
             }
             Assert.Empty(service.Saved);
         }

@@ -45,6 +45,7 @@ namespace TachoDataService.Tests
         [DataMember] public string CardHolderName { get; set; }
         [DataMember] public string CardNumber { get; set; }
         [DataMember] public string Description { get; set; }
+        [DataMember] public bool EnterpriseRight { get; set; }
         [DataMember] public List<EnterpriseRowData> Enterprises { get; set; }
         [DataMember] public DateTime? ExpiryDate { get; set; }
     }
@@ -63,6 +64,7 @@ namespace TachoDataService.Tests
         [DataMember] public string Description { get; set; }
         [DataMember] public string DeviceNumber { get; set; }
         [DataMember] public DeviceTypeRowData DeviceType { get; set; }
+        [DataMember] public bool EnterpriseRight { get; set; }
         [DataMember] public List<EnterpriseRowData> Enterprises { get; set; }
         [DataMember] public string ManufactureName { get; set; }
         [DataMember] public string VehicleNumber { get; set; }
@@ -72,8 +74,10 @@ namespace TachoDataService.Tests
     public class OperatorRowData : RowData
     {
         [DataMember] public int[] EnterpriseIds { get; set; }
+        [DataMember] public string[] EnterpriseNames { get; set; }
         [DataMember] public string Login { get; set; }
         [DataMember] public string Name { get; set; }
+        [DataMember] public string Password { get; set; }
         [DataMember] public string RoleName { get; set; }
         [DataMember] public string Sessions { get; set; }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.Text;
@@ -26,6 +27,22 @@ namespace TachoDataService.Tests
             {
                 return db.Enterprise.Single(e => e.Name == name).EnterpriseId;
             }
+        }
+
+        /// <summary>The next change the client is sent that matches, and the ones before it.</summary>
+        private static List<ViewChanges> ReceiveUntil(ServiceClient client, Func<ViewChanges, bool> match)
+        {
+            var received = new List<ViewChanges>();
+            ViewChanges changes;
+            while (client.Changes.TryTake(out changes, TimeSpan.FromSeconds(60)))
+            {
+                received.Add(changes);
+                if (match(changes))
+                {
+                    return received;
+                }
+            }
+            throw new TimeoutException();
         }
 
         [Fact]
@@ -93,8 +110,16 @@ namespace TachoDataService.Tests
                 Assert.Equal(new[] { clerks }, service.GetOperatorInfo(row.Id).EnterpriseIds);
                 Assert.Equal("admini$trator", service.GetOperatorInfo(null).Login);
 
-                Assert.True(service.UpdateOperator(row.Id, "driver-lead", "Lead driver", "", "pw", new int[0], 1, 2, "", "", image));
+                Assert.All(service.GetOperatorView(null).Operators, o => Assert.Null(o.Password));
+                Assert.Null(service.GetOperatorInfo(row.Id).Password);
+
+                // Without a password the stored one is kept.
+                Assert.True(service.UpdateOperator(row.Id, "driver-lead", "Lead driver", "", null, new int[0], 1, 2, "", "", image));
                 Assert.Equal("Lead driver", service.GetOperatorInfo(row.Id).Name);
+                using (var lead = new ServiceClient("driver-lead", "pw"))
+                {
+                    Assert.Equal("driver-lead", lead.Service.GetOperatorInfo(null).Login);
+                }
                 Assert.True(service.DeleteOperator(row.Id));
                 Assert.DoesNotContain(service.GetOperatorView(null).Operators, o => o.Login == "driver-lead");
             }
@@ -152,18 +177,28 @@ namespace TachoDataService.Tests
         }
 
         [Fact]
-        public void AnAddedDeviceReachesAnotherClientsOpenDeviceView()
+        public void AddedDevicesAndCardsReachAnotherClientsOpenViewsWithTheirEnterprise()
         {
+            var clerks = EnterpriseId("Clerks");
             using (var watcher = Administrator())
             using (var client = Administrator())
             {
-                var view = watcher.Service.GetDeviceView(null, null);
-                Assert.True(client.Service.AddDevice("DEV-SEEN", "", 1, "", "", null, null, "").Result);
+                var view = watcher.Service.GetDeviceView(clerks, null);
+                var cardView = watcher.Service.GetCardView(clerks, null);
+                Assert.True(client.Service.AddDevice("DEV-SEEN", "", 1, "", "", null, clerks, "").Result);
 
-                ViewChanges changes;
-                Assert.True(watcher.Changes.TryTake(out changes, TimeSpan.FromSeconds(60)));
+                var changes = ReceiveUntil(watcher, c => c.AddedRows.Count > 0).Last();
                 Assert.Equal(view.ViewId, changes.ViewId);
-                Assert.Equal("DEV-SEEN", changes.AddedRows.OfType<DeviceRowData>().Single().DeviceNumber);
+                var device = changes.AddedRows.OfType<DeviceRowData>().Single();
+                Assert.Equal("DEV-SEEN", device.DeviceNumber);
+                Assert.True(device.EnterpriseRight);
+
+                Assert.True(client.Service.AddCard("CARD-SEEN", "", "", "", null, clerks).Result);
+                changes = ReceiveUntil(watcher, c => c.AddedRows.Count > 0).Last();
+                Assert.Equal(cardView.ViewId, changes.ViewId);
+                var card = changes.AddedRows.OfType<CardRowData>().Single();
+                Assert.True(card.EnterpriseRight);
+                Assert.Equal("Clerks", card.Enterprises.Single().Name);
             }
         }
 
@@ -208,6 +243,51 @@ namespace TachoDataService.Tests
                 Assert.DoesNotContain(clerk.Service.GetDeviceView(null, null).Devices, d => d.DeviceNumber == "DEV-OTHERS");
                 Assert.Equal(new[] { "Clerks" }, clerk.Service.GetEnterpriseView(null, null).Enterprises.Select(e => e.Name));
                 Assert.Equal(new[] { "clerk" }, clerk.Service.GetOperatorView(null).Operators.Select(o => o.Login));
+            }
+        }
+
+        [Fact]
+        public void OperatorsOtherThanTheAdministratorAreSentNoOtherOperatorsOrEnterprisesAdded()
+        {
+            var clerks = EnterpriseId("Clerks");
+            using (var clerk = new ServiceClient("clerk", TestDatabase.Password))
+            using (var client = Administrator())
+            {
+                clerk.Service.GetOperatorView(null);
+                clerk.Service.GetEnterpriseView(null, null);
+                var cardView = clerk.Service.GetCardView(clerks, null);
+                Assert.True(client.Service.AddNewOperator("not-a-clerk", "", "", "pw", new int[0], 1, 2, "", "", null));
+                client.Service.AddEnterprise("Not the clerks'", "", "", "", "", "", "");
+                // The clerk's own enterprise gets a card: the clerk is sent it after the changes above.
+                Assert.True(client.Service.AddCard("CARD-CLERK-SEES", "", "", "", null, clerks).Result);
+
+                var received = ReceiveUntil(clerk, c => c.ViewId == cardView.ViewId && c.AddedRows.Count > 0);
+                Assert.Equal("CARD-CLERK-SEES", received.Last().AddedRows.OfType<CardRowData>().Single().CardNumber);
+                Assert.All(received.Take(received.Count - 1), c => Assert.Empty(c.AddedRows));
+            }
+        }
+
+        [Fact]
+        public void AnEnterpriseRenamedReachesEachOfItsOperators()
+        {
+            using (var client = Administrator())
+            {
+                client.Service.AddEnterprise("Pair", "", "", "", "", "", "");
+                var pair = EnterpriseId("Pair");
+                Assert.True(client.Service.AddNewOperator("pair-a", "Pair A", "", "pw", new[] { pair }, 1, 2, "", "", null));
+                Assert.True(client.Service.AddNewOperator("pair-b", "Pair B", "", "pw", new[] { pair }, 1, 2, "", "", null));
+                // The watcher's first call comes after the setup: a client's channel left unopened
+                // while another one opens hangs under Mono.
+                using (var watcher = Administrator())
+                {
+                    watcher.Service.GetOperatorView(null);
+                    client.Service.UpdateEnterprise(pair, "Pair Ltd", "", "", "", "", "", "");
+
+                    // The enterprise's maker, admini$trator, is linked to it too.
+                    var renamed = ReceiveUntil(watcher, c => c.ModifiedRows.OfType<OperatorRowData>().Any(o => o.EnterpriseNames.Contains("Pair Ltd")))
+                        .Last().ModifiedRows.OfType<OperatorRowData>().Where(o => o.EnterpriseNames.Contains("Pair Ltd"));
+                    Assert.Equal(new[] { "admini$trator", "pair-a", "pair-b" }, renamed.Select(o => o.Login).OrderBy(l => l));
+                }
             }
         }
 
