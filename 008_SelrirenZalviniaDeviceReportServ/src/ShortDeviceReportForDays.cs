@@ -212,13 +212,13 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     }
 
                     var activityIntervals = new List<ActivityInterval>();
-                    ActivityChangeInfo[] infos = activityChangeInfos.Values.ToArray();
-                    TimeAndSlot[] keys = activityChangeInfos.Keys.ToArray();
-                    // Each entry becomes an interval running from its own time to the next entry's
-                    // time, whatever slot that next entry belongs to. Keys and Values come from
-                    // the same dictionary, so index i matches in both arrays. The last entry has
-                    // no successor and runs to the midnight after it. With no entry the list stays
-                    // empty.
+                    // The entries in order of slot, then time.
+                    var entries = activityChangeInfos.OrderBy(a => a.Value.Slot).ThenBy(a => a.Key.Time).ToArray();
+                    ActivityChangeInfo[] infos = entries.Select(a => a.Value).ToArray();
+                    TimeAndSlot[] keys = entries.Select(a => a.Key).ToArray();
+                    // Each entry becomes an interval running from its own time to the time of the
+                    // next entry of its slot. Index i matches in both arrays. The last entry of a
+                    // slot runs to the midnight after it. With no entry the list stays empty.
                     for (int i = 0; i < keys.Length; i++)
                     {
                         activityIntervals.Add(
@@ -227,7 +227,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 infos[i].Activity,
                                 infos[i].Inserted,
                                 infos[i].Crew,
-                                keys[i].Time, i < keys.Length - 1 ? keys[i + 1].Time : keys[i].Time.Date.AddDays(1), infos[i].Tag));
+                                keys[i].Time, i < keys.Length - 1 && infos[i + 1].Slot == infos[i].Slot ? keys[i + 1].Time : keys[i].Time.Date.AddDays(1), infos[i].Tag));
                     }
 
                     var disturbances = new CategoryIntervalCollectionServer();

@@ -227,16 +227,17 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                     var activityIntervals = new List<ActivityInterval>();
 
-                    var activityChangeInfos = dictionary.Values.ToArray();
-                    var timeAndSlots = dictionary.Keys.ToArray();
-                    // Each interval runs from one entry's time to the time of the entry after it,
-                    // in the order the entries were added to the dictionary. Both slots share that
-                    // sequence, and the last entry runs to the midnight after it.
+                    var entries = dictionary.OrderBy(a => a.Value.Slot).ThenBy(a => a.Key.Time).ToArray();
+                    var activityChangeInfos = entries.Select(a => a.Value).ToArray();
+                    var timeAndSlots = entries.Select(a => a.Key).ToArray();
+                    // Each interval runs from one entry's time to the time of the next entry of
+                    // its slot, in order of slot, then time; the last entry of a slot runs to the
+                    // midnight after it.
                     for (int i = 0; i < timeAndSlots.Length; i++)
                     {
                         activityIntervals.Add(new ActivityInterval(activityChangeInfos[i].Slot,
                             activityChangeInfos[i].Activity, activityChangeInfos[i].Inserted, activityChangeInfos[i].Crew,
-                            timeAndSlots[i].Time, i < timeAndSlots.Length - 1 ? timeAndSlots[i + 1].Time : timeAndSlots[i].Time.Date.AddDays(1), activityChangeInfos[i].Tag));
+                            timeAndSlots[i].Time, i < timeAndSlots.Length - 1 && activityChangeInfos[i + 1].Slot == activityChangeInfos[i].Slot ? timeAndSlots[i + 1].Time : timeAndSlots[i].Time.Date.AddDays(1), activityChangeInfos[i].Tag));
                     }
 
                     //формируем нарушения

@@ -272,17 +272,18 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                     var activityIntervals = new List<ActivityInterval>();
                 
-                    var activityTimes = activitites.Values.ToArray();
-                    var times = activitites.Keys.ToArray();
+                    var entries = activitites.OrderBy(a => a.Value.Slot).ThenBy(a => a.Key.Time).ToArray();
+                    var activityTimes = entries.Select(a => a.Value).ToArray();
+                    var times = entries.Select(a => a.Key).ToArray();
 
-                    // Each interval runs from one entry to the next entry in the collection,
-                    // whatever its slot. The last entry runs to the midnight after it. With no
-                    // entries, no intervals exist.
+                    // In order of slot, then time, each interval runs from one entry to the next
+                    // entry of its slot. The last entry of a slot runs to the midnight after it.
+                    // With no entries, no intervals exist.
                     for (var i = 0; i < times.Length; ++i)
                     {
 
                         activityIntervals.Add(new ActivityInterval(activityTimes[i].Slot, activityTimes[i].Activity,
-                            activityTimes[i].Inserted, activityTimes[i].Crew, times[i].Time, i < times.Length - 1 ? times[i + 1].Time : times[i].Time.Date.AddDays(1), activityTimes[i].Tag));
+                            activityTimes[i].Inserted, activityTimes[i].Crew, times[i].Time, i < times.Length - 1 && activityTimes[i + 1].Slot == activityTimes[i].Slot ? times[i + 1].Time : times[i].Time.Date.AddDays(1), activityTimes[i].Tag));
                     }
 
                     DateTime trueBeginDateTime;

@@ -52,13 +52,15 @@ namespace TachoDataService.Tests
             return DriverCard(CardNumber, new DateTime(2028, 1, 31), Activity(300, 0, records.ToArray())).ToArray();
         }
 
-        private static byte[] Vu(params (DateTime Day, double In, double Out)[] days)
+        private static byte[] Vu(params (DateTime Day, double In, double Out)[] days) =>
+            Serial(0x70, DddBuilder.Vu(days[0].Day, days.Last().Day.AddHours(20), days.Select(d => VuDay(d.Day, d.Day.AddHours(d.In), d.Day.AddHours(d.Out), Changes(d.Day, days[0].Day))).ToArray()));
+
+        /// <summary>A serial number of its own (first byte given), so that no other test's downloads join this unit.</summary>
+        private static byte[] Serial(byte first, DddBuilder vu)
         {
-            var vu = DddBuilder.Vu(days[0].Day, days.Last().Day.AddHours(20), days.Select(d => VuDay(d.Day, d.Day.AddHours(d.In), d.Day.AddHours(d.Out), Changes(d.Day, days[0].Day))).ToArray()).ToArray();
-            // A serial number of its own, so that no other test's downloads join this unit.
-            var serial = Enumerable.Range(0, vu.Length).First(i => vu[i] == 0x01 && vu[i + 1] == 0x23 && vu[i + 2] == 0x45 && vu[i + 3] == 0x67);
-            vu[serial] = 0x70;
-            return vu;
+            var bytes = vu.ToArray();
+            bytes[Enumerable.Range(0, bytes.Length).First(i => bytes[i] == 0x01 && bytes[i + 1] == 0x23 && bytes[i + 2] == 0x45 && bytes[i + 3] == 0x67)] = first;
+            return bytes;
         }
 
         private static (int, int) Upload()
@@ -164,6 +166,28 @@ namespace TachoDataService.Tests
                 Assert.Equal(new[] { march, "01.04 R0 A19 W0 D5 x1" }, months(Apr3));
                 // A period ending in March still counts 31 March.
                 Assert.Equal(new[] { march }, months(Apr1.AddSeconds(-1)));
+            }
+        }
+
+        /// <summary>
+        /// A unit's day with changes of both slots, listed slot by slot: slot 0's driving from
+        /// 18:00 runs to midnight (over 4 h at a stretch), not to slot 1's first change.
+        /// </summary>
+        [Fact]
+        public void ShortDeviceReportsTimeEachSlotsChangesByThemselves()
+        {
+            var day = new DateTime(2024, 6, 3);
+            int[] changes = { Change(0, 0, true, 0, 0), Change(0, 0, true, 3, 18 * 60), Change(1, 0, true, 1, 0) };
+            using (var client = Client())
+            {
+                var service = client.Service;
+                service.UploadData(Serial(0x71, DddBuilder.Vu(day, day.AddHours(20), VuDay(day, day, day.AddHours(23), changes))), null);
+                int device;
+                using (var db = new TachoDataEntities())
+                    device = db.DeviceSet.Single(d => d.DeviceNumber == "7123456789ABCDEF").DeviceId;
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { service.GetShortDeviceReportForDays(device, day, day.AddDays(1)).ActivityItems.Single().DisturbancesCount,
+                    service.GetShortDeviceReportForWeeks(DayOfWeek.Monday, device, day, day.AddDays(1)).ActivityItems.Single().DisturbancesCount,
+                    service.GetShortDeviceReportForMonths(device, day, day.AddDays(1)).ActivityItems.Single().DisturbancesCount });
             }
         }
 
