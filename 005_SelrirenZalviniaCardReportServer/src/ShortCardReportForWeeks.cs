@@ -28,10 +28,10 @@ namespace Selriren.Zalvinia.CardReport.Server
             _timeFrom = timeFrom;
             _timeTo = timeTo;
 
-            DateTime firstDate = timeFrom;
+            DateTime firstDate = timeFrom.Date;
             DateTime lastDate = timeTo;
-            // The start moves back to the nearest earlier first day of the week, or stays if it
-            // already is one.
+            // The start moves back to the midnight of the nearest earlier first day of the week,
+            // or of its own day if it already is one.
             DayOfWeek dayOfWeek = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetDayOfWeek(firstDate);
             while (dayOfWeek != firstDayOfWeek)
             {

@@ -34,12 +34,12 @@ namespace Selriren.Zalvinia.DeviceReport.Server
             TimeFrom = timeFrom;
             TimeTo = timeTo;
 
-            var minDate = timeFrom;
-            var maxDate = timeTo;
+            var minDate = timeFrom.Date;
+            var maxDate = timeTo.Date;
 
-            // Steps minDate back to the nearest firstDayOfWeek, or leaves it alone if it already
-            // falls on one. For example, with Monday as first day, a Wednesday start moves back 2
-            // days.
+            // Steps minDate back to the midnight of the nearest firstDayOfWeek, or leaves it alone
+            // if it already falls on one. For example, with Monday as first day, a Wednesday start
+            // moves back 2 days.
             var dayOfWeek = CultureInfo.CurrentCulture.Calendar.GetDayOfWeek(minDate);
             while (dayOfWeek != firstDayOfWeek)
             {

@@ -169,6 +169,21 @@ namespace TachoDataService.Tests
             }
         }
 
+        /// <summary>A week starts at midnight of its first day, whatever the time of day of the period's ends.</summary>
+        [Theory, InlineData(true), InlineData(false)]
+        public void ShortReportsForWeeksStartAtMidnightWhateverTheTimesOfThePeriod(bool card)
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Func<DayOfWeek, DateTime, DateTime, string[]> weeks = (first, from, to) => card ? Rows(service.GetShortCardReportForWeeks(first, Ids.Value.Card, from, to).ActivityItems)
+                    : Rows(service.GetShortDeviceReportForWeeks(first, Ids.Value.Device, from, to).ActivityItems);
+                // The card counts only the days in the period, the unit those of the whole week.
+                Assert.Equal(new[] { card ? "30.03 R21 A19 W1 D7 x2" : "30.03 R35 A19 W1 D17 x2" }, weeks(DayOfWeek.Saturday, Mar30.AddHours(10), Apr3));
+                Assert.Equal(new[] { "26.03 R53 A0 W2 D17 x2" }, weeks(DayOfWeek.Tuesday, Mar29, Apr1.AddHours(10)));
+            }
+        }
+
         /// <summary>
         /// A unit's day with changes of both slots, listed slot by slot: slot 0's driving from
         /// 18:00 runs to midnight (over 4 h at a stretch), not to slot 1's first change.
