@@ -275,10 +275,10 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                     var controlActivityInDerivedPeriods = TimeSpan.Zero;
 
-                    // The window covers driving that begins from 14 days before the checked day up
-                    // to and including that day, which is 15 calendar dates. Intervals are summed
-                    // in the order of ssssssss.
-                    foreach (var ai in ssssssss.Where(ai => ai.Activity == Activities.Driving && ai.Begin.Date <= beginTime.Date && ai.Begin.Date >= beginTime.Date.AddDays(-14)))
+                    // The window covers driving that begins from 13 days before the checked day up
+                    // to and including that day, which is 14 calendar dates (two weeks). Intervals
+                    // are summed in the order of ssssssss.
+                    foreach (var ai in ssssssss.Where(ai => ai.Activity == Activities.Driving && ai.Begin.Date <= beginTime.Date && ai.Begin.Date >= beginTime.Date.AddDays(-13)))
                     {
                         controlActivityInDerivedPeriods += ai.End - ai.Begin;
 

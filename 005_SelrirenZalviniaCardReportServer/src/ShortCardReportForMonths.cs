@@ -54,7 +54,7 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                     if (r.Report1 != null)
                     {
-                        var validFrom = r.Report1.SelectMany(report => report.Card).SelectMany(report => report.Driver_Activity_Data).SelectMany(driverActivityData => driverActivityData).ToArray();
+                        var validFrom = r.Report1.SelectMany(report => report.Card).Where(report => report.Driver_Activity_Data != null).SelectMany(report => report.Driver_Activity_Data).SelectMany(driverActivityData => driverActivityData).ToArray();
                         driverActivityDataAll.AddRange(validFrom);
                     }
 
@@ -214,9 +214,8 @@ namespace Selriren.Zalvinia.CardReport.Server
                     }
 
                     var list = new List<ActivityInterval>();
-                    // The bound is strict, so the last day of the final month is never turned into
-                    // intervals or checked for breaches.
-                    for (var curDate = firstDayOfMounth; curDate < lastDayOfMounth; curDate = curDate.AddDays(1))
+                    // Every day up to and including the last day of the final month.
+                    for (var curDate = firstDayOfMounth; curDate <= lastDayOfMounth; curDate = curDate.AddDays(1))
                     {
                         var activityChangeInfo = new SortedList<DateTime, ActivityChangeInfo>(activityChange.Where(a => a.Key.Date == curDate.Date).ToDictionary(a => a.Key, a => a.Value));
                         for (int i = 0; i < activityChangeInfo.Count; i++)
@@ -250,7 +249,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
                     }
 
-                    for (var curDate = firstDayOfMounth; curDate < lastDayOfMounth; curDate = curDate.AddDays(1))
+                    for (var curDate = firstDayOfMounth; curDate <= lastDayOfMounth; curDate = curDate.AddDays(1))
                     {
                         var sum = TimeSpan.Zero;
                         var curMinInterval = TimeSpan.Zero;
@@ -354,13 +353,13 @@ namespace Selriren.Zalvinia.CardReport.Server
                             }
                         }
                     }
-                    for (var curDate = firstDayOfMounth; curDate < lastDayOfMounth; curDate = curDate.AddDays(1))
+                    for (var curDate = firstDayOfMounth; curDate <= lastDayOfMounth; curDate = curDate.AddDays(1))
                     {
                         var sum = TimeSpan.Zero;
 
-                        // The window covers the current date and the 14 dates before it, 15
-                        // calendar days in all, counting intervals by their start date.
-                        var ai1 = list.Where(ai => ai.Activity == Activities.Driving && (ai.Begin.Date >= curDate.Date.AddDays(-14) && ai.Begin.Date <= curDate.Date)).ToList();
+                        // The window covers the current date and the 13 dates before it, 14
+                        // calendar days (two weeks) in all, counting intervals by their start date.
+                        var ai1 = list.Where(ai => ai.Activity == Activities.Driving && (ai.Begin.Date >= curDate.Date.AddDays(-13) && ai.Begin.Date <= curDate.Date)).ToList();
                         foreach (var ai in ai1)
                         {
                             sum += ai.End - ai.Begin;

@@ -438,14 +438,14 @@ namespace Selriren.Zalvinia.CardReport.Server
                         // За 4 месяца подряд 
                         // операции не должно превышать 360 часов в промежутке между любыми двумя указанными календарными месяцами. //Данный пункт не проверяем – избыточная информация
                         TimeSpan usageTimeOfTransportVehicleFor15Days = TimeSpan.Zero;
-                        // The window covers the current date and the fourteen days before it,
-                        // fifteen dates in all, and uses the unmerged driving intervals.
+                        // The window covers the current date and the thirteen days before it,
+                        // fourteen dates (two weeks) in all, and uses the unmerged driving intervals.
                         var currentActivityInterval = activityChangeInfoIntervals.Where(
                             ai => ((ai.Activity == Activities.Driving) &&
-                                (ai.Begin.Date <= curDate.Date) && (ai.Begin.Date >= (curDate.Date).AddDays(-14))));
+                                (ai.Begin.Date <= curDate.Date) && (ai.Begin.Date >= (curDate.Date).AddDays(-13))));
                         foreach (var activityInterval1 in currentActivityInterval)
                         {
-                            // ищем 15-ти суточный промежуток, в котором время управления автомобилем непрерывно 
+                            // ищем 14-ти суточный промежуток, в котором время управления автомобилем непрерывно 
                             // больше 90 часов
                             usageTimeOfTransportVehicleFor15Days += activityInterval1.End - activityInterval1.Begin;
                             if (usageTimeOfTransportVehicleFor15Days > TimeSpan.FromHours(90))

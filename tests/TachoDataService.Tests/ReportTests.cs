@@ -63,6 +63,21 @@ namespace TachoDataService.Tests
             return bytes;
         }
 
+        private static readonly DateTime May1 = new DateTime(2024, 5, 1), May31 = new DateTime(2024, 5, 31);
+
+        /// <summary>Another card: 6 h 15 of driving in short stretches on each of 1-15 May (93.75 h), 5 h at a stretch on 31 May.</summary>
+        private static readonly Lazy<int> FortnightCard = new Lazy<int>(() =>
+        {
+            var records = new List<byte[]>();
+            foreach (var day in Enumerable.Range(0, 15).Select(d => May1.AddDays(d)).Concat(new[] { May31 }))
+                records.Add(DailyRecord(records.Count == 0 ? 0 : records.Last().Length, day,
+                    Changes(day == May31 ? "R0:00 D6:00 R11:00" : "R0:00 D6:00 R8:00 D8:30 R10:30 D11:00 R13:15")));
+            using (var client = new ServiceClient("admini$trator", TestDatabase.Password))
+                client.Service.UploadData(DriverCard("D700000000000003", new DateTime(2028, 1, 31), Activity(600, 0, records.ToArray())).ToArray(), null);
+            using (var db = new TachoDataEntities())
+                return db.CardSet.Single(c => c.CardNumber == "D700000000000003").CardId;
+        });
+
         private static (int, int) Upload()
         {
             using (var client = new ServiceClient("admini$trator", TestDatabase.Password))
@@ -182,6 +197,28 @@ namespace TachoDataService.Tests
                 Assert.Equal(new[] { card ? "30.03 R21 A19 W1 D7 x2" : "30.03 R35 A19 W1 D17 x2" }, weeks(DayOfWeek.Saturday, Mar30.AddHours(10), Apr3));
                 Assert.Equal(new[] { "26.03 R53 A0 W2 D17 x2" }, weeks(DayOfWeek.Tuesday, Mar29, Apr1.AddHours(10)));
             }
+        }
+
+        /// <summary>No two weeks of 1-15 May hold over 90 h of driving: only 31 May's 5 h at a stretch is marked.</summary>
+        [Fact]
+        public void ShortCardReportsSumTheDrivingOfTwoWeeksOverFourteenDays()
+        {
+            var card = FortnightCard.Value;
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { service.GetShortCardReportForDays(card, May1, May31.AddDays(1)).ActivityItems.Sum(i => i.DisturbancesCount),
+                    service.GetShortCardReportForWeeks(DayOfWeek.Monday, card, May1, May31.AddDays(1)).ActivityItems.Sum(i => i.DisturbancesCount),
+                    service.GetShortCardReportForMonths(card, May1, May31.AddMonths(1)).ActivityItems.Sum(i => i.DisturbancesCount) });
+            }
+        }
+
+        [Fact]
+        public void ShortCardReportForMonthsChecksTheLastDayOfTheFinalMonth()
+        {
+            var card = FortnightCard.Value;
+            using (var client = Client())
+                Assert.Equal(1, client.Service.GetShortCardReportForMonths(card, May1, May31.AddDays(1).AddSeconds(-1)).ActivityItems.Single().DisturbancesCount);
         }
 
         /// <summary>
