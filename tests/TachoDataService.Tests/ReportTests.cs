@@ -52,14 +52,31 @@ namespace TachoDataService.Tests
             return DriverCard(CardNumber, new DateTime(2028, 1, 31), Activity(300, 0, records.ToArray())).ToArray();
         }
 
-        private static byte[] Vu(params (DateTime Day, double In, double Out)[] days)
+        private static byte[] Vu(params (DateTime Day, double In, double Out)[] days) =>
+            Serial(0x70, DddBuilder.Vu(days[0].Day, days.Last().Day.AddHours(20), days.Select(d => VuDay(d.Day, d.Day.AddHours(d.In), d.Day.AddHours(d.Out), Changes(d.Day, days[0].Day))).ToArray()));
+
+        /// <summary>A serial number of its own (first byte given), so that no other test's downloads join this unit.</summary>
+        private static byte[] Serial(byte first, DddBuilder vu)
         {
-            var vu = DddBuilder.Vu(days[0].Day, days.Last().Day.AddHours(20), days.Select(d => VuDay(d.Day, d.Day.AddHours(d.In), d.Day.AddHours(d.Out), Changes(d.Day, days[0].Day))).ToArray()).ToArray();
-            // A serial number of its own, so that no other test's downloads join this unit.
-            var serial = Enumerable.Range(0, vu.Length).First(i => vu[i] == 0x01 && vu[i + 1] == 0x23 && vu[i + 2] == 0x45 && vu[i + 3] == 0x67);
-            vu[serial] = 0x70;
-            return vu;
+            var bytes = vu.ToArray();
+            bytes[Enumerable.Range(0, bytes.Length).First(i => bytes[i] == 0x01 && bytes[i + 1] == 0x23 && bytes[i + 2] == 0x45 && bytes[i + 3] == 0x67)] = first;
+            return bytes;
         }
+
+        private static readonly DateTime May1 = new DateTime(2024, 5, 1), May31 = new DateTime(2024, 5, 31);
+
+        /// <summary>Another card: 6 h 15 of driving in short stretches on each of 1-15 May (93.75 h), 5 h at a stretch on 31 May.</summary>
+        private static readonly Lazy<int> FortnightCard = new Lazy<int>(() =>
+        {
+            var records = new List<byte[]>();
+            foreach (var day in Enumerable.Range(0, 15).Select(d => May1.AddDays(d)).Concat(new[] { May31 }))
+                records.Add(DailyRecord(records.Count == 0 ? 0 : records.Last().Length, day,
+                    Changes(day == May31 ? "R0:00 D6:00 R11:00" : "R0:00 D6:00 R8:00 D8:30 R10:30 D11:00 R13:15")));
+            using (var client = new ServiceClient("admini$trator", TestDatabase.Password))
+                client.Service.UploadData(DriverCard("D700000000000003", new DateTime(2028, 1, 31), Activity(600, 0, records.ToArray())).ToArray(), null);
+            using (var db = new TachoDataEntities())
+                return db.CardSet.Single(c => c.CardNumber == "D700000000000003").CardId;
+        });
 
         private static (int, int) Upload()
         {
@@ -164,6 +181,65 @@ namespace TachoDataService.Tests
                 Assert.Equal(new[] { march, "01.04 R0 A19 W0 D5 x1" }, months(Apr3));
                 // A period ending in March still counts 31 March.
                 Assert.Equal(new[] { march }, months(Apr1.AddSeconds(-1)));
+            }
+        }
+
+        /// <summary>A week starts at midnight of its first day, whatever the time of day of the period's ends.</summary>
+        [Theory, InlineData(true), InlineData(false)]
+        public void ShortReportsForWeeksStartAtMidnightWhateverTheTimesOfThePeriod(bool card)
+        {
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Func<DayOfWeek, DateTime, DateTime, string[]> weeks = (first, from, to) => card ? Rows(service.GetShortCardReportForWeeks(first, Ids.Value.Card, from, to).ActivityItems)
+                    : Rows(service.GetShortDeviceReportForWeeks(first, Ids.Value.Device, from, to).ActivityItems);
+                // The card counts only the days in the period, the unit those of the whole week.
+                Assert.Equal(new[] { card ? "30.03 R21 A19 W1 D7 x2" : "30.03 R35 A19 W1 D17 x2" }, weeks(DayOfWeek.Saturday, Mar30.AddHours(10), Apr3));
+                Assert.Equal(new[] { "26.03 R53 A0 W2 D17 x2" }, weeks(DayOfWeek.Tuesday, Mar29, Apr1.AddHours(10)));
+            }
+        }
+
+        /// <summary>No two weeks of 1-15 May hold over 90 h of driving: only 31 May's 5 h at a stretch is marked.</summary>
+        [Fact]
+        public void ShortCardReportsSumTheDrivingOfTwoWeeksOverFourteenDays()
+        {
+            var card = FortnightCard.Value;
+            using (var client = Client())
+            {
+                var service = client.Service;
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { service.GetShortCardReportForDays(card, May1, May31.AddDays(1)).ActivityItems.Sum(i => i.DisturbancesCount),
+                    service.GetShortCardReportForWeeks(DayOfWeek.Monday, card, May1, May31.AddDays(1)).ActivityItems.Sum(i => i.DisturbancesCount),
+                    service.GetShortCardReportForMonths(card, May1, May31.AddMonths(1)).ActivityItems.Sum(i => i.DisturbancesCount) });
+            }
+        }
+
+        [Fact]
+        public void ShortCardReportForMonthsChecksTheLastDayOfTheFinalMonth()
+        {
+            var card = FortnightCard.Value;
+            using (var client = Client())
+                Assert.Equal(1, client.Service.GetShortCardReportForMonths(card, May1, May31.AddDays(1).AddSeconds(-1)).ActivityItems.Single().DisturbancesCount);
+        }
+
+        /// <summary>
+        /// A unit's day with changes of both slots, listed slot by slot: slot 0's driving from
+        /// 18:00 runs to midnight (over 4 h at a stretch), not to slot 1's first change.
+        /// </summary>
+        [Fact]
+        public void ShortDeviceReportsTimeEachSlotsChangesByThemselves()
+        {
+            var day = new DateTime(2024, 6, 3);
+            int[] changes = { Change(0, 0, true, 0, 0), Change(0, 0, true, 3, 18 * 60), Change(1, 0, true, 1, 0) };
+            using (var client = Client())
+            {
+                var service = client.Service;
+                service.UploadData(Serial(0x71, DddBuilder.Vu(day, day.AddHours(20), VuDay(day, day, day.AddHours(23), changes))), null);
+                int device;
+                using (var db = new TachoDataEntities())
+                    device = db.DeviceSet.Single(d => d.DeviceNumber == "7123456789ABCDEF").DeviceId;
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { service.GetShortDeviceReportForDays(device, day, day.AddDays(1)).ActivityItems.Single().DisturbancesCount,
+                    service.GetShortDeviceReportForWeeks(DayOfWeek.Monday, device, day, day.AddDays(1)).ActivityItems.Single().DisturbancesCount,
+                    service.GetShortDeviceReportForMonths(device, day, day.AddDays(1)).ActivityItems.Single().DisturbancesCount });
             }
         }
 
