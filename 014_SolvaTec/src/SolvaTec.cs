@@ -497,7 +497,7 @@ namespace SolvaTec
                                     byte[] ackCardUpdate = Encoding.ASCII.GetBytes(@"$DTF,1111");
                                     var dtfCheck = ComputeChecksum(ackCardUpdate);
 
-                                    string cardUpdateStr = $"${tempStr}*{check:x}r\n$DTF,1111*{dtfCheck:x}\r\n$<end>";
+                                    string cardUpdateStr = $"${tempStr}*{check:x}\r\n$DTF,1111*{dtfCheck:x}\r\n$<end>";
 
                                     System.Diagnostics.Trace.WriteLine(cardUpdateStr);
                                     var bCardUpdateStr = Encoding.ASCII.GetBytes(cardUpdateStr);
@@ -517,7 +517,7 @@ namespace SolvaTec
                             var dtfCheck3 = ComputeChecksum(ackCardUpdate3);
 
 
-                            string cardUpdateStr3 = $"${tempStr3}*{check3:x}r\n$DTF,1111*{dtfCheck3:x}\r\n$<end>";
+                            string cardUpdateStr3 = $"${tempStr3}*{check3:x}\r\n$DTF,1111*{dtfCheck3:x}\r\n$<end>";
 
                             System.Diagnostics.Trace.WriteLine(cardUpdateStr3);
                             var bCardUpdateStr3 = Encoding.ASCII.GetBytes(cardUpdateStr3);

@@ -55,7 +55,7 @@ namespace TachoDataService.Tests
         public static byte Sum(IEnumerable<byte> bytes) => bytes.Aggregate((byte)0, (s, b) => (byte)(s + b));
 
         /// <summary>SolvaTec's answer to a unit: the day of its last upload, checksums in hex.</summary>
-        public static string UnitAnswer(string day) => $"$ACS,6521A2FF338911DA,{day}*{Sum(Encoding.ASCII.GetBytes("ACS,6521A2FF338911DA," + day)):x}r\n$DTF,1111*f2\r\n$<end>";
+        public static string UnitAnswer(string day) => $"$ACS,6521A2FF338911DA,{day}*{Sum(Encoding.ASCII.GetBytes("ACS,6521A2FF338911DA," + day)):x}\r\n$DTF,1111*f2\r\n$<end>";
 
         /// <summary>A SolvaTec part: 0x80 0xFF 0xEE, length of what follows it, source, number, data, checksum.</summary>
         public static byte[] Part(int number, byte[] data)
