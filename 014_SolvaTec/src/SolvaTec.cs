@@ -765,7 +765,7 @@ namespace SolvaTec
                                         }
 
                                         string pathFinal =
-                                            Path.Combine(path, @"tachodata\card", $"Tacho{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
+                                            Path.Combine(path, @"tachodata\VU", $"Tacho{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
                                         var datStr = new FileStream(pathFinal, FileMode.Create);
 

@@ -96,11 +96,11 @@ namespace TachoDataService.Tests
             return done();
         }
 
-        /// <summary>The file of the tachodata folder that matches, once it has the given length.</summary>
-        public static byte[] Written(string pattern, int length)
+        /// <summary>The file of the tachodata folder (or its subfolder) that matches, once it has the given length.</summary>
+        public static byte[] Written(string pattern, int length, string folder = "")
         {
-            Until(() => Directory.GetFiles(Folder(), pattern).Any(f => new FileInfo(f).Length >= length), 20);
-            using (var file = new FileStream(Directory.GetFiles(Folder(), pattern).Single(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            Until(() => Directory.GetFiles(Folder(folder), pattern).Any(f => new FileInfo(f).Length >= length), 20);
+            using (var file = new FileStream(Directory.GetFiles(Folder(folder), pattern).Single(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var data = new byte[file.Length];
                 file.Read(data, 0, data.Length);
@@ -183,6 +183,23 @@ namespace TachoDataService.Tests
                     Assert.Equal(answer, unit.Read(answer));
                 }
             }
+        }
+
+        [Fact]
+        public void SolvaTecUnitsDownloadThatCannotBeReadIsLeftToTheUnitImport()
+        {
+            // A download cut short: nothing in it can be read.
+            var vu = Unit.Vu().Take(600).ToArray();
+            Directory.CreateDirectory(Unit.Folder("VU"));
+            using (new TerminalManager(_database.Service))
+            using (var unit = new Unit())
+            {
+                unit.Send("$TACHORUS,SOLVA005\r\n");
+                unit.Read(Unit.UnitAnswer("000000"));
+                unit.SendParts(vu);
+                Assert.Equal(vu, Unit.Written("Tacho*.ddd", vu.Length, "VU"));
+            }
+            foreach (var file in Directory.GetFiles(Unit.Folder("VU"), "Tacho*.ddd")) File.Delete(file);
         }
 
         [Fact]
