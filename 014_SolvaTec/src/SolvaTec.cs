@@ -771,6 +771,8 @@ namespace SolvaTec
 
                                         datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
                                         datStr.Flush();
+                                        info.Data.Clear();
+                                        info.LastPart = false;
                                         return null;
                                     }
 
@@ -819,6 +821,8 @@ namespace SolvaTec
 
                                         datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
                                         datStr.Flush();
+                                        info.Data.Clear();
+                                        info.LastPart = false;
                                         return null;
                                     }
                                 }
@@ -934,6 +938,8 @@ namespace SolvaTec
 
                                     datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
                                     datStr.Flush();
+                                    info.Data.Clear();
+                                    info.LastPart = false;
                                     return null;
                                 }
 
@@ -1074,6 +1080,8 @@ namespace SolvaTec
 
                                     datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
                                     datStr.Flush();
+                                    info.Data.Clear();
+                                    info.LastPart = false;
                                     return null;
                                 }
                             }
