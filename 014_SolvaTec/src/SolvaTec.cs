@@ -767,10 +767,11 @@ namespace SolvaTec
                                         string pathFinal =
                                             Path.Combine(path, @"tachodata\VU", $"Tacho{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                        var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                        datStr.Flush();
+                                        using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                        {
+                                            datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                            datStr.Flush();
+                                        }
                                         info.Data.Clear();
                                         info.LastPart = false;
                                         return null;
@@ -817,10 +818,11 @@ namespace SolvaTec
                                         string pathFinal =
                                             Path.Combine(path, @"", $"{ToFileNamePart(client.TachoInfo.CardNumber)}_{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                        var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                        datStr.Flush();
+                                        using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                        {
+                                            datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                            datStr.Flush();
+                                        }
                                         info.Data.Clear();
                                         info.LastPart = false;
                                         return null;
@@ -914,11 +916,12 @@ namespace SolvaTec
 
 
                                     string pathFinal2 =
-                                        Path.Combine(path, "tachodata", $"VU {ToFileNamePart(vehicleRegistrationNumber.Value.Trim())} {DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
-                                    var datStr2 = new FileStream(pathFinal2, FileMode.Create);
-
-                                    datStr2.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr2.Flush();
+                                        Path.Combine(path, "tachodata", $"VU {ToFileNamePart(vehicleRegistrationNumber?.Value.Trim())} {DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
+                                    using (var datStr2 = new FileStream(pathFinal2, FileMode.Create))
+                                    {
+                                        datStr2.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr2.Flush();
+                                    }
 
                                 }
                                 catch (Exception ex)
@@ -934,10 +937,11 @@ namespace SolvaTec
                                     string pathFinal =
                                         Path.Combine(path, @"", $"Tacho{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                    var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                    datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr.Flush();
+                                    using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                    {
+                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr.Flush();
+                                    }
                                     info.Data.Clear();
                                     info.LastPart = false;
                                     return null;
@@ -1064,10 +1068,11 @@ namespace SolvaTec
                                    
                                     pathFinal = Path.Combine(path, @"tachodata", $"{ToFileNamePart(info.CardNumber)} {DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                    var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                    datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr.Flush();
+                                    using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                    {
+                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr.Flush();
+                                    }
 
                                 }
                                 catch (Exception ex)
@@ -1076,10 +1081,11 @@ namespace SolvaTec
                                     pathFinal =
                                         Path.Combine(path, @"tachodata", $"{ToFileNamePart(client.TachoInfo.CardNumber)}_{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                    var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                    datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr.Flush();
+                                    using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                    {
+                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr.Flush();
+                                    }
                                     info.Data.Clear();
                                     info.LastPart = false;
                                     return null;
