@@ -464,9 +464,15 @@ namespace WialonIPS
 
                             var index_t = int.Parse(str_index_t);
                             var length_t = int.Parse(str_length_t);
+                            // The block's data follows the end of its line; a block not yet whole is neither taken nor answered.
+                            var start_t = ascii.IndexOf('\n', ascii.IndexOf(messages[i], StringComparison.Ordinal)) + 1;
+                            if (start_t + length_t > args.Data.Length)
+                                return result;
                             var data = new byte[length_t];
-                            Array.Copy(args.Data, args.Data.Length - length_t, data, 0, length_t);
+                            Array.Copy(args.Data, start_t, data, 0, length_t);
                             receiver.FileData.AddRange(data);
+                            // The lines after the block's data are the next messages.
+                            messages = messages.Take(i + 1).Concat(ascii.Substring(start_t + length_t).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
                             if (index_t < receiver.FileBlockCount - 1)
                             {
                                 var reply_index = Encoding.ASCII.GetBytes($"#AT#{str_index_t};1\r\n");

@@ -133,12 +133,13 @@ namespace TachoDataService.Tests
                 unit.Send("#L#356000000000001;pw\r\n");
                 Assert.Equal("#AL#1\r\n", unit.Read("#AL#1\r\n"));
                 // Later data is handed on after 15 s of quiet, by then after the terminal's request
-                // for the tachograph file (#QT#, 10 s after the login). A block's data ends what is sent.
+                // for the tachograph file (#QT#, 10 s after the login). A message may follow a block's data.
                 unit.Send("#P#\r\n#SD#040324;101500;5544.6025;N;03739.6834;E;60;90;150;8\r\n" +
                     "#D#040324;101600;5544.6025;N;03739.6834;E;60;90;150;8;1.2;3;0;1.5,2.0;NA;SOS:1:1\r\n" +
                     "#B#040324;101500;5544.6;N;03739.6;E;0;0;0;8|320324;101600;5544.6;N;03739.6;E;0;0;0;8\r\n#M#hello\r\n" +
                     "#IT#1;1;WIALON0000000001;0;2\r\n#T#1;1000;0\r\n", card.Take(1000).ToArray());
-                var answers = "#QT#\r\n#AP#\r\n#ASD#1\r\n#AD#1\r\n#AB#2\r\n#AM#1\r\n#AIT#1\r\n#AT#0;1\r\n";
+                unit.Send("#P#\r\n");
+                var answers = "#QT#\r\n#AP#\r\n#ASD#1\r\n#AD#1\r\n#AB#2\r\n#AM#1\r\n#AIT#1\r\n#AT#0;1\r\n#AP#\r\n";
                 Assert.Equal(answers, unit.Read(answers));
                 unit.Send($"#T#2;{card.Length - 1000};1\r\n", card.Skip(1000).ToArray());
                 unit.EndSending();
