@@ -27,7 +27,7 @@ namespace WialonIPS
                 return false;
             if (ascii[0] != '#')
                 return false;
-            if (ascii[2] != '#' && ascii[3] != '#' && ascii[4] != '#')
+            if (!ascii.Skip(2).Take(3).Contains('#'))
                 return false;
 
             return ascii[ascii.Length - 1] == '\n';
@@ -132,7 +132,7 @@ namespace WialonIPS
                                     var reply_sd_error = string.Format("#ASD#{0}\r\n", "0");
                                     var reply_sd_error_bytes = Encoding.ASCII.GetBytes(reply_sd_error);
                                     receiver.Send(reply_sd_error_bytes, reply_sd_error_bytes.Length);
-                                    return null;
+                                    break;
                                 }
 
                                 // Формат время
@@ -143,7 +143,7 @@ namespace WialonIPS
                                     var reply_sd_error = string.Format("#ASD#{0}\r\n", "0");
                                     var reply_sd_error_bytes = Encoding.ASCII.GetBytes(reply_sd_error);
                                     receiver.Send(reply_sd_error_bytes, reply_sd_error_bytes.Length);
-                                    return null;
+                                    break;
                                 }
 
                                 double lat_sd_val;
@@ -229,7 +229,7 @@ namespace WialonIPS
                                     var reply_d_error = string.Format("#AD#{0}\r\n", "0");
                                     var reply_d_error_bytes = Encoding.ASCII.GetBytes(reply_d_error);
                                     receiver.Send(reply_d_error_bytes, reply_d_error_bytes.Length);
-                                    return null;
+                                    break;
                                 }
 
                                 // Формат время
@@ -240,7 +240,7 @@ namespace WialonIPS
                                     var reply_d_error = string.Format("#AD#{0}\r\n", "0");
                                     var reply_d_error_bytes = Encoding.ASCII.GetBytes(reply_d_error);
                                     receiver.Send(reply_d_error_bytes, reply_d_error_bytes.Length);
-                                    return null;
+                                    break;
                                 }
 
                                 double lat_val;
@@ -298,7 +298,7 @@ namespace WialonIPS
                                 var parametrs = str_params.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (var prms in parametrs.Select(param => param.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries)).Where(prms => prms.Length == 3))
                                 {
-                                    switch (parametrs[0])
+                                    switch (prms[0])
                                     {
                                         case "SOS":
                                             //.. Переход блока в тревожный режим
