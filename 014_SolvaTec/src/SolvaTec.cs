@@ -497,7 +497,7 @@ namespace SolvaTec
                                     byte[] ackCardUpdate = Encoding.ASCII.GetBytes(@"$DTF,1111");
                                     var dtfCheck = ComputeChecksum(ackCardUpdate);
 
-                                    string cardUpdateStr = $"${tempStr}*{check:x}r\n$DTF,1111*{dtfCheck:x}\r\n$<end>";
+                                    string cardUpdateStr = $"${tempStr}*{check:x}\r\n$DTF,1111*{dtfCheck:x}\r\n$<end>";
 
                                     System.Diagnostics.Trace.WriteLine(cardUpdateStr);
                                     var bCardUpdateStr = Encoding.ASCII.GetBytes(cardUpdateStr);
@@ -517,7 +517,7 @@ namespace SolvaTec
                             var dtfCheck3 = ComputeChecksum(ackCardUpdate3);
 
 
-                            string cardUpdateStr3 = $"${tempStr3}*{check3:x}r\n$DTF,1111*{dtfCheck3:x}\r\n$<end>";
+                            string cardUpdateStr3 = $"${tempStr3}*{check3:x}\r\n$DTF,1111*{dtfCheck3:x}\r\n$<end>";
 
                             System.Diagnostics.Trace.WriteLine(cardUpdateStr3);
                             var bCardUpdateStr3 = Encoding.ASCII.GetBytes(cardUpdateStr3);
@@ -765,12 +765,15 @@ namespace SolvaTec
                                         }
 
                                         string pathFinal =
-                                            Path.Combine(path, @"tachodata\card", $"Tacho{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
+                                            Path.Combine(path, @"tachodata\VU", $"Tacho{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                        var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                        datStr.Flush();
+                                        using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                        {
+                                            datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                            datStr.Flush();
+                                        }
+                                        info.Data.Clear();
+                                        info.LastPart = false;
                                         return null;
                                     }
 
@@ -815,10 +818,13 @@ namespace SolvaTec
                                         string pathFinal =
                                             Path.Combine(path, @"", $"{ToFileNamePart(client.TachoInfo.CardNumber)}_{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                        var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                        datStr.Flush();
+                                        using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                        {
+                                            datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                            datStr.Flush();
+                                        }
+                                        info.Data.Clear();
+                                        info.LastPart = false;
                                         return null;
                                     }
                                 }
@@ -910,11 +916,12 @@ namespace SolvaTec
 
 
                                     string pathFinal2 =
-                                        Path.Combine(path, "tachodata", $"VU {ToFileNamePart(vehicleRegistrationNumber.Value.Trim())} {DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
-                                    var datStr2 = new FileStream(pathFinal2, FileMode.Create);
-
-                                    datStr2.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr2.Flush();
+                                        Path.Combine(path, "tachodata", $"VU {ToFileNamePart(vehicleRegistrationNumber?.Value.Trim())} {DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
+                                    using (var datStr2 = new FileStream(pathFinal2, FileMode.Create))
+                                    {
+                                        datStr2.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr2.Flush();
+                                    }
 
                                 }
                                 catch (Exception ex)
@@ -930,10 +937,13 @@ namespace SolvaTec
                                     string pathFinal =
                                         Path.Combine(path, @"", $"Tacho{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                    var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                    datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr.Flush();
+                                    using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                    {
+                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr.Flush();
+                                    }
+                                    info.Data.Clear();
+                                    info.LastPart = false;
                                     return null;
                                 }
 
@@ -1058,10 +1068,11 @@ namespace SolvaTec
                                    
                                     pathFinal = Path.Combine(path, @"tachodata", $"{ToFileNamePart(info.CardNumber)} {DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                    var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                    datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr.Flush();
+                                    using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                    {
+                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr.Flush();
+                                    }
 
                                 }
                                 catch (Exception ex)
@@ -1070,10 +1081,13 @@ namespace SolvaTec
                                     pathFinal =
                                         Path.Combine(path, @"tachodata", $"{ToFileNamePart(client.TachoInfo.CardNumber)}_{DateTime.Now:dd-MM-yyyy HHmmss}.ddd");
 
-                                    var datStr = new FileStream(pathFinal, FileMode.Create);
-
-                                    datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
-                                    datStr.Flush();
+                                    using (var datStr = new FileStream(pathFinal, FileMode.Create))
+                                    {
+                                        datStr.Write(info.Data.ToArray(), 0, info.Data.Count);
+                                        datStr.Flush();
+                                    }
+                                    info.Data.Clear();
+                                    info.LastPart = false;
                                     return null;
                                 }
                             }

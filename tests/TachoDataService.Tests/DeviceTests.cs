@@ -55,7 +55,7 @@ namespace TachoDataService.Tests
         public static byte Sum(IEnumerable<byte> bytes) => bytes.Aggregate((byte)0, (s, b) => (byte)(s + b));
 
         /// <summary>SolvaTec's answer to a unit: the day of its last upload, checksums in hex.</summary>
-        public static string UnitAnswer(string day) => $"$ACS,6521A2FF338911DA,{day}*{Sum(Encoding.ASCII.GetBytes("ACS,6521A2FF338911DA," + day)):x}r\n$DTF,1111*f2\r\n$<end>";
+        public static string UnitAnswer(string day) => $"$ACS,6521A2FF338911DA,{day}*{Sum(Encoding.ASCII.GetBytes("ACS,6521A2FF338911DA," + day)):x}\r\n$DTF,1111*f2\r\n$<end>";
 
         /// <summary>A SolvaTec part: 0x80 0xFF 0xEE, length of what follows it, source, number, data, checksum.</summary>
         public static byte[] Part(int number, byte[] data)
@@ -96,11 +96,11 @@ namespace TachoDataService.Tests
             return done();
         }
 
-        /// <summary>The file of the tachodata folder that matches, once it has the given length.</summary>
-        public static byte[] Written(string pattern, int length)
+        /// <summary>The file of the tachodata folder (or its subfolder) that matches, once it has the given length.</summary>
+        public static byte[] Written(string pattern, int length, string folder = "")
         {
-            Until(() => Directory.GetFiles(Folder(), pattern).Any(f => new FileInfo(f).Length >= length), 20);
-            using (var file = new FileStream(Directory.GetFiles(Folder(), pattern).Single(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            Until(() => Directory.GetFiles(Folder(folder), pattern).Any(f => new FileInfo(f).Length >= length), 20);
+            using (var file = new FileStream(Directory.GetFiles(Folder(folder), pattern).Single(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var data = new byte[file.Length];
                 file.Read(data, 0, data.Length);
@@ -133,12 +133,13 @@ namespace TachoDataService.Tests
                 unit.Send("#L#356000000000001;pw\r\n");
                 Assert.Equal("#AL#1\r\n", unit.Read("#AL#1\r\n"));
                 // Later data is handed on after 15 s of quiet, by then after the terminal's request
-                // for the tachograph file (#QT#, 10 s after the login). A block's data ends what is sent.
+                // for the tachograph file (#QT#, 10 s after the login). A message may follow a block's data.
                 unit.Send("#P#\r\n#SD#040324;101500;5544.6025;N;03739.6834;E;60;90;150;8\r\n" +
                     "#D#040324;101600;5544.6025;N;03739.6834;E;60;90;150;8;1.2;3;0;1.5,2.0;NA;SOS:1:1\r\n" +
                     "#B#040324;101500;5544.6;N;03739.6;E;0;0;0;8|320324;101600;5544.6;N;03739.6;E;0;0;0;8\r\n#M#hello\r\n" +
                     "#IT#1;1;WIALON0000000001;0;2\r\n#T#1;1000;0\r\n", card.Take(1000).ToArray());
-                var answers = "#QT#\r\n#AP#\r\n#ASD#1\r\n#AD#1\r\n#AB#2\r\n#AM#1\r\n#AIT#1\r\n#AT#0;1\r\n";
+                unit.Send("#P#\r\n");
+                var answers = "#QT#\r\n#AP#\r\n#ASD#1\r\n#AD#1\r\n#AB#2\r\n#AM#1\r\n#AIT#1\r\n#AT#0;1\r\n#AP#\r\n";
                 Assert.Equal(answers, unit.Read(answers));
                 unit.Send($"#T#2;{card.Length - 1000};1\r\n", card.Skip(1000).ToArray());
                 unit.EndSending();
@@ -183,6 +184,23 @@ namespace TachoDataService.Tests
                     Assert.Equal(answer, unit.Read(answer));
                 }
             }
+        }
+
+        [Fact]
+        public void SolvaTecUnitsDownloadThatCannotBeReadIsLeftToTheUnitImport()
+        {
+            // A download cut short: nothing in it can be read.
+            var vu = Unit.Vu().Take(600).ToArray();
+            Directory.CreateDirectory(Unit.Folder("VU"));
+            using (new TerminalManager(_database.Service))
+            using (var unit = new Unit())
+            {
+                unit.Send("$TACHORUS,SOLVA005\r\n");
+                unit.Read(Unit.UnitAnswer("000000"));
+                unit.SendParts(vu);
+                Assert.Equal(vu, Unit.Written("Tacho*.ddd", vu.Length, "VU"));
+            }
+            foreach (var file in Directory.GetFiles(Unit.Folder("VU"), "Tacho*.ddd")) File.Delete(file);
         }
 
         [Fact]
