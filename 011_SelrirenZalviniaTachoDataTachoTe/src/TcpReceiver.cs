@@ -95,14 +95,18 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 							};
 							state.Data.Clear();
 							var invocationList = OnData.GetInvocationList();
+							// Each handler is waited for: one may hand the connection to a device's own
+							// receiver and dispose this one, which must then stop receiving.
 							foreach (var msgHandler in invocationList)
 							{
-								((EventHandler) msgHandler).BeginInvoke(this, tcpEvArgs, OnDataAsyncCallback, msgHandler);
+								((EventHandler) msgHandler).BeginInvoke(this, tcpEvArgs, OnDataAsyncCallback, msgHandler).AsyncWaitHandle.WaitOne();
 							}
 							receive_counter++;
 						}
 						lastReceiveTime = DateTime.Now;
 						_receiveDone.Set();
+						if (!disposed)
+							m_client.Client.BeginReceive(state.Buffer, 0, StateObject.BufferSize, SocketFlags.None, ReceiveDataCallback, state);
 					}
 				}
 				else

@@ -1,4 +1,6 @@
+using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -56,6 +58,27 @@ namespace TachoDataService.Tests
                 var refused = Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 17102));
                 Assert.Equal(SocketError.ConnectionRefused, refused.SocketErrorCode);
             }
+        }
+
+        [Fact]
+        public void ReceiverHandsOnEachMessageOfAConnectionKeptOpen()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            using (var client = new TcpClient("127.0.0.1", port))
+            using (var receiver = new TcpReceiver(listener.AcceptTcpClient()))
+            {
+                var messages = new BlockingCollection<string>();
+                receiver.OnData += (sender, e) => messages.Add(Encoding.ASCII.GetString(((TcpOnDataEventArgs)e).Data));
+                foreach (var message in new[] { "first", "second" })
+                {
+                    client.GetStream().Write(Encoding.ASCII.GetBytes(message), 0, message.Length);
+                    Assert.True(messages.TryTake(out var received, 10000));
+                    Assert.Equal(message, received);
+                }
+            }
+            listener.Stop();
         }
     }
 }
