@@ -176,6 +176,7 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 			catch (Exception ex)
 			{
 				Trace.WriteLine(GetType() + ": Send(...) " + ex.Message);
+				return false;
 			}
 			return true;
 		}

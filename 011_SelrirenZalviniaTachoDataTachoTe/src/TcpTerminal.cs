@@ -231,8 +231,7 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 					var receiver = _receivers[i];
 					if (receiver.DeviceId == id && id >= 0)
 					{
-						receiver.Send(data, data.Length);
-						return true;
+						return receiver.Send(data, data.Length);
 					}
 				}
 			}
