@@ -98,12 +98,18 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 			_server.Stop();
 			_listenerThread.Abort();
 			_listenerThread.Join();
-			foreach (var receiver in _receivers) 
+			_collectTimer.Change(-1, -1);
+			lock (_receivers)
 			{
-				receiver.OnData -= receiver_OnData;
-				receiver.Dispose();
+				foreach (var receiver in _receivers)
+				{
+					receiver.OnData -= receiver_OnData;
+					receiver.CloseClient();
+					receiver.Dispose();
+				}
+				_receivers.Clear();
 			}
-			_receivers.Clear();
+			if (_translatorClient != null) _translatorClient.Close();
 		}
 
 		private void ListenerThread()
