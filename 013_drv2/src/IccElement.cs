@@ -23,13 +23,12 @@ namespace drv2
             : base(data)
         {
             ClockStop = data[0];
-            // Read with BitConverter, so byte order follows the machine, unlike the DddParser
-            // readers used elsewhere.
-            SerialNumber = BitConverter.ToUInt32(data, 1);
-            // One byte holds the year offset from 2000, so 24 gives 2024; years before 2000 cannot
-            // be expressed.
-            Year = data[5] + 2000;
-            Month = data[6];
+            // Big-endian, like the DddParser readers used elsewhere.
+            SerialNumber = (uint)(data[1] << 24 | data[2] << 16 | data[3] << 8 | data[4]);
+            // monthYear is two BCD bytes, the month then the year's last two digits, so 03 24 gives
+            // March 2024; years before 2000 cannot be expressed.
+            Year = (data[6] >> 4) * 10 + (data[6] & 0x0F) + 2000;
+            Month = (byte)((data[5] >> 4) * 10 + (data[5] & 0x0F));
             Type = data[7];
             ManufacturerCode = data[8];
             CardApprovalNumber = DddParser.GetString(data, 9, 8);

@@ -136,6 +136,14 @@ namespace TachoDataService.Tests
         }
 
         [Fact]
+        public void ChipSerialNumberIsBigEndianAndItsMonthYearBcd()
+        {
+            var icc = Parse(new DddBuilder().Ef(0x0002, new DddBuilder().U8(1, 0x01, 0x02, 0x03, 0x04, 0x03, 0x24, 5, 0x10).Text("APPROVAL", 8).Zero(8)).ToArray())
+                .Descendants("ExtendedSerialNumber").Single();
+            Assert.Equal(new[] { "16909060", "2024", "3" }, new[] { "serialNumber", "year", "month" }.Select(n => (string)icc.Element(n)));
+        }
+
+        [Fact]
         public void BufferRangeIsTheFirstAndLastActivityDay()
         {
             DriverHelper.GetBufferRange(Card(), Card().Length, out var from, out var to);
