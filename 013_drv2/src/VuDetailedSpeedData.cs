@@ -16,9 +16,10 @@ namespace drv2
         {
             for (int i = 0; i < noOfSpeedBlocks; i++)
             {
+                // Stops at the first block that would run past the buffer, like the sibling lists.
+                if (i * 64 + 64 > data.Length)
+                    break;
                 var vuDeatailedSpeedBlockData = new byte[64];
-                // There is no length check; a buffer shorter than the block count times 64 makes
-                // the copy throw.
                 Array.Copy(data, i * 64, vuDeatailedSpeedBlockData, 0, 64);
                 VuDeatailedSpeedBlocks.Add(new VuDeatailedSpeedBlock(vuDeatailedSpeedBlockData, blockType));
             }
