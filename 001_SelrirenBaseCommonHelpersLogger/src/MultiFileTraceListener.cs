@@ -22,18 +22,22 @@ namespace Selriren.Base.Common.Helpers.Logger
         public MultiFileTraceListener(string files)
         {
             // Flushes every open writer on a 2-second period, starting after 1 second, but only
-            // when Flush was requested since the last tick.
+            // when Flush was requested since the last tick. The writers are used under the
+            // listener's lock, as the writes on other threads are.
             var timer = new Timer(ob =>
             {
-                if (!_flushSign) return;
-                foreach (var key in _keys)
+                lock (this)
                 {
-                    if (_writers[key] != null)
+                    if (!_flushSign) return;
+                    foreach (var key in _keys)
                     {
-                        _writers[key].Flush();
+                        if (_writers[key] != null)
+                        {
+                            _writers[key].Flush();
+                        }
                     }
+                    _flushSign = false;
                 }
-                _flushSign = false;
             });
             timer.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
             _flushTimer = timer;
@@ -101,11 +105,16 @@ namespace Selriren.Base.Common.Helpers.Logger
 
         public override void Close()
         {
-            foreach (var writer in _writers.Values)
+            lock (this)
             {
-                if (writer != null)
+                _flushTimer.Dispose();
+                _flushSign = false;
+                foreach (var writer in _writers.Values)
                 {
-                    writer.Close();
+                    if (writer != null)
+                    {
+                        writer.Close();
+                    }
                 }
             }
         }
@@ -201,7 +210,8 @@ namespace Selriren.Base.Common.Helpers.Logger
             if (!_keys.Contains(key)) key = DefaultKey;
             if (_switches[key].TraceInfo && EnsureWriter(key))
             {
-                if (NeedIndent) WriteIndent();
+                // The indent goes to the key's file; the base WriteIndent would send it to DEFAULT.
+                if (NeedIndent) { NeedIndent = false; lock (this) _writers[key].Write(new string(' ', IndentLevel * IndentSize)); }
 
                 // Compared upper-cased because the key is stored upper-cased while the message
                 // keeps its own casing.
@@ -212,7 +222,7 @@ namespace Selriren.Base.Common.Helpers.Logger
                     message = message.Remove(0, key.Length + 2);
                 }
 
-                _writers[key].Write(message);
+                lock (this) _writers[key].Write(message);
             }
         }
 
@@ -222,7 +232,7 @@ namespace Selriren.Base.Common.Helpers.Logger
             if (!_keys.Contains(key)) key = DefaultKey;
             if (_switches[key].TraceInfo && EnsureWriter(key))
             {
-                if (NeedIndent) WriteIndent();
+                if (NeedIndent) { NeedIndent = false; lock (this) _writers[key].Write(new string(' ', IndentLevel * IndentSize)); }
 
                 if (message.ToUpper().StartsWith("[" + key + "]"))
                 {
@@ -231,7 +241,7 @@ namespace Selriren.Base.Common.Helpers.Logger
 
                 // Each line is prefixed with a local timestamp and the managed thread id padded to
                 // three digits, e.g. "[05.03.2024 14:07:09 ThreadId == 007]".
-                _writers[key].WriteLine("[{0} ThreadId == {1:D3}]  {2}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"),
+                lock (this) _writers[key].WriteLine("[{0} ThreadId == {1:D3}]  {2}", DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"),
                     Thread.CurrentThread.ManagedThreadId, message);
                 NeedIndent = true;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Selriren.Base.Common.Helpers.Logger;
 using Xunit;
 
@@ -42,6 +43,41 @@ namespace TachoDataService.Tests
             }
 
             Assert.Contains("plain message", File.ReadAllText(sql));
+        }
+
+        /// <summary>A writer whose flush takes a while and that notes a write during it.</summary>
+        private sealed class SlowFlushWriter : StringWriter
+        {
+            public readonly ManualResetEventSlim Flushing = new ManualResetEventSlim();
+            public volatile bool InFlush, WrittenDuringFlush;
+
+            public override void Flush()
+            {
+                InFlush = true;
+                Flushing.Set();
+                Thread.Sleep(500);
+                InFlush = false;
+            }
+
+            public override void Write(string value)
+            {
+                WrittenDuringFlush |= InFlush;
+                base.Write(value);
+            }
+        }
+
+        [Fact]
+        public void TimedFlushAndWritesDoNotOverlap()
+        {
+            var writer = new SlowFlushWriter();
+            using (var listener = new MultiFileTraceListener(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log")) { Writer = writer })
+            {
+                listener.Flush();
+                Assert.True(writer.Flushing.Wait(5000));
+                listener.WriteLine("during the flush");
+            }
+            Assert.False(writer.WrittenDuringFlush);
+            Assert.Contains("during the flush", writer.ToString());
         }
     }
 }
