@@ -17,7 +17,7 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 		protected bool disposed;
 		protected TcpClient m_client;
 		private readonly ManualResetEvent _receiveDone = new ManualResetEvent(false);
-		protected DateTime lastReceiveTime = DateTime.MinValue;
+		protected DateTime lastReceiveTime = DateTime.Now;
 		protected long receive_counter;
 		private readonly TraceSwitch _tsTerm = new TraceSwitch("Terminal", "TCP");
 		private DateTime _dtTmp = DateTime.MinValue;

@@ -1,7 +1,9 @@
+using System.Collections;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Selriren.Zalvinia.TachoData.TachoTerminal;
@@ -57,6 +59,22 @@ namespace TachoDataService.Tests
                 // Both listeners start together, so IdleTerminal would be up by now.
                 var refused = Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 17102));
                 Assert.Equal(SocketError.ConnectionRefused, refused.SocketErrorCode);
+            }
+        }
+
+        [Fact]
+        public void CollectingSparesAConnectionThatHasNotSentYet()
+        {
+            object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+            using (var manager = new TerminalManager(new TachoDataService()))
+            using (var client = Connect(17101))
+            {
+                var terminal = ((IList)Field(manager, "_terminals"))[0];
+                SpinWait.SpinUntil(() => ((IList)Field(terminal, "_receivers")).Count == 1, 5000);
+                terminal.GetType().GetMethod("OnCollect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terminal, new object[] { null });
+                client.GetStream().Write(Encoding.ASCII.GetBytes("hello"), 0, 5);
+                client.GetStream().ReadTimeout = 10000;
+                Assert.Equal("Error! Can't recognize this.", new StreamReader(client.GetStream()).ReadToEnd());
             }
         }
 
