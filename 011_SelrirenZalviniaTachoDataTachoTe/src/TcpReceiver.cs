@@ -17,7 +17,7 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 		protected bool disposed;
 		protected TcpClient m_client;
 		private readonly ManualResetEvent _receiveDone = new ManualResetEvent(false);
-		protected DateTime lastReceiveTime = DateTime.MinValue;
+		protected DateTime lastReceiveTime = DateTime.Now;
 		protected long receive_counter;
 		private readonly TraceSwitch _tsTerm = new TraceSwitch("Terminal", "TCP");
 		private DateTime _dtTmp = DateTime.MinValue;
@@ -95,14 +95,18 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 							};
 							state.Data.Clear();
 							var invocationList = OnData.GetInvocationList();
+							// Each handler is waited for: one may hand the connection to a device's own
+							// receiver and dispose this one, which must then stop receiving.
 							foreach (var msgHandler in invocationList)
 							{
-								((EventHandler) msgHandler).BeginInvoke(this, tcpEvArgs, OnDataAsyncCallback, msgHandler);
+								((EventHandler) msgHandler).BeginInvoke(this, tcpEvArgs, OnDataAsyncCallback, msgHandler).AsyncWaitHandle.WaitOne();
 							}
 							receive_counter++;
 						}
 						lastReceiveTime = DateTime.Now;
 						_receiveDone.Set();
+						if (!disposed)
+							m_client.Client.BeginReceive(state.Buffer, 0, StateObject.BufferSize, SocketFlags.None, ReceiveDataCallback, state);
 					}
 				}
 				else
@@ -172,6 +176,7 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 			catch (Exception ex)
 			{
 				Trace.WriteLine(GetType() + ": Send(...) " + ex.Message);
+				return false;
 			}
 			return true;
 		}

@@ -1,5 +1,9 @@
+using System.Collections;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Selriren.Zalvinia.TachoData.TachoTerminal;
@@ -56,6 +60,43 @@ namespace TachoDataService.Tests
                 var refused = Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 17102));
                 Assert.Equal(SocketError.ConnectionRefused, refused.SocketErrorCode);
             }
+        }
+
+        [Fact]
+        public void CollectingSparesAConnectionThatHasNotSentYet()
+        {
+            object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+            using (var manager = new TerminalManager(new TachoDataService()))
+            using (var client = Connect(17101))
+            {
+                var terminal = ((IList)Field(manager, "_terminals"))[0];
+                SpinWait.SpinUntil(() => ((IList)Field(terminal, "_receivers")).Count == 1, 5000);
+                terminal.GetType().GetMethod("OnCollect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(terminal, new object[] { null });
+                client.GetStream().Write(Encoding.ASCII.GetBytes("hello"), 0, 5);
+                client.GetStream().ReadTimeout = 10000;
+                Assert.Equal("Error! Can't recognize this.", new StreamReader(client.GetStream()).ReadToEnd());
+            }
+        }
+
+        [Fact]
+        public void ReceiverHandsOnEachMessageOfAConnectionKeptOpen()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            using (var client = new TcpClient("127.0.0.1", port))
+            using (var receiver = new TcpReceiver(listener.AcceptTcpClient()))
+            {
+                var messages = new BlockingCollection<string>();
+                receiver.OnData += (sender, e) => messages.Add(Encoding.ASCII.GetString(((TcpOnDataEventArgs)e).Data));
+                foreach (var message in new[] { "first", "second" })
+                {
+                    client.GetStream().Write(Encoding.ASCII.GetBytes(message), 0, message.Length);
+                    Assert.True(messages.TryTake(out var received, 10000));
+                    Assert.Equal(message, received);
+                }
+            }
+            listener.Stop();
         }
     }
 }
