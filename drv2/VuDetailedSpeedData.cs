@@ -9,7 +9,7 @@ namespace drv2
     /// </summary>
     public class VuDetailedSpeedData : TachoChildElement
     {
-        public List<VuDeatailedSpeedBlock> VuDeatailedSpeedBlocks { get; } = new List<VuDeatailedSpeedBlock>();
+        public List<VuDetailedSpeedBlock> VuDetailedSpeedBlocks { get; } = new List<VuDetailedSpeedBlock>();
         
         public VuDetailedSpeedData(byte[] data, TachoBlockType blockType, short noOfSpeedBlocks)
             : base(data, blockType)
@@ -19,19 +19,19 @@ namespace drv2
                 // Stops at the first block that would run past the buffer, like the sibling lists.
                 if (i * 64 + 64 > data.Length)
                     break;
-                var vuDeatailedSpeedBlockData = new byte[64];
-                Array.Copy(data, i * 64, vuDeatailedSpeedBlockData, 0, 64);
-                VuDeatailedSpeedBlocks.Add(new VuDeatailedSpeedBlock(vuDeatailedSpeedBlockData, blockType));
+                var vuDetailedSpeedBlockData = new byte[64];
+                Array.Copy(data, i * 64, vuDetailedSpeedBlockData, 0, 64);
+                VuDetailedSpeedBlocks.Add(new VuDetailedSpeedBlock(vuDetailedSpeedBlockData, blockType));
             }
         }
 
         public override void Write(XmlWriter writer)
         {
             writer.WriteStartElement("VuDetailedSpeedData");
-            writer.WriteElementString("noOfSpeedBlocks", VuDeatailedSpeedBlocks.Count.ToString());
-            foreach (VuDeatailedSpeedBlock deatailedSpeedBlock in VuDeatailedSpeedBlocks)
+            writer.WriteElementString("noOfSpeedBlocks", VuDetailedSpeedBlocks.Count.ToString());
+            foreach (VuDetailedSpeedBlock detailedSpeedBlock in VuDetailedSpeedBlocks)
             {
-                deatailedSpeedBlock.Write(writer);
+                detailedSpeedBlock.Write(writer);
             }
             writer.WriteEndElement();
         }

@@ -7,7 +7,7 @@ namespace drv2
     /// <summary>
     /// A 64-byte block: a 4-byte start time followed by 60 one-byte speed samples.
     /// </summary>
-    public class VuDeatailedSpeedBlock : TachoChildElement
+    public class VuDetailedSpeedBlock : TachoChildElement
     {
         public string SpeedBlockBeginDate { get; }
         public string SpeedsPerSecond { get; }
@@ -16,7 +16,7 @@ namespace drv2
         {
             get { return StrToTime(SpeedBlockBeginDate); }
         }
-        public VuDeatailedSpeedBlock(byte[] data, TachoBlockType blockType) : base(data, blockType)
+        public VuDetailedSpeedBlock(byte[] data, TachoBlockType blockType) : base(data, blockType)
         {
             SpeedBlockBeginDate = DddParser.GetStringTime(data, 0);
             var speedSb = new StringBuilder(60);
