@@ -21,20 +21,19 @@ namespace drv2
             if (data == null)
                 return;
             _vehiclePointerNewestRecord = DddParser.GetInt16(data, 0);
-            int b, l = data.Length;
             // Stops at the last whole 31-byte record, so a trailing partial record is ignored;
             // e.g. 70 bytes give records at offsets 2 and 33 only.
-            for (b = 2; b + 31 <= l; b += 31) {
-                var stroke = new byte[31];
-                System.Array.Copy(data, b, stroke, 0, 31);
-                var cvr = new CardVehicleRecord(stroke);
+            for (int i = 2; i + 31 <= data.Length; i += 31) {
+                var bytes = new byte[31];
+                System.Array.Copy(data, i, bytes, 0, 31);
+                var record = new CardVehicleRecord(bytes);
                 // Records with no odometer reading and identical first and last use are treated as
                 // empty slots and skipped.
-                if ((cvr.VehicleOdometerBegin == 0 && cvr.VehicleOdometerEnd == 0) &&
-                    (cvr.VehicleFirstUse == cvr.VehicleLastUse)) {
+                if ((record.VehicleOdometerBegin == 0 && record.VehicleOdometerEnd == 0) &&
+                    (record.VehicleFirstUse == record.VehicleLastUse)) {
                     continue;
                 }
-                CardVehicleRecords.Add(cvr);
+                CardVehicleRecords.Add(record);
             }
         }
 

@@ -15,17 +15,16 @@ namespace drv2
         /// </summary>
         public CompanyActivityData(byte[] data) : base(data) {
             CompanyPointerNewestRecord = DddParser.GetInt16(data, 0);
-            int l = data.Length;
             // Unlike the vehicle loop, this runs while any byte remains, so a trailing partial
             // record makes Array.Copy throw; the data length must be 2 plus a multiple of 46.
-            for (int b = 2; b < l; b += 46) {
-                var stroke = new byte[46];
-                System.Array.Copy(data, b, stroke, 0, 46);
-                var car = new CompanyActivityRecord(stroke);
+            for (int i = 2; i < data.Length; i += 46) {
+                var bytes = new byte[46];
+                System.Array.Copy(data, i, bytes, 0, 46);
+                var record = new CompanyActivityRecord(bytes);
                 // Only records whose three dates all fall in 2001 to 2099 are kept, so unused or
                 // garbage slots disappear from the output.
-                if(car.Correct)
-                    CompanyActivityRecords.Add(car);
+                if(record.Correct)
+                    CompanyActivityRecords.Add(record);
             }
         }
 

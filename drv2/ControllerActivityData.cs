@@ -12,17 +12,16 @@ namespace drv2
         public System.Collections.Generic.List<CardControlActivityRecord> ControllerActivityRecords { get; private set; } = new System.Collections.Generic.List<CardControlActivityRecord>();
         public ControllerActivityData(byte[] data) : base(data) {
             ControllerPointerNewestRecord = DddParser.GetInt16(data, 0);
-            int l = data.Length;
             // Runs while any byte remains after the pointer, so the data length must be 2 plus a
             // multiple of 46 or Array.Copy throws.
-            for (int b = 2; b < l; b += 46) {
-                var stroke = new byte[46];
-                System.Array.Copy(data, b, stroke, 0, 46);
-                var car = new CardControlActivityRecord(stroke, TachoBlockType.Unknown);
+            for (int i = 2; i < data.Length; i += 46) {
+                var bytes = new byte[46];
+                System.Array.Copy(data, i, bytes, 0, 46);
+                var record = new CardControlActivityRecord(bytes, TachoBlockType.Unknown);
                 // Since only records passing Correct are added, the Correct property below is
                 // always true for the list as built.
-                if(car.Correct)
-                    ControllerActivityRecords.Add(car);
+                if(record.Correct)
+                    ControllerActivityRecords.Add(record);
             }
         }
 
