@@ -25,9 +25,7 @@ namespace drv2
                 Array.Copy(data, i, activityChangeInfoData, 0, 2);
                 i += 2;
 
-                var activityChangeInfo = new ActivityChangeInfoDevice(activityChangeInfoData);
-
-                ActivityChangeInfos.Add(activityChangeInfo);
+                ActivityChangeInfos.Add(new ActivityChangeInfoDevice(activityChangeInfoData));
             }
         }
 
