@@ -10,7 +10,7 @@ namespace drv2
     {
         public const int SizeOf = 105;
 
-        [System.Runtime.Serialization.DataMemberAttribute()]
+        [DataMember]
         public string VuPartNumber { get; private set; }
 
         [DataMember]
