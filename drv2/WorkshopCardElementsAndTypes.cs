@@ -141,11 +141,11 @@ namespace drv2
         {
             // Drops the first 65 bytes and parses only what follows; data shorter than 65 bytes
             // makes the array size negative and throws.
-            byte[] bData = new byte[data.Length - 65];
-            Array.Copy(data, 65, bData, 0, bData.Length);
+            byte[] holderData = new byte[data.Length - 65];
+            Array.Copy(data, 65, holderData, 0, holderData.Length);
             // Data is replaced too, so later users of Data see the trimmed bytes and the offsets
             // below, not the raw block.
-            data = Data = bData;
+            data = Data = holderData;
 
             // Fixed layout after the trim: four 36-byte text fields at 0, 36, 72 and 108, then a
             // 2-byte language code at 144, so data needs at least 146 bytes.
