@@ -38,8 +38,8 @@ namespace drv2
                 }
                 // If the hex text holds a letter digit, TryParse fails and the birth date stays
                 // null.
-                int year;
-                if (int.TryParse(dateDigits.ToString(), out year))
+                int dateNumber;
+                if (int.TryParse(dateDigits.ToString(), out dateNumber))
                     CardHolderBirthDate = DddParser.GetStringDate(data, 72);
             }
             catch (Exception)
