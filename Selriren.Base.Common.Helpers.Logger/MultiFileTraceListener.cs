@@ -24,7 +24,7 @@ namespace Selriren.Base.Common.Helpers.Logger
             // Flushes every open writer on a 2-second period, starting after 1 second, but only
             // when Flush was requested since the last tick. The writers are used under the
             // listener's lock, as the writes on other threads are.
-            var timer = new Timer(ob =>
+            _flushTimer = new Timer(ob =>
             {
                 lock (this)
                 {
@@ -39,8 +39,7 @@ namespace Selriren.Base.Common.Helpers.Logger
                     _flushSign = false;
                 }
             });
-            timer.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
-            _flushTimer = timer;
+            _flushTimer.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
 
             foreach (var fileEntry in files.Split(';'))
             {
