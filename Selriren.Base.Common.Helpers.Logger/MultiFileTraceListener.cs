@@ -17,7 +17,7 @@ namespace Selriren.Base.Common.Helpers.Logger
         private readonly Dictionary<string, TraceSwitch> _switches = new Dictionary<string, TraceSwitch>();
         private readonly Dictionary<string, TextWriter> _writers = new Dictionary<string, TextWriter>();
         private readonly Timer _flushTimer;
-        private bool _flushSign;
+        private bool _flushRequested;
 
         public MultiFileTraceListener(string files)
         {
@@ -28,7 +28,7 @@ namespace Selriren.Base.Common.Helpers.Logger
             {
                 lock (this)
                 {
-                    if (!_flushSign) return;
+                    if (!_flushRequested) return;
                     foreach (var key in _keys)
                     {
                         if (_writers[key] != null)
@@ -36,7 +36,7 @@ namespace Selriren.Base.Common.Helpers.Logger
                             _writers[key].Flush();
                         }
                     }
-                    _flushSign = false;
+                    _flushRequested = false;
                 }
             });
             _flushTimer.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
@@ -107,7 +107,7 @@ namespace Selriren.Base.Common.Helpers.Logger
             lock (this)
             {
                 _flushTimer.Dispose();
-                _flushSign = false;
+                _flushRequested = false;
                 foreach (var writer in _writers.Values)
                 {
                     if (writer != null)
@@ -195,9 +195,9 @@ namespace Selriren.Base.Common.Helpers.Logger
         /// </summary>
         public override void Flush()
         {
-            if (!_flushSign)
+            if (!_flushRequested)
             {
-                _flushSign = true;
+                _flushRequested = true;
             }
         }
 
