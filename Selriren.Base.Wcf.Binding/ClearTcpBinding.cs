@@ -13,7 +13,7 @@ namespace Selriren.Base.Wcf.Binding
 
         public override BindingElementCollection CreateBindingElements()
         {
-            var elements = new BindingElementCollection
+            return new BindingElementCollection
             {
                 new BinaryMessageEncodingBindingElement
                 {
@@ -26,8 +26,6 @@ namespace Selriren.Base.Wcf.Binding
                     MaxReceivedMessageSize = _maxReceivedMessageSize
                 }
             };
-
-            return elements;
         }
 
         public override string Scheme => "net.tcp";

@@ -22,7 +22,7 @@ namespace Selriren.Base.Wcf.Binding
             {
                 if (_properties == null)
                 {
-                    var properties = (base.Properties);
+                    var properties = base.Properties;
 
                     properties.Add(new ConfigurationProperty("maxReceivedMessageSize", typeof (string), "6553600"));
 
