@@ -16,7 +16,7 @@ namespace Selriren.Zalvinia.Enterprise.Server
     {
         private readonly int? _operatorId;
         private readonly List<EnterpriseRow> _enterprises = new List<EnterpriseRow>();
-        private Guid _guid = Guid.NewGuid();
+        private Guid _viewId = Guid.NewGuid();
 
         /// <summary>
         /// Enterprise view.
@@ -68,7 +68,7 @@ namespace Selriren.Zalvinia.Enterprise.Server
         /// The id travels with every change event, so the client can match the event to this view.
         /// </summary>
         [DataMember]
-        public Guid ViewId { get { return _guid; } set { _guid = value; } }
+        public Guid ViewId { get { return _viewId; } set { _viewId = value; } }
 
         public int ViewOperatorId { get; private set; }
 
@@ -144,7 +144,7 @@ namespace Selriren.Zalvinia.Enterprise.Server
             // out.
             if (inserted.Count == 0 && updated.Count == 0 && deleted.Count == 0)
                 return null;
-            return new ViewChangedEventArgs(_guid, inserted, updated, deleted);
+            return new ViewChangedEventArgs(_viewId, inserted, updated, deleted);
         }
 
         /// <summary>
