@@ -63,20 +63,19 @@ namespace Selriren.Zalvinia.Operator.Server
                     throw new SecurityException("User not found in database.");
                 }
 
-                var info = service.Sessions;
-                var q = db.OperatorSet;
+                var sessions = service.Sessions;
                 
-                foreach (var set in q.OrderBy(o => o.Name))
+                foreach (var set in db.OperatorSet.OrderBy(o => o.Name))
                 {
                     var sb = new StringBuilder();
                     foreach (
-                        var i in
-                            info.Where(
+                        var session in
+                            sessions.Where(
                                 s => s.Login == set.Login))
                     {
-                        sb.Append(i.Address);
+                        sb.Append(session.Address);
                         sb.Append(" ");
-                        sb.Append(i.Time.ToLocalTime());
+                        sb.Append(session.Time.ToLocalTime());
                         sb.Append(", ");
                     }
 
@@ -186,11 +185,11 @@ namespace Selriren.Zalvinia.Operator.Server
                     row.Telephone = set.Telephone;
                     row.Email = set.Email;
                     var sb = new StringBuilder();
-                    foreach (var i in sessions.Where(s => s.Login == row.Login))
+                    foreach (var session in sessions.Where(s => s.Login == row.Login))
                     {
-                        sb.Append(i.Address);
+                        sb.Append(session.Address);
                         sb.Append(" ");
-                        sb.Append(i.Time.ToLocalTime());
+                        sb.Append(session.Time.ToLocalTime());
                         sb.Append(", ");
                     }
 
@@ -264,11 +263,11 @@ namespace Selriren.Zalvinia.Operator.Server
             foreach (var row in Operators)
             {
                 var sb = new StringBuilder();
-                foreach (var i in sessions.Where(s => s.Login == row.Login))
+                foreach (var session in sessions.Where(s => s.Login == row.Login))
                 {
-                    sb.Append(i.Address);
+                    sb.Append(session.Address);
                     sb.Append(" ");
-                    sb.Append(i.Time.ToLocalTime());
+                    sb.Append(session.Time.ToLocalTime());
                     sb.Append(", ");
                 }
 
