@@ -158,8 +158,8 @@ namespace Selriren.Zalvinia.Operator.Server
             {
                 using (var db = new TachoDataEntities())
                 {
-					var dbSet = db.OperatorSet.Find(set.OperatorId);
-                    if (dbSet == null)
+					var stored = db.OperatorSet.Find(set.OperatorId);
+                    if (stored == null)
                     {
                         continue;
                     }
@@ -170,16 +170,16 @@ namespace Selriren.Zalvinia.Operator.Server
                         continue;
                     }
 
-                    row.Name = dbSet.Name;
-                    row.Description = dbSet.Description;
-                    row.Login = dbSet.Login;
-                    row.Password = dbSet.Password;
-                    row.EnterpriseIds = dbSet.Enterprise.Select(e => e.EnterpriseId).ToArray();
-                    row.EnterpriseNames = dbSet.Enterprise.Select(e => e.Name).ToArray();
-                    row.StatusName = dbSet.OperatorStatus.Name;
-                    row.RoleName = dbSet.OperatorRole.Name;
-                    row.StatusDescription = dbSet.OperatorStatus.Description;
-                    row.RoleDescription = dbSet.OperatorRole.Description;
+                    row.Name = stored.Name;
+                    row.Description = stored.Description;
+                    row.Login = stored.Login;
+                    row.Password = stored.Password;
+                    row.EnterpriseIds = stored.Enterprise.Select(e => e.EnterpriseId).ToArray();
+                    row.EnterpriseNames = stored.Enterprise.Select(e => e.Name).ToArray();
+                    row.StatusName = stored.OperatorStatus.Name;
+                    row.RoleName = stored.OperatorRole.Name;
+                    row.StatusDescription = stored.OperatorStatus.Description;
+                    row.RoleDescription = stored.OperatorRole.Description;
                     row.OperatorStatusId = set.OperatorStatusId;
                     row.OperatorRoleId = set.OperatorRoleId;
                     row.Telephone = set.Telephone;
