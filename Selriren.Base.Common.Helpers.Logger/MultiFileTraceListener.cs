@@ -17,18 +17,18 @@ namespace Selriren.Base.Common.Helpers.Logger
         private readonly Dictionary<string, TraceSwitch> _switches = new Dictionary<string, TraceSwitch>();
         private readonly Dictionary<string, TextWriter> _writers = new Dictionary<string, TextWriter>();
         private readonly Timer _flushTimer;
-        private bool _flushSign;
+        private bool _flushRequested;
 
         public MultiFileTraceListener(string files)
         {
             // Flushes every open writer on a 2-second period, starting after 1 second, but only
             // when Flush was requested since the last tick. The writers are used under the
             // listener's lock, as the writes on other threads are.
-            var timer = new Timer(ob =>
+            _flushTimer = new Timer(ob =>
             {
                 lock (this)
                 {
-                    if (!_flushSign) return;
+                    if (!_flushRequested) return;
                     foreach (var key in _keys)
                     {
                         if (_writers[key] != null)
@@ -36,11 +36,10 @@ namespace Selriren.Base.Common.Helpers.Logger
                             _writers[key].Flush();
                         }
                     }
-                    _flushSign = false;
+                    _flushRequested = false;
                 }
             });
-            timer.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
-            _flushTimer = timer;
+            _flushTimer.Change(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
 
             foreach (var fileEntry in files.Split(';'))
             {
@@ -108,7 +107,7 @@ namespace Selriren.Base.Common.Helpers.Logger
             lock (this)
             {
                 _flushTimer.Dispose();
-                _flushSign = false;
+                _flushRequested = false;
                 foreach (var writer in _writers.Values)
                 {
                     if (writer != null)
@@ -196,9 +195,9 @@ namespace Selriren.Base.Common.Helpers.Logger
         /// </summary>
         public override void Flush()
         {
-            if (!_flushSign)
+            if (!_flushRequested)
             {
-                _flushSign = true;
+                _flushRequested = true;
             }
         }
 

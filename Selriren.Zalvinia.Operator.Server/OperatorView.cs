@@ -63,20 +63,19 @@ namespace Selriren.Zalvinia.Operator.Server
                     throw new SecurityException("User not found in database.");
                 }
 
-                var info = service.Sessions;
-                var q = db.OperatorSet;
+                var sessions = service.Sessions;
                 
-                foreach (var set in q.OrderBy(o => o.Name))
+                foreach (var set in db.OperatorSet.OrderBy(o => o.Name))
                 {
                     var sb = new StringBuilder();
                     foreach (
-                        var i in
-                            info.Where(
+                        var session in
+                            sessions.Where(
                                 s => s.Login == set.Login))
                     {
-                        sb.Append(i.Address);
+                        sb.Append(session.Address);
                         sb.Append(" ");
-                        sb.Append(i.Time.ToLocalTime());
+                        sb.Append(session.Time.ToLocalTime());
                         sb.Append(", ");
                     }
 
@@ -159,8 +158,8 @@ namespace Selriren.Zalvinia.Operator.Server
             {
                 using (var db = new TachoDataEntities())
                 {
-					var dbSet = db.OperatorSet.Find(set.OperatorId);
-                    if (dbSet == null)
+					var stored = db.OperatorSet.Find(set.OperatorId);
+                    if (stored == null)
                     {
                         continue;
                     }
@@ -171,26 +170,26 @@ namespace Selriren.Zalvinia.Operator.Server
                         continue;
                     }
 
-                    row.Name = dbSet.Name;
-                    row.Description = dbSet.Description;
-                    row.Login = dbSet.Login;
-                    row.Password = dbSet.Password;
-                    row.EnterpriseIds = dbSet.Enterprise.Select(e => e.EnterpriseId).ToArray();
-                    row.EnterpriseNames = dbSet.Enterprise.Select(e => e.Name).ToArray();
-                    row.StatusName = dbSet.OperatorStatus.Name;
-                    row.RoleName = dbSet.OperatorRole.Name;
-                    row.StatusDescription = dbSet.OperatorStatus.Description;
-                    row.RoleDescription = dbSet.OperatorRole.Description;
+                    row.Name = stored.Name;
+                    row.Description = stored.Description;
+                    row.Login = stored.Login;
+                    row.Password = stored.Password;
+                    row.EnterpriseIds = stored.Enterprise.Select(e => e.EnterpriseId).ToArray();
+                    row.EnterpriseNames = stored.Enterprise.Select(e => e.Name).ToArray();
+                    row.StatusName = stored.OperatorStatus.Name;
+                    row.RoleName = stored.OperatorRole.Name;
+                    row.StatusDescription = stored.OperatorStatus.Description;
+                    row.RoleDescription = stored.OperatorRole.Description;
                     row.OperatorStatusId = set.OperatorStatusId;
                     row.OperatorRoleId = set.OperatorRoleId;
                     row.Telephone = set.Telephone;
                     row.Email = set.Email;
                     var sb = new StringBuilder();
-                    foreach (var i in sessions.Where(s => s.Login == row.Login))
+                    foreach (var session in sessions.Where(s => s.Login == row.Login))
                     {
-                        sb.Append(i.Address);
+                        sb.Append(session.Address);
                         sb.Append(" ");
-                        sb.Append(i.Time.ToLocalTime());
+                        sb.Append(session.Time.ToLocalTime());
                         sb.Append(", ");
                     }
 
@@ -264,11 +263,11 @@ namespace Selriren.Zalvinia.Operator.Server
             foreach (var row in Operators)
             {
                 var sb = new StringBuilder();
-                foreach (var i in sessions.Where(s => s.Login == row.Login))
+                foreach (var session in sessions.Where(s => s.Login == row.Login))
                 {
-                    sb.Append(i.Address);
+                    sb.Append(session.Address);
                     sb.Append(" ");
-                    sb.Append(i.Time.ToLocalTime());
+                    sb.Append(session.Time.ToLocalTime());
                     sb.Append(", ");
                 }
 
