@@ -15,31 +15,31 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 				return null;
 			}
 
-			var params1 = new Hashtable();
+			var elements = new Hashtable();
 			var attributes = new Hashtable();
-			var attribl = section.Attributes.Cast<XmlAttribute>().Where(attrib => XmlNodeType.Attribute == attrib.NodeType);
-			foreach (var attrib in attribl)
+			var attributeNodes = section.Attributes.Cast<XmlAttribute>().Where(attrib => XmlNodeType.Attribute == attrib.NodeType);
+			foreach (var attrib in attributeNodes)
 			{
 				attributes.Add(attrib.Name, attrib.Value);
 			}
-			params1.Add(section.Name, attributes);
+			elements.Add(section.Name, attributes);
 			foreach (XmlNode child in section.ChildNodes)
 			{
 				if (XmlNodeType.Element == child.NodeType)
 				{
-					var recAttr = new Hashtable();
+					var childAttributes = new Hashtable();
 					if (child.Attributes != null)
 					{
-						var abCh = child.Attributes.Cast<XmlAttribute>().Where(childAttrib => XmlNodeType.Attribute == childAttrib.NodeType);
-						foreach (var childAttrib in abCh)
+						var childAttributeNodes = child.Attributes.Cast<XmlAttribute>().Where(childAttrib => XmlNodeType.Attribute == childAttrib.NodeType);
+						foreach (var childAttrib in childAttributeNodes)
 						{
-							recAttr.Add(childAttrib.Name, childAttrib.Value);
+							childAttributes.Add(childAttrib.Name, childAttrib.Value);
 						}
-						params1.Add(child.Name, recAttr);
+						elements.Add(child.Name, childAttributes);
 					}
 				}
 			}
-			return params1;
+			return elements;
 		}
 	}
 }
