@@ -14,7 +14,7 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 
 		private readonly List<Terminal> _terminals = new List<Terminal>();
 
-		private readonly PluginManager _pmDevicer = new PluginManager();
+		private readonly PluginManager _devicePluginManager = new PluginManager();
 
 
 		private readonly string _applicationBaseDevicePath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "Devices";
@@ -59,11 +59,11 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 			try
 			{
 				_devices.Clear();
-				_pmDevicer.AddDirectory(_applicationBaseDevicePath);
-				_pmDevicer.AddDirectory(_currentDirectoryDevicePath);
-				_pmDevicer.PluginType = typeof(IDevice);
+				_devicePluginManager.AddDirectory(_applicationBaseDevicePath);
+				_devicePluginManager.AddDirectory(_currentDirectoryDevicePath);
+				_devicePluginManager.PluginType = typeof(IDevice);
 
-				var infos = _pmDevicer.Plugins;
+				var infos = _devicePluginManager.Plugins;
 				Trace.WriteLineIf(_tsTerm.TraceInfo, "LoadDevices: arPluginInfo.Length = " + infos.Length);
 				foreach (var device in infos.Select(info => (IDevice) info.GetPlugin()))
 				{
@@ -87,8 +87,8 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 				{
 					return;
 				}
-				var aTerminals = new List<string>();
-				aTerminals.AddRange(terminalsConfig.Split(','));
+				var enabledTerminals = new List<string>();
+				enabledTerminals.AddRange(terminalsConfig.Split(','));
 
 
 				var terminals = (Hashtable)ConfigurationManager.GetSection("Terminals");
@@ -105,7 +105,7 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 					{
 						case "TCPTerminal":
 							{
-								if (aTerminals.Contains(item.Key as string))
+								if (enabledTerminals.Contains(item.Key as string))
 								{
 									var port = hash["port"] as string;
 									if (!string.IsNullOrEmpty(port))
