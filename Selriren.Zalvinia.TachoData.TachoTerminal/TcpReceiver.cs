@@ -20,8 +20,8 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 		protected DateTime lastReceiveTime = DateTime.Now;
 		protected long receive_counter;
 		private readonly TraceSwitch _tsTerm = new TraceSwitch("Terminal", "TCP");
-		private DateTime _dtTmp = DateTime.MinValue;
-		private DateTime _dtTmp1 = DateTime.MinValue;
+		private DateTime _inBitrateStart = DateTime.MinValue;
+		private DateTime _outBitrateStart = DateTime.MinValue;
 		private int _totalBytesReceived;
 
 		protected class StateObject
@@ -219,13 +219,13 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 		[Conditional("DEBUG_")]
 		protected void CalcInBitrate(int bytesReceived)
 		{
-			if (_dtTmp == DateTime.MinValue)
+			if (_inBitrateStart == DateTime.MinValue)
 			{
-				_dtTmp = DateTime.Now;
+				_inBitrateStart = DateTime.Now;
 			}
 			_totalBytesReceived += bytesReceived + 20;
 
-			var deltaTime = (DateTime.Now - _dtTmp).TotalSeconds;
+			var deltaTime = (DateTime.Now - _inBitrateStart).TotalSeconds;
 			if (deltaTime > 0)
 			{
 				Trace.WriteLine(GetType()+" Input bitrate: " + ((double)_totalBytesReceived * 8) / deltaTime + " bits per second");
@@ -236,13 +236,13 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 		[Conditional("DEBUG_")]
 		protected void CalcOutBitrate(int bytesSent)
 		{
-			if (_dtTmp1 == DateTime.MinValue)
+			if (_outBitrateStart == DateTime.MinValue)
 			{
-				_dtTmp1 = DateTime.Now;
+				_outBitrateStart = DateTime.Now;
 			}
 			_totalBytesSent += bytesSent + 20;
 
-			var deltaTime = (DateTime.Now - _dtTmp1).TotalSeconds;
+			var deltaTime = (DateTime.Now - _outBitrateStart).TotalSeconds;
 			if (deltaTime > 0)
 			{
 				Trace.WriteLine(GetType()+" Output bitrate: " + ((double)_totalBytesSent * 8) / deltaTime + " bits per second");
