@@ -27,8 +27,8 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 		private readonly TraceSwitch _tsTerm = new TraceSwitch("Terminal", "Terminal");
 
 
-		public TcpTerminal(TerminalManager itm)
-			: base(itm)
+		public TcpTerminal(TerminalManager terminalManager)
+			: base(terminalManager)
 		{
 		}
 

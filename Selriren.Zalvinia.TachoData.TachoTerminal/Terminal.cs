@@ -13,13 +13,13 @@ namespace Selriren.Zalvinia.TachoData.TachoTerminal
 		public abstract void Start();
 		public abstract void Stop();
 
-		public abstract bool SendData(int iD, byte[] bytes);
+		public abstract bool SendData(int id, byte[] bytes);
 
 		protected readonly TraceSwitch TsTerm = new TraceSwitch("Terminal", "Terminal");
 
-		protected Terminal(TerminalManager itm)
+		protected Terminal(TerminalManager terminalManager)
 		{
-			TerminalManager = itm;
+			TerminalManager = terminalManager;
 			Init();
 		}
 
