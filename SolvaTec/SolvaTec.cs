@@ -586,9 +586,9 @@ namespace SolvaTec
                     Trace.WriteLineIf(_tsSolvaTec.TraceInfo, $@"first chunk of data received. data length = {buffer.Length}");
 
                     var currentPartLength = BitConverter.ToInt16(buffer, 3);
-                    if (info.InitialPartLenght == 0)
+                    if (info.InitialPartLength == 0)
                     {
-                        info.InitialPartLenght = currentPartLength;
+                        info.InitialPartLength = currentPartLength;
                     }
                     Trace.WriteLineIf(_tsSolvaTec.TraceInfo, $@"packet length = {currentPartLength}");
                     var sourceId = buffer[5];
@@ -601,7 +601,7 @@ namespace SolvaTec
                         {
                             info.Data.Add(buffer[i + 8]);
                         }
-                        info.PartLenght = currentPartLength;
+                        info.PartLength = currentPartLength;
                         info.RestBytesCount = (currentPartLength - buffer.Length) + 5;
                         info.PartNumber = currentPartNumber;
                     }
@@ -611,12 +611,12 @@ namespace SolvaTec
                         {
                             info.Data.Add(buffer[i + 8]);
                         }
-                        info.PartLenght = currentPartLength;
+                        info.PartLength = currentPartLength;
                         info.RestBytesCount = (currentPartLength - buffer.Length) + 5;
                         info.PartNumber = currentPartNumber;
                     }
 
-                    if (currentPartLength < info.InitialPartLenght)
+                    if (currentPartLength < info.InitialPartLength)
                     {
                         info.LastPart = true;
                     }
@@ -1101,7 +1101,7 @@ namespace SolvaTec
 
                         info.Data.Clear();
                         info.LastPart = false;
-                        info.PartLenght = 0;
+                        info.PartLength = 0;
                         info.PartNumber = 0;
                         info.RestBytesCount = 0;
 

@@ -17,14 +17,14 @@ namespace SolvaTec
         public TachoInfo()
         {
             LastPart = false;
-            InitialPartLenght = 0;
+            InitialPartLength = 0;
         }
         public List<Byte> Data { get; } = new List<byte>();
         public string DeviceNumber { get; set; }
         public int DeviceId { get; set; }
         public int CardId { get; set; }
-        public Int16 PartLenght { get; set; }
-        public Int16 InitialPartLenght { get; set; }
+        public Int16 PartLength { get; set; }
+        public Int16 InitialPartLength { get; set; }
         public int RestBytesCount { get; set; }
         public Int16 PartNumber { get; set; }
         public bool LastPart { get; set; }
