@@ -19,12 +19,12 @@ namespace SolvaTec
     {
         readonly TraceSwitch _tsSolvaTec = new TraceSwitch("SolvaTec", "SolvaTec");
 
-        readonly Timer _testTimer; 
+        readonly Timer _importTimer; 
         readonly Timer _updateTimer;
         public SolvaTec()
         {
-            _testTimer = new Timer(Callback);
-            _testTimer.Change(30000, 60000);
+            _importTimer = new Timer(ImportCallback);
+            _importTimer.Change(30000, 60000);
             _updateTimer = new Timer(UpdateCallback);
             var updateOnOff = ConfigurationManager.AppSettings["UpdateBeginEndTime"];
             if (!string.IsNullOrEmpty(updateOnOff) && updateOnOff.ToLower() == "on")
@@ -184,11 +184,11 @@ namespace SolvaTec
 
 
         }
-        private void Callback(object state)
+        private void ImportCallback(object state)
         {
             try
             {
-                _testTimer.Change(-1, -1);
+                _importTimer.Change(-1, -1);
 
                 string path = ConfigurationManager.AppSettings["DDDFolder"];
                 if (string.IsNullOrEmpty(path))
@@ -385,7 +385,7 @@ namespace SolvaTec
             }
             finally
             {
-                _testTimer.Change(60000, 60000);
+                _importTimer.Change(60000, 60000);
             }
         }
 
