@@ -160,13 +160,13 @@ namespace SolvaTec
                 if (device != null)
                 {
                     cardData.DeviceId = device.DeviceId;
-                    var assigmentsEnterpriseCard = card.Enterprise.ToArray();
+                    var assignmentsEnterpriseCard = card.Enterprise.ToArray();
                     var enterpriseDevice = device.Enterprise.ToArray();
 
                     foreach (var de in enterpriseDevice)
                     {
                         if (
-                            !assigmentsEnterpriseCard.Select(e => e.EnterpriseId).Contains(de.EnterpriseId))
+                            !assignmentsEnterpriseCard.Select(e => e.EnterpriseId).Contains(de.EnterpriseId))
                         {
                             card.Enterprise.Add(de);
                         }
@@ -780,17 +780,17 @@ namespace SolvaTec
 
                                    
 
-                                    var data1 = cont.DeviceDatas.Create();
-                                    data1.DeviceDeviceId = device.DeviceId;
-                                    data1.Data = data;
-                                    data1.DateFrom = fromTime;
-                                    data1.DateTo = toTime;
-                                    data1.UploadDate = DateTime.UtcNow;
+                                    var deviceData = cont.DeviceDatas.Create();
+                                    deviceData.DeviceDeviceId = device.DeviceId;
+                                    deviceData.Data = data;
+                                    deviceData.DateFrom = fromTime;
+                                    deviceData.DateTo = toTime;
+                                    deviceData.UploadDate = DateTime.UtcNow;
                                     
-                                    cont.DeviceDatas.Add(data1);
+                                    cont.DeviceDatas.Add(deviceData);
 
-                                    data1.DeviceSet.UploadDate = DateTime.UtcNow;
-                                    data1.DeviceSet.LoadingDate = loadingDate;
+                                    deviceData.DeviceSet.UploadDate = DateTime.UtcNow;
+                                    deviceData.DeviceSet.LoadingDate = loadingDate;
                                     
                                 }
                                 else if (info.CardId > 0)
