@@ -46,7 +46,7 @@ namespace SolvaTec
                     if ((temp & 0x80) != 0)
                     {
                         // & binds tighter than ^, so only Poly is masked. Bits shifted above bit 7
-                        // stay in temp, but they never reach the low byte that the cast at line 55
+                        // stay in temp, but they never reach the low byte that the cast below
                         // keeps.
                         temp = ((temp << 1) ^ Poly & 0xFF);
                     }
@@ -156,11 +156,10 @@ namespace SolvaTec
                         {
                             // Take a snapshot before Clear so handlers get every byte collected on
                             // this connection.
-                            var tmpData = state.Data.ToArray();
                             var data = new TcpOnDataEventArgs
                             {
                                 Address = m_client.Client.RemoteEndPoint as IPEndPoint,
-                                Data = tmpData
+                                Data = state.Data.ToArray()
                             };
                             state.Data.Clear();
 
