@@ -89,7 +89,7 @@ namespace WialonIPS
 
 
                         // Continue receiving.
-                        handler.BeginReceive(state.Buffer, 0, 2048, SocketFlags.None, ReceiveDataCallback, state);
+                        handler.BeginReceive(state.Buffer, 0, StateObject.BufferSize, SocketFlags.None, ReceiveDataCallback, state);
 
                         _data = state.Data;
                         _timer.Change(15000, -1);
