@@ -154,14 +154,14 @@ namespace WialonIPS
                                 double.TryParse(str_lon_sd, NumberStyles.Float, CultureInfo.InvariantCulture,
                                     out lon_sd_val);
 
-                                int _lat;
-                                double _lat_;
-                                _lat = (int)(lat_sd_val / 100);
-                                _lat_ = lat_sd_val - (_lat * 100);
-                                lat_sd_val = _lat + (_lat_ / 60);
-                                _lat = (int)(lon_sd_val / 100);
-                                _lat_ = lon_sd_val - (_lat * 100);
-                                lon_sd_val = _lat + (_lat_ / 60);
+                                int degrees;
+                                double minutes;
+                                degrees = (int)(lat_sd_val / 100);
+                                minutes = lat_sd_val - (degrees * 100);
+                                lat_sd_val = degrees + (minutes / 60);
+                                degrees = (int)(lon_sd_val / 100);
+                                minutes = lon_sd_val - (degrees * 100);
+                                lon_sd_val = degrees + (minutes / 60);
 
                                 if (!lat_sd)
                                     lat_sd_val = -lat_sd_val;
@@ -250,14 +250,14 @@ namespace WialonIPS
                                 double lon_val;
                                 double.TryParse(str_lon, NumberStyles.Float, CultureInfo.InvariantCulture, out lon_val);
 
-                                int _lat;
-                                double _lat_;
-                                _lat = (int)(lat_val / 100);
-                                _lat_ = lat_val - (_lat * 100);
-                                lat_val = _lat + (_lat_ / 60);
-                                _lat = (int)(lon_val / 100);
-                                _lat_ = lon_val - (_lat * 100);
-                                lon_val = _lat + (_lat_ / 60);
+                                int degrees;
+                                double minutes;
+                                degrees = (int)(lat_val / 100);
+                                minutes = lat_val - (degrees * 100);
+                                lat_val = degrees + (minutes / 60);
+                                degrees = (int)(lon_val / 100);
+                                minutes = lon_val - (degrees * 100);
+                                lon_val = degrees + (minutes / 60);
 
                                 if (!lat)
                                     lat_val = -lat_val;
@@ -367,14 +367,14 @@ namespace WialonIPS
                                     double.TryParse(str_lon, NumberStyles.Float, CultureInfo.InvariantCulture,
                                         out lon_val);
 
-                                    int _lat;
-                                    double _lat_;
-                                    _lat = (int)(lat_val / 100);
-                                    _lat_ = lat_val - (_lat * 100);
-                                    lat_val = _lat + (_lat_ / 60);
-                                    _lat = (int)(lon_val / 100);
-                                    _lat_ = lon_val - (_lat * 100);
-                                    lon_val = _lat + (_lat_ / 60);
+                                    int degrees;
+                                    double minutes;
+                                    degrees = (int)(lat_val / 100);
+                                    minutes = lat_val - (degrees * 100);
+                                    lat_val = degrees + (minutes / 60);
+                                    degrees = (int)(lon_val / 100);
+                                    minutes = lon_val - (degrees * 100);
+                                    lon_val = degrees + (minutes / 60);
 
                                     if (!lat)
                                         lat_val = -lat_val;
