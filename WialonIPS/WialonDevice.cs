@@ -116,9 +116,9 @@ namespace WialonIPS
                                 var str_date_sd = values_sd[0];
                                 var str_time_sd = values_sd[1];
                                 var str_lat_sd = values_sd[2];
-                                var lat_sd = values_sd[3] == "N";
+                                var north_sd = values_sd[3] == "N";
                                 var str_lon_sd = values_sd[4];
-                                var lon_sd = values_sd[5] == "E";
+                                var east_sd = values_sd[5] == "E";
                                 var str_speed_sd = values_sd[6];
                                 var str_course_sd = values_sd[7];
                                 var str_height_sd = values_sd[8];
@@ -163,9 +163,9 @@ namespace WialonIPS
                                 minutes = lon_sd_val - (degrees * 100);
                                 lon_sd_val = degrees + (minutes / 60);
 
-                                if (!lat_sd)
+                                if (!north_sd)
                                     lat_sd_val = -lat_sd_val;
-                                if (!lon_sd)
+                                if (!east_sd)
                                     lon_sd_val = -lon_sd_val;
 
                                 // Высота
@@ -200,15 +200,15 @@ namespace WialonIPS
                                 var str_date = values_d[0];
                                 var str_time = values_d[1];
                                 var str_lat = values_d[2];
-                                var el1 = values_d[3];
+                                var str_north_south = values_d[3];
 
-                                var lat = el1 == "N";
+                                var north = str_north_south == "N";
 
                                 var str_lon = values_d[4];
 
-                                var el2 = values_d[5];
+                                var str_east_west = values_d[5];
 
-                                var lon = el2 == "E";
+                                var east = str_east_west == "E";
 
                                 var str_speed = values_d[6];
                                 var str_course = values_d[7];
@@ -259,9 +259,9 @@ namespace WialonIPS
                                 minutes = lon_val - (degrees * 100);
                                 lon_val = degrees + (minutes / 60);
 
-                                if (!lat)
+                                if (!north)
                                     lat_val = -lat_val;
-                                if (!lon)
+                                if (!east)
                                     lon_val = -lon_val;
 
                                 // Высота
@@ -335,9 +335,9 @@ namespace WialonIPS
                                     var str_date = message[0];
                                     var str_time = message[1];
                                     var str_lat = message[2];
-                                    var lat = message[3] == "N";
+                                    var north = message[3] == "N";
                                     var str_lon = message[4];
-                                    var lon = message[5] == "E";
+                                    var east = message[5] == "E";
                                     var str_speed = message[6];
                                     var str_course = message[7];
                                     var str_height = message[8];
@@ -376,9 +376,9 @@ namespace WialonIPS
                                     minutes = lon_val - (degrees * 100);
                                     lon_val = degrees + (minutes / 60);
 
-                                    if (!lat)
+                                    if (!north)
                                         lat_val = -lat_val;
-                                    if (!lon)
+                                    if (!east)
                                         lon_val = -lon_val;
 
                                     // Высота
