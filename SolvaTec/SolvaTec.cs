@@ -19,12 +19,12 @@ namespace SolvaTec
     {
         readonly TraceSwitch _tsSolvaTec = new TraceSwitch("SolvaTec", "SolvaTec");
 
-        readonly Timer _testTimer; 
+        readonly Timer _importTimer; 
         readonly Timer _updateTimer;
         public SolvaTec()
         {
-            _testTimer = new Timer(Callback);
-            _testTimer.Change(30000, 60000);
+            _importTimer = new Timer(ImportCallback);
+            _importTimer.Change(30000, 60000);
             _updateTimer = new Timer(UpdateCallback);
             var updateOnOff = ConfigurationManager.AppSettings["UpdateBeginEndTime"];
             if (!string.IsNullOrEmpty(updateOnOff) && updateOnOff.ToLower() == "on")
@@ -160,13 +160,13 @@ namespace SolvaTec
                 if (device != null)
                 {
                     cardData.DeviceId = device.DeviceId;
-                    var assigmentsEnterpriseCard = card.Enterprise.ToArray();
+                    var assignmentsEnterpriseCard = card.Enterprise.ToArray();
                     var enterpriseDevice = device.Enterprise.ToArray();
 
                     foreach (var de in enterpriseDevice)
                     {
                         if (
-                            !assigmentsEnterpriseCard.Select(e => e.EnterpriseId).Contains(de.EnterpriseId))
+                            !assignmentsEnterpriseCard.Select(e => e.EnterpriseId).Contains(de.EnterpriseId))
                         {
                             card.Enterprise.Add(de);
                         }
@@ -184,11 +184,11 @@ namespace SolvaTec
 
 
         }
-        private void Callback(object state)
+        private void ImportCallback(object state)
         {
             try
             {
-                _testTimer.Change(-1, -1);
+                _importTimer.Change(-1, -1);
 
                 string path = ConfigurationManager.AppSettings["DDDFolder"];
                 if (string.IsNullOrEmpty(path))
@@ -385,7 +385,7 @@ namespace SolvaTec
             }
             finally
             {
-                _testTimer.Change(60000, 60000);
+                _importTimer.Change(60000, 60000);
             }
         }
 
@@ -586,9 +586,9 @@ namespace SolvaTec
                     Trace.WriteLineIf(_tsSolvaTec.TraceInfo, $@"first chunk of data received. data length = {buffer.Length}");
 
                     var currentPartLength = BitConverter.ToInt16(buffer, 3);
-                    if (info.InitialPartLenght == 0)
+                    if (info.InitialPartLength == 0)
                     {
-                        info.InitialPartLenght = currentPartLength;
+                        info.InitialPartLength = currentPartLength;
                     }
                     Trace.WriteLineIf(_tsSolvaTec.TraceInfo, $@"packet length = {currentPartLength}");
                     var sourceId = buffer[5];
@@ -601,7 +601,7 @@ namespace SolvaTec
                         {
                             info.Data.Add(buffer[i + 8]);
                         }
-                        info.PartLenght = currentPartLength;
+                        info.PartLength = currentPartLength;
                         info.RestBytesCount = (currentPartLength - buffer.Length) + 5;
                         info.PartNumber = currentPartNumber;
                     }
@@ -611,12 +611,12 @@ namespace SolvaTec
                         {
                             info.Data.Add(buffer[i + 8]);
                         }
-                        info.PartLenght = currentPartLength;
+                        info.PartLength = currentPartLength;
                         info.RestBytesCount = (currentPartLength - buffer.Length) + 5;
                         info.PartNumber = currentPartNumber;
                     }
 
-                    if (currentPartLength < info.InitialPartLenght)
+                    if (currentPartLength < info.InitialPartLength)
                     {
                         info.LastPart = true;
                     }
@@ -780,17 +780,17 @@ namespace SolvaTec
 
                                    
 
-                                    var data1 = cont.DeviceDatas.Create();
-                                    data1.DeviceDeviceId = device.DeviceId;
-                                    data1.Data = data;
-                                    data1.DateFrom = fromTime;
-                                    data1.DateTo = toTime;
-                                    data1.UploadDate = DateTime.UtcNow;
+                                    var deviceData = cont.DeviceDatas.Create();
+                                    deviceData.DeviceDeviceId = device.DeviceId;
+                                    deviceData.Data = data;
+                                    deviceData.DateFrom = fromTime;
+                                    deviceData.DateTo = toTime;
+                                    deviceData.UploadDate = DateTime.UtcNow;
                                     
-                                    cont.DeviceDatas.Add(data1);
+                                    cont.DeviceDatas.Add(deviceData);
 
-                                    data1.DeviceSet.UploadDate = DateTime.UtcNow;
-                                    data1.DeviceSet.LoadingDate = loadingDate;
+                                    deviceData.DeviceSet.UploadDate = DateTime.UtcNow;
+                                    deviceData.DeviceSet.LoadingDate = loadingDate;
                                     
                                 }
                                 else if (info.CardId > 0)
@@ -1101,7 +1101,7 @@ namespace SolvaTec
 
                         info.Data.Clear();
                         info.LastPart = false;
-                        info.PartLenght = 0;
+                        info.PartLength = 0;
                         info.PartNumber = 0;
                         info.RestBytesCount = 0;
 
