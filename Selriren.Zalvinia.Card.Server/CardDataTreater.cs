@@ -55,7 +55,7 @@ namespace Selriren.Zalvinia.Card.Server
 
 
         public CardResult UpdateCard(int cardId, string cardNumber, string cardDescription, 
-            int? addEnterpriseRight, int? removeEnterpriseRight, string haulerTelephone, string haulerEmail, DateTime? loadingDate)
+            int? addEnterpriseRight, int? removeEnterpriseRight, string holderTelephone, string holderEmail, DateTime? loadingDate)
         {
             if (OperationContext.Current.ServiceSecurityContext.PrimaryIdentity.Name == "demo")
             {
@@ -76,8 +76,8 @@ namespace Selriren.Zalvinia.Card.Server
                 }
                 card.CardNumber = cardNumber;
                 card.Description = cardDescription;
-                card.CardHolderTelephone = haulerTelephone;
-                card.CardHolderEmail = haulerEmail;
+                card.CardHolderTelephone = holderTelephone;
+                card.CardHolderEmail = holderEmail;
                 card.LoadingDate = loadingDate;
                 if (removeEnterpriseRight.HasValue && card.Enterprise.Any(op => op.EnterpriseId == removeEnterpriseRight.Value))
                 {
@@ -103,7 +103,7 @@ namespace Selriren.Zalvinia.Card.Server
         }
 
         public CardResult AddCard(string cardNumber, string cardDescription,
-         string haulerTelephone, string haulerEmail, DateTime? loadingDate, int? enterpriseId)
+         string holderTelephone, string holderEmail, DateTime? loadingDate, int? enterpriseId)
         {
             if (OperationContext.Current.ServiceSecurityContext.PrimaryIdentity.Name == "demo")
             {
@@ -146,8 +146,8 @@ namespace Selriren.Zalvinia.Card.Server
                 var card = context.CardSet.Create();
                 card.CardNumber = cardNumber;
                 card.Description = cardDescription;
-                card.CardHolderTelephone = haulerTelephone;
-                card.CardHolderEmail = haulerEmail;
+                card.CardHolderTelephone = holderTelephone;
+                card.CardHolderEmail = holderEmail;
                 card.LoadingDate = loadingDate;
                 if ((thisOperator != null) && (!enterpriseId.HasValue))
                 {
