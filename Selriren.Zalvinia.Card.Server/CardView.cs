@@ -79,11 +79,11 @@ namespace Selriren.Zalvinia.Card.Server
                     .Select(card => new CardRow(card.CardId, card.CardNumber, card.Description, card.CardHolderName,
                         card.ExpiryDate, card.Enterprise, card.Enterprise.Any(e => e.EnterpriseId == _enterpriseId),
                         card.CardHolderTelephone, card.CardHolderEmail, card.LoadingDate, card.UploadDate)).Cast<Row>().ToList();
-                var delelatedRows = savedChangesEventArgs.DeletedRows.Select(r => r.Entity).OfType<CardSet>()
+                var deletedRows = savedChangesEventArgs.DeletedRows.Select(r => r.Entity).OfType<CardSet>()
                     .Select(card => new CardRow(card.CardId, card.CardNumber, card.Description, card.CardHolderName,
                         card.ExpiryDate, card.Enterprise, card.Enterprise.Any(e => e.EnterpriseId == _enterpriseId),
                         card.CardHolderTelephone, card.CardHolderEmail, card.LoadingDate, card.UploadDate)).Cast<Row>().ToList();
-                _cards.RemoveAll(c => delelatedRows.Any(d => d.Id == c.Id));
+                _cards.RemoveAll(c => deletedRows.Any(d => d.Id == c.Id));
                 modifiedRows.AddRange(savedChangesEventArgs.AddedRows.Select(r => r.Entity).OfType<CardDatas>().Select(
                     cardData =>
                         new CardRow(cardData.CardCardId, cardData.CardSet.CardNumber, cardData.CardSet.Description,
@@ -112,7 +112,7 @@ namespace Selriren.Zalvinia.Card.Server
                     }
                 }
                 return new ViewChangedEventArgs(
-                    ViewId, addedRows, modifiedRows, delelatedRows);
+                    ViewId, addedRows, modifiedRows, deletedRows);
             }
         }
 
