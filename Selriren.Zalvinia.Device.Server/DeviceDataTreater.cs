@@ -71,14 +71,14 @@ namespace Selriren.Zalvinia.Device.Server
         /// <param name="deviceNumber">Номер устройства Tacho</param>
         /// <param name="deviceDescription">Описание устройства Tacho</param>
         /// <param name="deviceTypeId">Статус устройства, пока не используется</param>
-        /// <param name="addEnerpriseRight">ИД организации, которой разрешен просмотр данных с устройства Tacho</param>
-        /// <param name="removeEnerpriseRight">ИД организации, которую надо исключить из разрешенных организаций</param>
+        /// <param name="addEnterpriseRight">ИД организации, которой разрешен просмотр данных с устройства Tacho</param>
+        /// <param name="removeEnterpriseRight">ИД организации, которую надо исключить из разрешенных организаций</param>
         /// <param name="ownerTelephone">Телефон владельца устройства Tacho (организации)</param>
         /// <param name="ownerEmail">Email владельца устройства Tacho (организации)</param>
         /// <param name="loadingDate">дата зарегистрироания устройства Tacho в БД</param>
         /// <returns>Возвращает результат выполнения запроса, "истина" - операция выполнена успешно, "ложь"- неудача</returns>
         public DeviceResult UpdateDevice(int deviceId, string deviceNumber, string deviceDescription,int deviceTypeId,
-            int? addEnerpriseRight, int? removeEnerpriseRight, string ownerTelephone,
+            int? addEnterpriseRight, int? removeEnterpriseRight, string ownerTelephone,
             string ownerEmail,DateTime? loadingDate, string id)
         {
             if (OperationContext.Current.ServiceSecurityContext.PrimaryIdentity.Name == "demo")
@@ -101,17 +101,17 @@ namespace Selriren.Zalvinia.Device.Server
                 device.LoadingDate = loadingDate;
                 device.Id = id;
 
-                if (removeEnerpriseRight != null && device.Enterprise.Any(op => op.EnterpriseId == removeEnerpriseRight.Value))
+                if (removeEnterpriseRight != null && device.Enterprise.Any(op => op.EnterpriseId == removeEnterpriseRight.Value))
                 {
-                    var enterprise = tachoEntities.Enterprise.FirstOrDefault(op => op.EnterpriseId == removeEnerpriseRight);
+                    var enterprise = tachoEntities.Enterprise.FirstOrDefault(op => op.EnterpriseId == removeEnterpriseRight);
                     if (enterprise != null)
                         device.Enterprise.Remove(enterprise);
                     device.Enterprise.Clear();
                 }
-                if (addEnerpriseRight != null && device.Enterprise.All(op => op.EnterpriseId != addEnerpriseRight.Value))
+                if (addEnterpriseRight != null && device.Enterprise.All(op => op.EnterpriseId != addEnterpriseRight.Value))
                 {
                     device.Enterprise.Clear();
-                    var enterprise = tachoEntities.Enterprise.FirstOrDefault(op => op.EnterpriseId == addEnerpriseRight);
+                    var enterprise = tachoEntities.Enterprise.FirstOrDefault(op => op.EnterpriseId == addEnterpriseRight);
                     if (enterprise != null)
                         device.Enterprise.Add(enterprise);
                 }
