@@ -155,9 +155,9 @@ namespace Selriren.Zalvinia.Device.Server
                         {
                             if (enterpriseId == null)
                             {
-                                foreach (var ee in operatorSet.Enterprise)
+                                foreach (var enterprise in operatorSet.Enterprise)
                                 {
-                                    existedDevice.Enterprise.Add(ee);
+                                    existedDevice.Enterprise.Add(enterprise);
                                     break;
                                 }   
                             }
@@ -191,9 +191,9 @@ namespace Selriren.Zalvinia.Device.Server
                 deviceSet.Id = id;
                 if (operatorSet != null && !enterpriseId.HasValue)
                 {
-                    foreach (var ee in operatorSet.Enterprise)
+                    foreach (var enterprise in operatorSet.Enterprise)
                     {
-                        deviceSet.Enterprise.Add(ee);
+                        deviceSet.Enterprise.Add(enterprise);
                         break;
                     }
                 }
