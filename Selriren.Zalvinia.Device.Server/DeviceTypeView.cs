@@ -33,7 +33,7 @@ namespace Selriren.Zalvinia.Device.Server
                 {
                     ViewOperatorId = currentOperator.OperatorId;
                 }
-                foreach (var devType in context.DeviceType.Select(devType => devType))
+                foreach (var devType in context.DeviceType)
                 {
                     _deviceTypes.Add(new DeviceTypeRow(devType.DeviceTypeId, devType.Name, devType.Description));
                 }
