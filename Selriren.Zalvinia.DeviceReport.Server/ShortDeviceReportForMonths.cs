@@ -9,7 +9,7 @@ using System.Runtime.Serialization;
 using System.Xml;
 using System.Xml.Serialization;
 using Selriren.Base.Server;
-using Selriren.Zalvinia.DeviceReport.Comon;
+using Selriren.Zalvinia.DeviceReport.Common;
 using Selriren.Zalvinia.DeviceReport.Server.ReportClasses;
 using Selriren.Zalvinia.TachoDataService.DataModel;
 

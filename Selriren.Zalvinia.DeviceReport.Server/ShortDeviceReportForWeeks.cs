@@ -9,7 +9,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
     using System.Xml;
     using System.Xml.Serialization;
     using Selriren.Base.Server;
-    using Comon;
+    using Common;
     using ReportClasses;
     using System.Runtime.Serialization;
     using System.Diagnostics;

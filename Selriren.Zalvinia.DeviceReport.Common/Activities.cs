@@ -1,4 +1,4 @@
-namespace Selriren.Zalvinia.DeviceReport.Comon
+namespace Selriren.Zalvinia.DeviceReport.Common
 {
 	/// <summary>
 	/// Values are cast from parsed integers, so reordering members changes how stored numbers are

@@ -1,6 +1,6 @@
 using System;
 
-namespace Selriren.Zalvinia.DeviceReport.Comon
+namespace Selriren.Zalvinia.DeviceReport.Common
 {
 	/// <summary>
 	/// Immutable interval of one activity on one card slot and crew; the constructor does not check

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace Selriren.Zalvinia.DeviceReport.Comon
+namespace Selriren.Zalvinia.DeviceReport.Common
 {
 	public class ActivityChangeInfo {
 		/// <summary>
