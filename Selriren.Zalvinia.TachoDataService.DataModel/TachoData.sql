@@ -151,7 +151,7 @@ CREATE TABLE "EnterpriseOperatorSet" (
     PRIMARY KEY ("Enterprise_EnterpriseId", "OperatorSet_OperatorId")
 );
 
--- Looked up by name: the device type of the vehicle units (DeviceReport.Server.cs, SolvaTec.cs),
+-- Looked up by name: the device type of the vehicle units (DeviceDataReport.cs, SolvaTec.cs),
 -- the role that may change enterprises (EnterpriseDataTreater.cs), and a status for new operators.
 INSERT INTO "DeviceType" ("Name", "Description") VALUES ('SolvaTec', 'Бортовое устройство SolvaTec');
 INSERT INTO "OperatorRole" ("Name", "Description") VALUES ('Administrator', 'Администратор');
