@@ -30,17 +30,16 @@ namespace Selriren.Zalvinia.DeviceReport.Server
         {
             try
             {
-                using (var dd = new TachoDataEntities())
+                using (var db = new TachoDataEntities())
                 {
                     // Overlap test: a stored download is included when its own range touches the
                     // requested range at either end. A download from 01.03 to 10.03 matches a
                     // request for 05.03 to 20.03.
-                    var dF = dd.DeviceDatas.Where(dd3 => dd3.DeviceDeviceId == deviceId && dd3.DateFrom <= timeTo && dd3.DateTo >= timeFrom);
+                    var downloads = db.DeviceDatas.Where(dd => dd.DeviceDeviceId == deviceId && dd.DateFrom <= timeTo && dd.DateTo >= timeFrom);
                     var dataList = new List<byte[]>();
-                    foreach (var dD in dF)
+                    foreach (var download in downloads)
                     {
-                        var data = dD.Data;
-                        dataList.Add(data);
+                        dataList.Add(download.Data);
                     }
                     // Every overlapping download is passed on whole, and the date limits go to the
                     // merge. Any exception leaves XmlData null instead of failing the
@@ -62,18 +61,18 @@ namespace Selriren.Zalvinia.DeviceReport.Server
         {
             try
             {
-                using (var dd = new TachoDataEntities())
+                using (var db = new TachoDataEntities())
                 {
-                    var dF = dd.DeviceDatas.Where(dd3 => dd3.DeviceDeviceId == deviceId && dd3.DateFrom <= timeTo && dd3.DateTo >= timeFrom);
+                    var downloads = db.DeviceDatas.Where(dd => dd.DeviceDeviceId == deviceId && dd.DateFrom <= timeTo && dd.DateTo >= timeFrom);
                     var deviceData = new List<FileItem>();
-                    foreach (var dD in dF)
+                    foreach (var download in downloads)
                     {
                         var fileName = string.Empty;
 
                         // A download missing either bound gets no file name and is skipped.
                         // Because the query's comparisons already fail on a null bound, such rows
                         // should not reach this point anyway.
-                        if (!dD.DateTo.HasValue || !dD.DateFrom.HasValue)
+                        if (!download.DateTo.HasValue || !download.DateFrom.HasValue)
                         {
                             continue;
                         }
@@ -82,11 +81,11 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         // example "123 01.03.2024 - 10.03.2024.ddd". Two downloads with the same
                         // device and period get the same name.
                         fileName = string.Format("{0} {1:dd.MM.yyyy} - {2:dd.MM.yyyy}.ddd",
-                            dD.DeviceSet.DeviceNumber, dD.DateFrom.Value, dD.DateTo.Value);
+                            download.DeviceSet.DeviceNumber, download.DateFrom.Value, download.DateTo.Value);
                         deviceData.Add(new FileItem
                         {
                             FileName = fileName,
-                            FileData = dD.Data,
+                            FileData = download.Data,
                         });
                     }
                     // Returns an empty array when nothing overlaps, and null only when the query
@@ -105,17 +104,17 @@ namespace Selriren.Zalvinia.DeviceReport.Server
         {
             try
             {
-                using (var dd = new TachoDataEntities())
+                using (var db = new TachoDataEntities())
                 {
-                    var dF = dd.DeviceDatas.Where(dd3 => dd3.DeviceDeviceId == deviceId && dd3.DateFrom <= timeTo && dd3.DateTo >= timeFrom);
+                    var downloads = db.DeviceDatas.Where(dd => dd.DeviceDeviceId == deviceId && dd.DateFrom <= timeTo && dd.DateTo >= timeFrom);
                     var deviceData = new List<FileItem>();
-                    foreach (var dD in dF)
+                    foreach (var download in downloads)
                     {
                         // The entry name inside the archive and the name of the returned item are
                         // the same, and both keep the ".xml" extension even though the data is a
                         // zip archive.
                         var fileName = string.Format("{0} {1:dd.MM.yyyy} - {2:dd.MM.yyyy}.xml",
-                            dD.DeviceSet.DeviceNumber, dD.DateFrom, dD.DateTo);
+                            download.DeviceSet.DeviceNumber, download.DateFrom, download.DateTo);
                         // A download that fails to parse or zip is traced and left out, so the
                         // other files are still returned.
                         try
@@ -125,7 +124,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                             using (
                                 var ms1 =
                                     new MemoryStream(
-                                        Encoding.UTF8.GetBytes(DriverHelper.ParseBuffer(dD.Data, dD.Data.Length))))
+                                        Encoding.UTF8.GetBytes(DriverHelper.ParseBuffer(download.Data, download.Data.Length))))
                             {
                                 using (var zip1 = new ZipFile())
                                 {
@@ -168,10 +167,10 @@ namespace Selriren.Zalvinia.DeviceReport.Server
         {
             try
             {
-                using (var dd = new TachoDataEntities())
+                using (var db = new TachoDataEntities())
                 {
-                    var dataList = dd.DeviceDatas.Where(dd3 => dd3.DeviceDeviceId == deviceId && dd3.DateFrom <= timeTo && dd3.DateTo >= timeFrom)
-                        .Select(dd3 => dd3.Data).ToList();
+                    var dataList = db.DeviceDatas.Where(dd => dd.DeviceDeviceId == deviceId && dd.DateFrom <= timeTo && dd.DateTo >= timeFrom)
+                        .Select(dd => dd.Data).ToList();
                     var xmlData = DriverHelper.MergeDeviceDddFiles(dataList, timeFrom, timeTo);
                     var result = new List<ReportDriverWork>();
                     if (xmlData == null)
@@ -256,7 +255,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
             // empty number.
             foreach (var xNode in
                     xDoc.Root.DescendantNodesAndSelf().OfType<XElement>()
-                        .Where(xNode => xNode.Name == (XName) "vuSerialNumber"))
+                        .Where(xNode => xNode.Name == "vuSerialNumber"))
             {
                 deviceNumber = xNode.Value;
                 Trace.WriteLine("Device number: " + deviceNumber);
@@ -264,9 +263,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
             }
 
             var minDateNode = xDoc.Root.DescendantNodesAndSelf().OfType<XElement>()
-                .FirstOrDefault(x => x.Name == (XName) "minDownloadableTime");
+                .FirstOrDefault(x => x.Name == "minDownloadableTime");
             var maxDateNode = xDoc.Root.DescendantNodesAndSelf().OfType<XElement>()
-                .FirstOrDefault(x => x.Name == (XName) "maxDownloadableTime");
+                .FirstOrDefault(x => x.Name == "maxDownloadableTime");
             DateTime dateTo, dateFrom;
             if (maxDateNode == null ||
                 !DateTime.TryParseExact(maxDateNode.Value, "dd/MM/yyyy HH:mm:ss",
@@ -283,7 +282,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                 return;
             }
             var manufactureNode = xDoc.Root.DescendantNodesAndSelf().OfType<XElement>()
-                .FirstOrDefault(x => x.Name == (XName) "vuManufacturerName");
+                .FirstOrDefault(x => x.Name == "vuManufacturerName");
             if (manufactureNode != null)
             {
                 Trace.WriteLine("AddDeviceData: Manufacture name: " + manufactureNode.Value);
@@ -293,7 +292,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
             var maxDate = DateTime.MinValue;
             foreach (var nextCalibrationNode in
                 xDoc.Root.DescendantNodesAndSelf().OfType<XElement>()
-                    .Where(x => x.Name == (XName) "nextCalibrationDate"))
+                    .Where(x => x.Name == "nextCalibrationDate"))
             {
                 DateTime tmpTime;
                 if (DateTime.TryParseExact(nextCalibrationNode.Value,
@@ -306,7 +305,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
             }
 
             var vehicleRegNode = xDoc.Root.DescendantNodesAndSelf().OfType<XElement>()
-                .FirstOrDefault(x => x.Name == (XName) "vehicleRegistrationNumber");
+                .FirstOrDefault(x => x.Name == "vehicleRegistrationNumber");
 
             using (var dm = new TachoDataEntities(server))
             {
