@@ -50,30 +50,29 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                     foreach (DeviceDatas data in datas)
                     {
-                        byte[] file = data.Data;
-                        dddFiles.Add(file);
+                        dddFiles.Add(data.Data);
                     }
 
                     // A null result means nothing could be merged, and the report stays empty.
-                    string pdfText = DriverHelper.MergeDeviceDddFiles(dddFiles, timeFrom, timeTo);
-                    if (pdfText == null)
+                    string xmlData = DriverHelper.MergeDeviceDddFiles(dddFiles, timeFrom, timeTo);
+                    if (xmlData == null)
                     {
                         return;
                     }
 
                     var xmlDoc = new XmlDocument();
-                    xmlDoc.LoadXml(pdfText);
+                    xmlDoc.LoadXml(xmlData);
 
                     // Walks Report/VU/Activities/Activity. Only Activity nodes that hold
                     // VuActivityDailyData contribute changes.
                     List<XmlNode> listReports = xmlDoc.ChildNodes.OfType<XmlNode>().Where(x => x.Name == "Report").ToList();
-                    List<XmlNode> listCards = (from listReport in listReports from XmlNode listCard in listReport.ChildNodes where listCard.Name == "VU" select listCard).ToList();
-                    List<XmlNode> listActivities = (from cardNode in listCards from XmlNode activities in cardNode.ChildNodes where activities.Name == "Activities" select activities).ToList();
-                    List<XmlNode> listVU = (from activitiesNode in listActivities from XmlNode childNode in activitiesNode.ChildNodes where childNode.Name == "Activity" select childNode).ToList();
+                    List<XmlNode> listVUs = (from listReport in listReports from XmlNode vuNode in listReport.ChildNodes where vuNode.Name == "VU" select vuNode).ToList();
+                    List<XmlNode> listActivities = (from vuNode in listVUs from XmlNode activities in vuNode.ChildNodes where activities.Name == "Activities" select activities).ToList();
+                    List<XmlNode> activityNodes = (from activitiesNode in listActivities from XmlNode childNode in activitiesNode.ChildNodes where childNode.Name == "Activity" select childNode).ToList();
                 
                     // Keyed by time and slot, so two slots may hold changes at the same instant.
                     var activityChangeInfos = new Dictionary<TimeAndSlot, ActivityChangeInfo>();
-                    foreach (XmlNode xmlNode in listVU)
+                    foreach (XmlNode xmlNode in activityNodes)
                     {
                         XmlNode vuCardIWData = xmlNode.ChildNodes.OfType<XmlNode>().FirstOrDefault(x => x.Name == "VuCardIWData");
                         XmlElement vuActivityDailyData = xmlNode.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "VuActivityDailyData");
@@ -125,7 +124,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                     // insertion to withdrawal range, bounds included, contains the
                                     // change time and which has both name parts. The name reads
                                     // "Surname FirstNames". It stays empty when no record matches.
-                                    string exFirstName = string.Empty;
+                                    string driverName = string.Empty;
                                     // Ищем карту
                                     if (vuCardIWData != null)
 
@@ -150,14 +149,14 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                                 XmlNode driverFirstName = driverCardHolderIdentification.ChildNodes.OfType<XmlNode>().FirstOrDefault(x => x.Name == "holderFirstNames");
                                                 if (driverFirstName != null && driverSurname != null)
                                                 {
-                                                    exFirstName = $"{driverSurname.InnerText.Trim()} {driverFirstName.InnerText.Trim()}";
+                                                    driverName = $"{driverSurname.InnerText.Trim()} {driverFirstName.InnerText.Trim()}";
                                                     break;
                                                 }
                                             }
                                             
                                         }
                                     }
-                                    activityChangeInfos.Add(timeAndSlot, new ActivityChangeInfo(slot, activity, inserted, crew, exFirstName));
+                                    activityChangeInfos.Add(timeAndSlot, new ActivityChangeInfo(slot, activity, inserted, crew, driverName));
                                     continue;
                                 }
                                 // Reached only when this slot already holds a change at this exact
@@ -165,12 +164,12 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 // same day, so it is kept rather than dropped. Example: TimeReal
                                 // 05/03/2014 00:00:00 and Time 00:00 give the key 05/03/2014
                                 // 23:59:59.
-                                if (ts == TimeSpan.FromSeconds(0))
+                                if (ts == TimeSpan.Zero)
                                 {
                                     timeTmp = timeBegin.Add(ts);
                                     timeTmp = timeTmp.AddDays(1);
                                     timeTmp = timeTmp.AddSeconds(-1);
-                                    string exFirstName = string.Empty;
+                                    string driverName = string.Empty;
                                     // Ищем карту
                                     if (vuCardIWData != null)
 
@@ -195,7 +194,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                                 XmlNode driverFirstName = driverCardHolderIdentification.ChildNodes.OfType<XmlNode>().FirstOrDefault(x => x.Name == "holderFirstNames");
                                                 if (driverFirstName != null && driverSurname != null)
                                                 {
-                                                    exFirstName = $"{driverSurname.InnerText.Trim()} {driverFirstName.InnerText.Trim()}";
+                                                    driverName = $"{driverSurname.InnerText.Trim()} {driverFirstName.InnerText.Trim()}";
                                                     break;
                                                 }
                                             }
@@ -204,7 +203,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                     timeAndSlot = new TimeAndSlot(timeTmp, int.Parse(slot.InnerText));
                                     if (!activityChangeInfos.ContainsKey(timeAndSlot))
                                     {
-                                        activityChangeInfos.Add(timeAndSlot, new ActivityChangeInfo(slot, activity, inserted, crew, exFirstName));
+                                        activityChangeInfos.Add(timeAndSlot, new ActivityChangeInfo(slot, activity, inserted, crew, driverName));
                                     }
                                 }
                             }
@@ -316,7 +315,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     // The same merged XML is read again into typed classes to build the per-day
                     // activity totals. The intervals above are used only for disturbances.
                     var serializer = new XmlSerializer(typeof(ReportClasses.Report));
-                    var stringReader = new StringReader(pdfText);
+                    var stringReader = new StringReader(xmlData);
                     var rep = serializer.Deserialize(stringReader) as ReportClasses.Report;
                     stringReader.Close();
                     // If deserialisation yields no Report, no days are added, even though
@@ -393,8 +392,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                         // A disturbance belongs to this day when its date lies in [date, date + 1
                         // day).
-                        var disturbancesCount = disturbances.Count(d => d.Date >= date && d.Date < date.AddDays(1));
-                        activityItem.DisturbancesCount = disturbancesCount;
+                        activityItem.DisturbancesCount = disturbances.Count(d => d.Date >= date && d.Date < date.AddDays(1));
 
                         ActivityItems.Add(activityItem);
                     }
