@@ -74,8 +74,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                     foreach (var dd in deviceDatas)
                     {
-                        var bytesArray = dd.Data;
-                        dataBytesList.Add(bytesArray);
+                        dataBytesList.Add(dd.Data);
                     }
 
                     var dataString = DriverHelper.MergeDeviceDddFiles(dataBytesList, minDate, maxDate);
@@ -92,20 +91,20 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                     // Walks Report, then VU, then Activities, then Activity, keeping only elements
                     // with exactly these names. Any other nesting gives no days.
-                    var ddR = xmlDoc.ChildNodes.OfType<XmlNode>().Where(x=>x.Name == "Report").ToList()
+                    var activityDays = xmlDoc.ChildNodes.OfType<XmlNode>().Where(x=>x.Name == "Report").ToList()
                         .SelectMany(listReport => listReport.ChildNodes.Cast<XmlNode>(), (listReport, listCard) => new { listReport, listCard }).Where(a => a.listCard.Name == "VU").Select(a => a.listCard).ToList()
                             .SelectMany(xmlNode => xmlNode.ChildNodes.Cast<XmlNode>(), (xmlNode, activity) => new { xmlNode, activity }).Where(a => a.activity.Name == "Activities").Select(a => a.activity).ToList()
                                 .SelectMany(xmlNode => xmlNode.ChildNodes.Cast<XmlNode>(), (xmlNode, childNode) => new { xmlNode, childNode }).Where(a => a.childNode.Name == "Activity").Select(a => a.childNode).ToList();
 
                     // Keyed by moment and slot, so the first record seen wins. Later duplicates
                     // from overlapping files are dropped.
-                    var activitites = new Dictionary<TimeAndSlot, ActivityChangeInfo>();
+                    var activityChangeInfos = new Dictionary<TimeAndSlot, ActivityChangeInfo>();
                     
-                    foreach (var d1 in ddR)
+                    foreach (var activityDay in activityDays)
                     {
-                        var vuCardIwData = d1.ChildNodes.OfType<XmlNode>().FirstOrDefault(x=>x.Name == "VuCardIWData");
+                        var vuCardIwData = activityDay.ChildNodes.OfType<XmlNode>().FirstOrDefault(x=>x.Name == "VuCardIWData");
 
-                        var actDailyData = d1.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "VuActivityDailyData");
+                        var actDailyData = activityDay.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "VuActivityDailyData");
                         if (actDailyData == null)
                         {
                             // Days without daily data or with an unreadable TimeReal are skipped
@@ -113,7 +112,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                             continue;
                         }
 
-                        var timeReal = d1.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "TimeReal");
+                        var timeReal = activityDay.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "TimeReal");
                         DateTime activityDate;
                         if (timeReal == null || !DateTime.TryParseExact(timeReal.InnerText, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture,
                             DateTimeStyles.AdjustToUniversal, out activityDate))
@@ -153,9 +152,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                             // the whole report.
                             var timeAndSlot = new TimeAndSlot(trueDateTime, int.Parse(slotNode.InnerText));
 
-                            if (!activitites.ContainsKey(timeAndSlot))
+                            if (!activityChangeInfos.ContainsKey(timeAndSlot))
                             {
-                                string controlCardHolderName = string.Empty;
+                                string driverName = string.Empty;
 
                                 if (vuCardIwData != null)
                                 {
@@ -191,7 +190,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                                                 if (holderFirstNames != null && holderSurname != null)
                                                 {
-                                                    controlCardHolderName = string.Format("{0} {1}", holderSurname.InnerText.Trim(), holderFirstNames.InnerText.Trim());
+                                                    driverName = string.Format("{0} {1}", holderSurname.InnerText.Trim(), holderFirstNames.InnerText.Trim());
 
                                                     break;
                                                 }
@@ -201,15 +200,14 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                     }
                                 }
 
-                                var activityChangeInfo = new ActivityChangeInfo(
+                                activityChangeInfos.Add(timeAndSlot, new ActivityChangeInfo(
                                             slotNode,
                                             activityNode,
                                             insertedNode,
                                             crewNode,
-                                            controlCardHolderName);
-                                activitites.Add(timeAndSlot, activityChangeInfo);
+                                            driverName));
                             }
-                            else if(time == TimeSpan.FromSeconds(0))
+                            else if(time == TimeSpan.Zero)
                             {
                                 var trueNewTime = activityDate.Add(time);
                                 trueNewTime = trueNewTime.AddDays(1);
@@ -217,7 +215,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 // insertion windows below.
                                 trueDateTime = trueNewTime.AddSeconds(-1);
 
-                                string controlCardHolderName = string.Empty;
+                                string driverName = string.Empty;
 
                                 if (vuCardIwData != null)
                                 {
@@ -249,7 +247,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                                                 if (holderFirstNames != null && holderSurname != null)
                                                 {
-                                                    controlCardHolderName = string.Format("{0} {1}", holderSurname.InnerText.Trim(), holderFirstNames.InnerText.Trim());
+                                                    driverName = string.Format("{0} {1}", holderSurname.InnerText.Trim(), holderFirstNames.InnerText.Trim());
 
                                                     break;
                                                 }
@@ -262,9 +260,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 var newTimeAndSlot = new TimeAndSlot(trueDateTime, int.Parse(slotNode.InnerText));
 
                                 // It is still dropped if 23:59:59 for that slot is already taken.
-                                if (!activitites.ContainsKey(newTimeAndSlot))
+                                if (!activityChangeInfos.ContainsKey(newTimeAndSlot))
                                 {
-                                    activitites.Add(newTimeAndSlot, new ActivityChangeInfo(slotNode, activityNode, insertedNode, crewNode, controlCardHolderName));
+                                    activityChangeInfos.Add(newTimeAndSlot, new ActivityChangeInfo(slotNode, activityNode, insertedNode, crewNode, driverName));
                                 }
                             }
                         }
@@ -272,7 +270,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                     var activityIntervals = new List<ActivityInterval>();
                 
-                    var entries = activitites.OrderBy(a => a.Value.Slot).ThenBy(a => a.Key.Time).ToArray();
+                    var entries = activityChangeInfos.OrderBy(a => a.Value.Slot).ThenBy(a => a.Key.Time).ToArray();
                     var activityTimes = entries.Select(a => a.Value).ToArray();
                     var times = entries.Select(a => a.Key).ToArray();
 
@@ -472,10 +470,8 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         }
 
                         // Breaches are counted into the week that contains their Date.
-                        var disturbancesCount =
+                        totalActivityItem.DisturbancesCount =
                             categoryIntervals.Count(d => d.Date >= currentDate && d.Date < currentDate.AddDays(7));
-
-                        totalActivityItem.DisturbancesCount = disturbancesCount;
 
                         this.ActivityItems.Add(totalActivityItem);
                     }
