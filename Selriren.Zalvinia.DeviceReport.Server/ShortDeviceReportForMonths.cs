@@ -48,25 +48,25 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         ).ToArray();
 
 
-                    var fileNames = new List<byte[]>();
+                    var dddFiles = new List<byte[]>();
                     foreach (var deviceDatas in deviceDatass)
                     {
-                        fileNames.Add(deviceDatas.Data);
+                        dddFiles.Add(deviceDatas.Data);
                     }
 
                     // All selected files are merged into one XML report limited to the month span,
                     // its last day included. A null result ends the constructor with no items.
-                    var xml = DriverHelper.MergeDeviceDddFiles(fileNames, minDate, maxDate.AddDays(1));
+                    var xml = DriverHelper.MergeDeviceDddFiles(dddFiles, minDate, maxDate.AddDays(1));
 
                     if (xml == null)
                         return;
 
 
 
-                    var t = new XmlDocument();
-                    t.LoadXml(xml);
+                    var xmlDoc = new XmlDocument();
+                    xmlDoc.LoadXml(xml);
 
-                    var activityNodes = t.ChildNodes.OfType<XmlNode>()
+                    var activityNodes = xmlDoc.ChildNodes.OfType<XmlNode>()
                         .Where(x => x.Name == "Report")
                         .SelectMany(listReport => listReport.ChildNodes.Cast<XmlNode>(),
                     (listReport, listCard) => new { listReport, listCard })
@@ -82,14 +82,14 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     .Select(a => a.childNode).ToList();
 
                     var dictionary = new Dictionary<TimeAndSlot, ActivityChangeInfo>();
-                    foreach (var a in activityNodes)
+                    foreach (var activityDay in activityNodes)
                     {
-                        var cardProperty = a.ChildNodes.OfType<XmlNode>().FirstOrDefault(x => x.Name == "VuCardIWData");
-                        var vuActivityDataDaily = a.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "VuActivityDailyData");
+                        var cardProperty = activityDay.ChildNodes.OfType<XmlNode>().FirstOrDefault(x => x.Name == "VuCardIWData");
+                        var vuActivityDataDaily = activityDay.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "VuActivityDailyData");
                         if (vuActivityDataDaily == null)
                             continue;
 
-                        var timeRealElement = a.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "TimeReal");
+                        var timeRealElement = activityDay.ChildNodes.OfType<XmlElement>().FirstOrDefault(e => e.Name == "TimeReal");
                         DateTime timeReal;
                         // Daily records without a readable TimeReal in the form dd/MM/yyyy
                         // HH:mm:ss are skipped in the interval pass.
@@ -120,10 +120,10 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                             var time = timeReal.Add(timeSpan);
                             // int.Parse throws on a non-numeric slot. The outer catch then ends
                             // the whole report, and only the months already added remain.
-                            var t1 = new TimeAndSlot(time, int.Parse(slotElement.InnerText));
+                            var timeAndSlot = new TimeAndSlot(time, int.Parse(slotElement.InnerText));
                             // The first change seen for a given time and slot is kept, so later
                             // duplicates from overlapping files are ignored.
-                            if (!dictionary.ContainsKey(t1))
+                            if (!dictionary.ContainsKey(timeAndSlot))
                             {
                                 var nameDriver = string.Empty;
                                 if (cardProperty != null)
@@ -167,13 +167,12 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                     }                                
                                 }
 
-                                var activityChangeInfoTemp = new ActivityChangeInfo(slotElement, activityElement, insertedElement, crewElement, nameDriver);
-                                dictionary.Add(t1, activityChangeInfoTemp);
+                                dictionary.Add(timeAndSlot, new ActivityChangeInfo(slotElement, activityElement, insertedElement, crewElement, nameDriver));
                             }
-                            else if (timeSpan == TimeSpan.FromSeconds(0))
+                            else if (timeSpan == TimeSpan.Zero)
                             {
                                 time = timeReal.Add(timeSpan).AddDays(1);
-                                var midnight = time.AddSeconds(-1);
+                                var lastSecondOfDay = time.AddSeconds(-1);
 
                                 var nameDriver = string.Empty;
                                 if (cardProperty != null)
@@ -194,7 +193,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                             DateTimeStyles.AdjustToUniversal, out cardInsertionTime) ||
                                             !DateTime.TryParseExact(cardWithdrawalTimeXmlNode.InnerText, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture,
                                             DateTimeStyles.AdjustToUniversal, out cardWithdrawalTime) ||
-                                            !(midnight >= cardInsertionTime && midnight <= cardWithdrawalTime)
+                                            !(lastSecondOfDay >= cardInsertionTime && lastSecondOfDay <= cardWithdrawalTime)
                                             )
                                         {
                                             continue;
@@ -216,10 +215,10 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 }
 
 
-                                t1 = new TimeAndSlot(midnight, int.Parse(slotElement.InnerText));
-                                if (!dictionary.ContainsKey(t1))
+                                timeAndSlot = new TimeAndSlot(lastSecondOfDay, int.Parse(slotElement.InnerText));
+                                if (!dictionary.ContainsKey(timeAndSlot))
                                 {
-                                    dictionary.Add(t1, new ActivityChangeInfo(slotElement, activityElement, insertedElement, crewElement, nameDriver));
+                                    dictionary.Add(timeAndSlot, new ActivityChangeInfo(slotElement, activityElement, insertedElement, crewElement, nameDriver));
                                 }
                             }
                         }
@@ -243,8 +242,8 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     //формируем нарушения
                     for (var day = TimeFrom.Date; day < TimeTo; day = day.AddDays(1))
                     {
-                        var noBreakWorkTimeSpan = TimeSpan.Zero;
-                        var noBreakWorkTimeSpan1 = TimeSpan.Zero;
+                        var driverDrivingTime = TimeSpan.Zero;
+                        var coDriverDrivingTime = TimeSpan.Zero;
                         foreach (var activityInterval in activityIntervals)
                         {
                             // The 4-hour check looks only at the length of a single driving
@@ -273,8 +272,8 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 activityInterval.Begin.Date == day.Date &&
                                 activityInterval.Slot == 0)
                             {
-                                noBreakWorkTimeSpan += activityInterval.End - activityInterval.Begin;
-                                if (noBreakWorkTimeSpan > TimeSpan.FromHours(9))
+                                driverDrivingTime += activityInterval.End - activityInterval.Begin;
+                                if (driverDrivingTime > TimeSpan.FromHours(9))
                                 {
                                     categories.Add(new CategoryIntervalServer(day)
                                     {
@@ -291,8 +290,8 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 activityInterval.Begin.Date == day.Date &&
                                 activityInterval.Slot == 1)
                             {
-                                noBreakWorkTimeSpan1 += activityInterval.End - activityInterval.Begin;
-                                if (noBreakWorkTimeSpan1 > TimeSpan.FromHours(9))
+                                coDriverDrivingTime += activityInterval.End - activityInterval.Begin;
+                                if (coDriverDrivingTime > TimeSpan.FromHours(9))
                                 {
                                     categories.Add(new CategoryIntervalServer(day)
                                     {
@@ -322,9 +321,9 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     if (reportXml == null)
                         return;
 
-                    foreach (var reportXmlVu in reportXml.VU.SelectMany(reportVu => reportVu.Activities))
+                    foreach (var reportVuActivitiesActivity in reportXml.VU.SelectMany(reportVu => reportVu.Activities))
                     {
-                        if (reportXmlVu?.VuActivityDailyData == null)
+                        if (reportVuActivitiesActivity?.VuActivityDailyData == null)
                             continue;
 
                         //конвертируем строку в DateTime
@@ -332,7 +331,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         // This parse uses DateTimeStyles.None, whereas the interval pass above
                         // uses AdjustToUniversal, so the two passes can read the same TimeReal
                         // text differently.
-                        if (!DateTime.TryParseExact(reportXmlVu.TimeReal, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out realTime))
+                        if (!DateTime.TryParseExact(reportVuActivitiesActivity.TimeReal, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out realTime))
                             continue;
 
                         // A daily record counts only when its date lies between minDate and
@@ -341,7 +340,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                             continue;
 
                         var activityItem = new ActivityItem(realTime);
-                        foreach (var vuActivityInfo in reportXmlVu.VuActivityDailyData)
+                        foreach (var vuActivityInfo in reportVuActivitiesActivity.VuActivityDailyData)
                         {
                             // Each change lasts until the next change in the same daily list, and
                             // the last change in a list until midnight.
@@ -416,8 +415,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
                         // Violations are counted by the day they were filed under, so a month's
                         // count includes violations from both slots and both rules.
-                        int disturbancesCount = categories.Count(d => d.Date >= currentDate && d.Date < currentDate.AddMonths(1));
-                        activityItem.DisturbancesCount = disturbancesCount;
+                        activityItem.DisturbancesCount = categories.Count(d => d.Date >= currentDate && d.Date < currentDate.AddMonths(1));
                        
 
 
