@@ -26,14 +26,14 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 	{
 		public new void Add(CategoryIntervalServer interval)
 		{
-			bool hasConstraints = false;
+			bool intervalExists = false;
 
 			foreach (var intervalItem in this)
 			{
 				// Plain string equality: a null Start or End only matches another null.
 				if (intervalItem.Start == interval.Start && intervalItem.End == interval.End)
 				{
-					hasConstraints = true;
+					intervalExists = true;
 					// Appending makes the first entry with this Start and End carry every later
 					// tooltip, one per line; later duplicates are never stored.
 					intervalItem.ToolTipText += Environment.NewLine + interval.ToolTipText;
@@ -42,7 +42,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 				}
 			}
 
-			if (!hasConstraints)
+			if (!intervalExists)
 				base.Add(interval);
 		}
 	}
