@@ -64,7 +64,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                 using (var db = new TachoDataEntities())
                 {
                     var downloads = db.DeviceDatas.Where(dd => dd.DeviceDeviceId == deviceId && dd.DateFrom <= timeTo && dd.DateTo >= timeFrom);
-                    var deviceData = new List<FileItem>();
+                    var result = new List<FileItem>();
                     foreach (var download in downloads)
                     {
                         var fileName = string.Empty;
@@ -82,7 +82,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                         // device and period get the same name.
                         fileName = string.Format("{0} {1:dd.MM.yyyy} - {2:dd.MM.yyyy}.ddd",
                             download.DeviceSet.DeviceNumber, download.DateFrom.Value, download.DateTo.Value);
-                        deviceData.Add(new FileItem
+                        result.Add(new FileItem
                         {
                             FileName = fileName,
                             FileData = download.Data,
@@ -90,7 +90,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                     }
                     // Returns an empty array when nothing overlaps, and null only when the query
                     // itself throws. Callers have to handle both cases.
-                    return deviceData.ToArray();
+                    return result.ToArray();
                 }
             }
             catch (Exception ex2)
@@ -107,7 +107,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                 using (var db = new TachoDataEntities())
                 {
                     var downloads = db.DeviceDatas.Where(dd => dd.DeviceDeviceId == deviceId && dd.DateFrom <= timeTo && dd.DateTo >= timeFrom);
-                    var deviceData = new List<FileItem>();
+                    var result = new List<FileItem>();
                     foreach (var download in downloads)
                     {
                         // The entry name inside the archive and the name of the returned item are
@@ -132,7 +132,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                     using (var outputStream = new MemoryStream())
                                     {
                                         zip1.Save(outputStream);
-                                        deviceData.Add(new FileItem
+                                        result.Add(new FileItem
                                         {
                                             FileName = fileName,
                                             FileData = outputStream.ToArray(),
@@ -146,7 +146,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                             Trace.WriteLine(ex);
                         }
                     }
-                    return deviceData.ToArray();
+                    return result.ToArray();
                 }
             }
             catch (Exception ex2)
