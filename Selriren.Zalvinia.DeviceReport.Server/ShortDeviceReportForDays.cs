@@ -374,16 +374,16 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 // other code adds to no total.
                                 switch (activityId)
                                 {
-                                    case 0:
+                                    case (int)Activities.Rest:
                                         activityItem.RestTime += (timeEnd - timeBegin);
                                         break;
-                                    case 1:
+                                    case (int)Activities.Ready:
                                         activityItem.ReadyTime += (timeEnd - timeBegin);
                                         break;
-                                    case 2:
+                                    case (int)Activities.Work:
                                         activityItem.WorkTime += (timeEnd - timeBegin);
                                         break;
-                                    case 3:
+                                    case (int)Activities.Driving:
                                         activityItem.DrivingTime += (timeEnd - timeBegin);
                                         break;
                                 }

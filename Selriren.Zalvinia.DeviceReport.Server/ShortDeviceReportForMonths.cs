@@ -365,25 +365,25 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                     timeSpanTemp = TimeSpan.FromDays(1);
                                 
                                 //resting
-                                if (activity == 0)
+                                if (activity == (int)Activities.Rest)
                                 {
                                     activityItem.RestTime = activityItem.RestTime + (timeSpanTemp - timeSpan);
                                 }
 
                                 //available
-                                else if (activity == 1)
+                                else if (activity == (int)Activities.Ready)
                                 {
                                     activityItem.ReadyTime = activityItem.ReadyTime + (timeSpanTemp - timeSpan);
                                 }
 
                                 //working
-                                else if (activity == 2)
+                                else if (activity == (int)Activities.Work)
                                 {
                                     activityItem.WorkTime = activityItem.WorkTime + (timeSpanTemp - timeSpan);
                                 }
                                     
                                 //driving
-                                else if (activity == 3)
+                                else if (activity == (int)Activities.Driving)
                                 {
                                     activityItem.DrivingTime = activityItem.DrivingTime + (timeSpanTemp - timeSpan);
                                 }

@@ -425,16 +425,16 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                 // other code is ignored.
                                 switch (activity)
                                 {
-                                    case 0:
+                                    case (int)Activities.Rest:
                                         item.RestTime += time2 - time;
                                         break;
-                                    case 1:
+                                    case (int)Activities.Ready:
                                         item.ReadyTime += time2 - time;
                                         break;
-                                    case 2:
+                                    case (int)Activities.Work:
                                         item.WorkTime += time2 - time;
                                         break;
-                                    case 3:
+                                    case (int)Activities.Driving:
                                         item.DrivingTime += time2 - time;
                                         break;
                                 }
