@@ -44,15 +44,15 @@ namespace Selriren.Zalvinia.CardReport.Server
             _timeFrom = timeFrom;
             _timeTo = timeTo;
             try {
-            var categorieson = new CategoryIntervalCollectionServer();
+            var disturbances = new CategoryIntervalCollectionServer();
             using (new TachoDataEntities()) {
-                var tachocardreport = new CardDataReport(cardId, timeFrom, timeTo, false);
+                var cardDataReport = new CardDataReport(cardId, timeFrom, timeTo, false);
 
                 var xmlDocument = new XmlDocument();
                 // Disables external entity and DTD resolution, so loading the card XML never
                 // fetches outside resources.
                 xmlDocument.XmlResolver = null;
-                xmlDocument.LoadXml(tachocardreport.XmlData);
+                xmlDocument.LoadXml(cardDataReport.XmlData);
                 // Collects every ActivityDailyRecord along the path
                 // Report/Card/Driver_Activity_Data/CardDriverActivity. A record missing any of
                 // these levels is simply not found, and no error is raised.
@@ -102,13 +102,13 @@ namespace Selriren.Zalvinia.CardReport.Server
                                         // The event key is the record date plus the change's time
                                         // of day. For example, 05/03/2014 00:00:00 plus 07:30
                                         // gives 05/03/2014 07:30.
-                                        var t4 = date.Add(t);
+                                        var changeTime = date.Add(t);
                                         // When two changes share the same timestamp, only the
                                         // first one seen is kept. Without this check,
                                         // SortedList.Add would throw on the duplicate key.
-                                        if (!events.ContainsKey(t4))
+                                        if (!events.ContainsKey(changeTime))
                                         {
-                                            events.Add(t4, new ActivityChangeInfo(slot, activity, inserted, crew, string.Empty));
+                                            events.Add(changeTime, new ActivityChangeInfo(slot, activity, inserted, crew, string.Empty));
                                         }
                                     }
                                 }
@@ -117,7 +117,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                     }
                 }
 
-                var ssssssss = new List<ActivityInterval>();
+                var activityIntervals = new List<ActivityInterval>();
                 var dateFrom = _timeFrom.Date;
                 // Covers every calendar day from the start date up to the end of the period.
                 // Intervals never cross midnight, because each day is sliced separately.
@@ -131,27 +131,27 @@ namespace Selriren.Zalvinia.CardReport.Server
                         // Each change lasts until the next change on the same day.
                         if (i < key_values.Count - 1)
                         {
-                            ssssssss.Add(new ActivityInterval(key_values.Values[i].Slot, key_values.Values[i].Activity, key_values.Values[i].Inserted, key_values.Values[i].Crew, key_values.Keys[i], key_values.Keys[i + 1], key_values.Values[i].Tag));
+                            activityIntervals.Add(new ActivityInterval(key_values.Values[i].Slot, key_values.Values[i].Activity, key_values.Values[i].Inserted, key_values.Values[i].Crew, key_values.Keys[i], key_values.Keys[i + 1], key_values.Values[i].Tag));
                         }
                         else
                         {
                             // The day's last change runs to 23:59:59 of that day. For example, a
                             // change at 18:00 becomes 18:00–23:59:59.
-                            ssssssss.Add(new ActivityInterval(key_values.Values[i].Slot, key_values.Values[i].Activity, key_values.Values[i].Inserted, key_values.Values[i].Crew, key_values.Keys[i], key_values.Keys[i].Date.AddDays(1).AddSeconds(-1), key_values.Values[i].Tag));
+                            activityIntervals.Add(new ActivityInterval(key_values.Values[i].Slot, key_values.Values[i].Activity, key_values.Values[i].Inserted, key_values.Values[i].Crew, key_values.Keys[i], key_values.Keys[i].Date.AddDays(1).AddSeconds(-1), key_values.Values[i].Tag));
                         }
                     }
 
                     dateFrom = dateFrom.AddDays(1);
                 }
 
-                var ssssssssss = new List<ActivityInterval>();
+                var drivingStretches = new List<ActivityInterval>();
                 // Merges the driving intervals into continuous driving stretches.
-                var a1 = ssssssss.Where(activityInterval => activityInterval.Activity == Activities.Driving);
-                foreach (var activityInterval in a1)
+                var drivingIntervals = activityIntervals.Where(activityInterval => activityInterval.Activity == Activities.Driving);
+                foreach (var activityInterval in drivingIntervals)
                 {
-                    if (ssssssssss.Count == 0)
+                    if (drivingStretches.Count == 0)
                     {
-                        ssssssssss.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
+                        drivingStretches.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
                     }
                     else
                     {
@@ -159,32 +159,32 @@ namespace Selriren.Zalvinia.CardReport.Server
                         // less than 15 minutes after the stretch ends, on the same date. For
                         // example, 08:00–10:00 followed by 10:10–11:00 becomes 08:00–11:00. A
                         // break of 15 minutes or more, or a change of date, starts a new stretch.
-                        if (activityInterval.Begin - ssssssssss.Last().End < TimeSpan.FromMinutes(15) && activityInterval.Begin.Date == ssssssssss.Last().End.Date)
+                        if (activityInterval.Begin - drivingStretches.Last().End < TimeSpan.FromMinutes(15) && activityInterval.Begin.Date == drivingStretches.Last().End.Date)
                         {
-                            ssssssssss.Last().End = activityInterval.End;
+                            drivingStretches.Last().End = activityInterval.End;
                         }
                         else
                         {
-                            ssssssssss.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
+                            drivingStretches.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
                         }
                     }
                 }
 
-                // Checks each day of the period for breaches. Each breach is added to categorieson
+                // Checks each day of the period for breaches. Each breach is added to disturbances
                 // under that day's date.
-                var rrrr = _timeFrom.Date;
-                while (rrrr < _timeTo)
+                var checkedDay = _timeFrom.Date;
+                while (checkedDay < _timeTo)
                 {
-                    var beginTime = rrrr;
-                    var intervalActvityFirstDayOtDurationScmore9Hourse = TimeSpan.Zero;
+                    var beginTime = checkedDay;
+                    var dailyDrivingTime = TimeSpan.Zero;
                     var continuousDrivingTime = TimeSpan.Zero;
 
                     // Merged stretches that begin or end on the checked day.
-                    var cccccccccc = ssssssssss.Where(ai => ai.Activity == Activities.Driving && (ai.Begin.Date == beginTime.Date || ai.End.Date == beginTime.Date)).ToArray();
+                    var dayStretches = drivingStretches.Where(ai => ai.Activity == Activities.Driving && (ai.Begin.Date == beginTime.Date || ai.End.Date == beginTime.Date)).ToArray();
 
-                    for (var index = 0; index < cccccccccc.Length; index++)
+                    for (var index = 0; index < dayStretches.Length; index++)
                     {
-                        var ai = cccccccccc[index];
+                        var ai = dayStretches[index];
                         if (
                             ai.Begin >= beginTime.Date &&
                             ai.End <= beginTime.Date.AddDays(1))
@@ -192,7 +192,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                             // нарушение если УА более 4 часов
                             if (ai.End - ai.Begin > TimeSpan.FromHours(4) && index == 0)
                             {
-                                this.AddDistapclement(categorieson, beginTime, cccccccccc[index].Begin.Date < beginTime.Date ? beginTime.Date.TimeOfDay.ToString() : cccccccccc[index].Begin.TimeOfDay.ToString(), cccccccccc[index].End.TimeOfDay.ToString(), ContinuousDrivingOver4HoursToolTip);
+                                this.AddDisturbance(disturbances, beginTime, dayStretches[index].Begin.Date < beginTime.Date ? beginTime.Date.TimeOfDay.ToString() : dayStretches[index].Begin.TimeOfDay.ToString(), dayStretches[index].End.TimeOfDay.ToString(), ContinuousDrivingOver4HoursToolTip);
                                 break;
                             }
 
@@ -200,10 +200,10 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                             // Summing of continuous driving stops as soon as the next stretch
                             // begins more than 15 minutes after the current one begins.
-                            if (index < cccccccccc.Length - 1)
+                            if (index < dayStretches.Length - 1)
                             {
                                 // если перерыв составил 15 минут                    
-                                if (cccccccccc[index + 1].Begin - cccccccccc[index].Begin > TimeSpan.FromMinutes(15))
+                                if (dayStretches[index + 1].Begin - dayStretches[index].Begin > TimeSpan.FromMinutes(15))
                                 {
                                     break;
                                 }
@@ -212,14 +212,14 @@ namespace Selriren.Zalvinia.CardReport.Server
                             // управления более 4 часов
                             if (continuousDrivingTime > TimeSpan.FromHours(4))
                             {
-                                this.AddDistapclement(categorieson, beginTime, cccccccccc[index].Begin.TimeOfDay.ToString(), cccccccccc[index].End.TimeOfDay.ToString(), ContinuousDrivingOver4HoursToolTip);
+                                this.AddDisturbance(disturbances, beginTime, dayStretches[index].Begin.TimeOfDay.ToString(), dayStretches[index].End.TimeOfDay.ToString(), ContinuousDrivingOver4HoursToolTip);
                                 break;
                             }
                         }
                     }
 
                     // Daily driving is summed over the raw, unmerged intervals of the day.
-                    foreach (var ai in ssssssss)
+                    foreach (var ai in activityIntervals)
                     {
                         if (
                             ai.Begin >= beginTime.Date &&
@@ -229,14 +229,14 @@ namespace Selriren.Zalvinia.CardReport.Server
                             {
                                 if (!(ai.Begin.Date != beginTime.Date && ai.End.Date != beginTime.Date))
                                 {
-                                    intervalActvityFirstDayOtDurationScmore9Hourse += ai.End - ai.Begin;
+                                    dailyDrivingTime += ai.End - ai.Begin;
 
                                     // After the total passes 9 hours, every later driving interval
                                     // that day is flagged as well, not just the one that crossed
                                     // the limit.
-                                    if (intervalActvityFirstDayOtDurationScmore9Hourse > TimeSpan.FromHours(9))
+                                    if (dailyDrivingTime > TimeSpan.FromHours(9))
                                     {
-                                        this.AddDistapclement(categorieson, beginTime, ai.Begin.TimeOfDay.ToString(), ai.End.TimeOfDay.ToString(), DailyDrivingOver9HoursToolTip);
+                                        this.AddDisturbance(disturbances, beginTime, ai.Begin.TimeOfDay.ToString(), ai.End.TimeOfDay.ToString(), DailyDrivingOver9HoursToolTip);
                                     }
                                 }
                             }
@@ -245,8 +245,8 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                     // The first stretch over 2 hours in a day is allowed. Every further stretch
                     // over 2 hours that day is flagged.
-                    var blankB = true;
-                    foreach (var ai in cccccccccc)
+                    var firstOver2Hours = true;
+                    foreach (var ai in dayStretches)
                     {
                         if (
                             ai.Begin >=
@@ -259,13 +259,13 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 {
                                     if (!(ai.Begin.Date != beginTime.Date && ai.End.Date != beginTime.Date))
                                     {
-                                        if (blankB)
+                                        if (firstOver2Hours)
                                         {
-                                            blankB = false;
+                                            firstOver2Hours = false;
                                         }
                                         else
                                         {
-                                            this.AddDistapclement(categorieson, beginTime, ai.Begin.TimeOfDay.ToString(), ai.End.TimeOfDay.ToString(), ContinuousDrivingOver2HoursToolTip);
+                                            this.AddDisturbance(disturbances, beginTime, ai.Begin.TimeOfDay.ToString(), ai.End.TimeOfDay.ToString(), ContinuousDrivingOver2HoursToolTip);
                                         }
                                     }
                                 }
@@ -273,51 +273,51 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
                     }
 
-                    var controlActivityInDerivedPeriods = TimeSpan.Zero;
+                    var twoWeeksDrivingTime = TimeSpan.Zero;
 
                     // The window covers driving that begins from 13 days before the checked day up
                     // to and including that day, which is 14 calendar dates (two weeks). Intervals
-                    // are summed in the order of ssssssss.
-                    foreach (var ai in ssssssss.Where(ai => ai.Activity == Activities.Driving && ai.Begin.Date <= beginTime.Date && ai.Begin.Date >= beginTime.Date.AddDays(-13)))
+                    // are summed in the order of activityIntervals.
+                    foreach (var ai in activityIntervals.Where(ai => ai.Activity == Activities.Driving && ai.Begin.Date <= beginTime.Date && ai.Begin.Date >= beginTime.Date.AddDays(-13)))
                     {
-                        controlActivityInDerivedPeriods += ai.End - ai.Begin;
+                        twoWeeksDrivingTime += ai.End - ai.Begin;
 
-                        if (controlActivityInDerivedPeriods > TimeSpan.FromHours(90))
+                        if (twoWeeksDrivingTime > TimeSpan.FromHours(90))
                         {
                             // Only an interval that begins on the checked day is flagged, and at
                             // most once per day. Excess reached on an earlier date inside the
                             // window does not flag that earlier day here.
                             if (ai.Begin.Date == beginTime.Date)
                             {
-                                this.AddDistapclement(categorieson, beginTime, ai.Begin.TimeOfDay.ToString(), ai.End.TimeOfDay.ToString(), TwoWeeksDrivingOver90HoursToolTip);
+                                this.AddDisturbance(disturbances, beginTime, ai.Begin.TimeOfDay.ToString(), ai.End.TimeOfDay.ToString(), TwoWeeksDrivingOver90HoursToolTip);
                                 break;
                             }
                         }
                     }
 
-                    rrrr = rrrr.AddDays(1);
+                    checkedDay = checkedDay.AddDays(1);
                 }
 
                 // The same XML is read a second time, this time through the typed Report classes,
                 // to build the per-day time totals.
                 var serializer = new XmlSerializer(typeof(Report));
-                var sr = new StringReader(tachocardreport.XmlData);
-                var ddd = serializer.Deserialize(sr) as Report;
+                var sr = new StringReader(cardDataReport.XmlData);
+                var report = serializer.Deserialize(sr) as Report;
                 sr.Close();
-                if (ddd == null)
+                if (report == null)
                 {
                     // If deserialization yields no Report, ActivityItems stays empty, and the
                     // breaches computed above are not used.
                     return;
                 }
 
-                foreach (var d1 in ddd.Card.Where(a => a.Driver_Activity_Data != null).SelectMany(a => a.Driver_Activity_Data).SelectMany(driverActivityData => driverActivityData))
+                foreach (var dailyRecord in report.Card.Where(a => a.Driver_Activity_Data != null).SelectMany(a => a.Driver_Activity_Data).SelectMany(driverActivityData => driverActivityData))
                 {
                     DateTime date;
                     // Here the date is parsed with DateTimeStyles.None, while the event pass above
                     // uses AdjustToUniversal. The range check below compares against the raw
                     // constructor arguments.
-                    if (!DateTime.TryParseExact(d1.activityRecordDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                    if (!DateTime.TryParseExact(dailyRecord.activityRecordDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
                     {
                         continue;
                     }
@@ -330,13 +330,13 @@ namespace Selriren.Zalvinia.CardReport.Server
                     // One ActivityItem is created for each daily record within the range.
                     var activityItem = new ActivityItem(date);
 
-                    for (var i = 0; i < (d1.activityChangeInfo?.Length ?? 0); i++)
+                    for (var i = 0; i < (dailyRecord.activityChangeInfo?.Length ?? 0); i++)
                     {
                         // Every change except the last one lasts until the time of the following
                         // change.
-                        if (i < d1.activityChangeInfo.Length - 1)
+                        if (i < dailyRecord.activityChangeInfo.Length - 1)
                         {
-                            var r = d1.activityChangeInfo[i];
+                            var r = dailyRecord.activityChangeInfo[i];
                             int activity, slot;
                             TimeSpan time;
                             // A change whose Activity, Slot or Time does not parse adds nothing.
@@ -346,7 +346,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 continue;
                             }
 
-                            r = d1.activityChangeInfo[i + 1];
+                            r = dailyRecord.activityChangeInfo[i + 1];
                             TimeSpan time1;
                             // If the following change's time does not parse, the current change's
                             // duration is lost.
@@ -384,7 +384,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
                         else
                         {
-                            var r = d1.activityChangeInfo[i];
+                            var r = dailyRecord.activityChangeInfo[i];
                             int activity, slot;
                             TimeSpan time;
                             if (!int.TryParse(r.Activity, out activity) || !int.TryParse(r.Slot, out slot) || !TimeSpan.TryParse(r.Time, out time))
@@ -417,8 +417,7 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                     // Counts the breaches recorded for this record's calendar day, from its date
                     // up to, but not including, the next day.
-                    var c = categorieson.Count(d => d.Date >= date && d.Date < date.AddDays(1));
-                    activityItem.DisturbancesCount = c;
+                    activityItem.DisturbancesCount = disturbances.Count(d => d.Date >= date && d.Date < date.AddDays(1));
 
                     _activityItems.Add(activityItem);
                 }
@@ -496,7 +495,7 @@ namespace Selriren.Zalvinia.CardReport.Server
         /// Records one breach for a day. start and end are the times of day as text, and every
         /// breach shares the DisturbanceRectStyle resource.
         /// </summary>
-        private void AddDistapclement(CategoryIntervalCollectionServer categories, DateTime date, string start, string end, string toolTipText)
+        private void AddDisturbance(CategoryIntervalCollectionServer categories, DateTime date, string start, string end, string toolTipText)
         {
             var interval = new CategoryIntervalServer(date);
             interval.Start = start;
