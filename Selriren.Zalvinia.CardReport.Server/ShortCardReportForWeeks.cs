@@ -283,21 +283,21 @@ namespace Selriren.Zalvinia.CardReport.Server
                     }
 
                     //////////////////////////////////////////////////
-                    var inter = new List<ActivityInterval>();
+                    var drivingStretches = new List<ActivityInterval>();
                     foreach (ActivityInterval activityInterval in activityChangeInfoIntervals.Where(activityInterval => activityInterval.Activity == Activities.Driving))
                     {
-                        if (inter.Count == 0)
-                            inter.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
+                        if (drivingStretches.Count == 0)
+                            drivingStretches.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
                         else
                         {
                             // Driving spans that start less than 15 minutes after the previous one
                             // ends, on the same date, are merged into one continuous span; a gap
                             // of 15 minutes or more, or a new date, starts a new span.
-                            if (((activityInterval.Begin - inter.Last().End) < TimeSpan.FromMinutes(15)) &&
-                                (activityInterval.Begin.Date == inter.Last().End.Date))
-                                inter.Last().End = activityInterval.End;
+                            if (((activityInterval.Begin - drivingStretches.Last().End) < TimeSpan.FromMinutes(15)) &&
+                                (activityInterval.Begin.Date == drivingStretches.Last().End.Date))
+                                drivingStretches.Last().End = activityInterval.End;
                             else
-                                inter.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
+                                drivingStretches.Add(new ActivityInterval(activityInterval.Slot, activityInterval.Activity, activityInterval.Inserted, activityInterval.Crew, activityInterval.Begin, activityInterval.End, activityInterval.Tag));
                         }
                     }
 
@@ -308,7 +308,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         TimeSpan activitiesTimeSpanPerDay = TimeSpan.Zero; // меньше 11 часов в сутки
                         TimeSpan activitiesTimeSpanWithRests = TimeSpan.Zero; // больше 4 часов в сутки и перерывом более 15 минут
 
-                        ActivityInterval[] curDateIntervals = inter.Where(ai => (ai.Activity == Activities.Driving) &&
+                        ActivityInterval[] curDateIntervals = drivingStretches.Where(ai => (ai.Activity == Activities.Driving) &&
                             ((ai.Begin.Date == curDate.Date) || (ai.End.Date == curDate.Date))).ToArray();
 
                         for (int i = 0; i < curDateIntervals.Length; i++)
@@ -401,7 +401,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
 
                         // использутеся для определения позволяет ли дальнейшее продолжение управление транспортным средством непрерывно в течение более чем 2-х часов не нарушать регламент
-                        bool timeMultiUse = true;
+                        bool firstOver2Hours = true;
                         foreach (var interval in curDateIntervals)
                         {
                             if ((interval.Begin >= curDate.Date) && (interval.End <= curDate.Date.AddDays(1)))
@@ -414,8 +414,8 @@ namespace Selriren.Zalvinia.CardReport.Server
                                     {
                                         // The first span over two hours in a day is allowed; each
                                         // further span over two hours that day is a violation.
-                                        if (timeMultiUse)
-                                            timeMultiUse = false;
+                                        if (firstOver2Hours)
+                                            firstOver2Hours = false;
                                         else
                                             intervals.Add(new CategoryIntervalServer(
                                                 curDate
@@ -437,7 +437,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         // 2. Продолжительность управления автомобилем
                         // За 4 месяца подряд 
                         // операции не должно превышать 360 часов в промежутке между любыми двумя указанными календарными месяцами. //Данный пункт не проверяем – избыточная информация
-                        TimeSpan usageTimeOfTransportVehicleFor15Days = TimeSpan.Zero;
+                        TimeSpan twoWeeksDrivingTime = TimeSpan.Zero;
                         // The window covers the current date and the thirteen days before it,
                         // fourteen dates (two weeks) in all, and uses the unmerged driving intervals.
                         var currentActivityInterval = activityChangeInfoIntervals.Where(
@@ -447,8 +447,8 @@ namespace Selriren.Zalvinia.CardReport.Server
                         {
                             // ищем 14-ти суточный промежуток, в котором время управления автомобилем непрерывно 
                             // больше 90 часов
-                            usageTimeOfTransportVehicleFor15Days += activityInterval1.End - activityInterval1.Begin;
-                            if (usageTimeOfTransportVehicleFor15Days > TimeSpan.FromHours(90))
+                            twoWeeksDrivingTime += activityInterval1.End - activityInterval1.Begin;
+                            if (twoWeeksDrivingTime > TimeSpan.FromHours(90))
                             {
                                 // Only a crossing of ninety hours by an interval that starts on
                                 // the current date is reported, at most once per day, so an excess
@@ -494,8 +494,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
                         // Violations are counted by the date they were filed under, so any dated
                         // inside the week are counted for it.
-                        int disturbances = intervals.Count(d => (d.Date >= currentDate) && (d.Date < currentDate.AddDays(7)));
-                        activityItem.DisturbancesCount = disturbances;
+                        activityItem.DisturbancesCount = intervals.Count(d => (d.Date >= currentDate) && (d.Date < currentDate.AddDays(7)));
 
                         _activityItems.Add(activityItem);
                     }
