@@ -29,8 +29,8 @@ namespace Selriren.Zalvinia.CardReport.Server
             TimeTo = timeTo;
             // The range is widened to whole months, e.g. 15 March to 10 May gives 1 March to 31
             // May.
-            DateTime firstDayOfMounth = new DateTime(timeFrom.Year, timeFrom.Month,1);
-            DateTime lastDayOfMounth = new DateTime(timeTo.Year, timeTo.Month, 1).AddMonths(1).AddDays(-1);
+            DateTime firstDayOfMonth = new DateTime(timeFrom.Year, timeFrom.Month,1);
+            DateTime lastDayOfMonth = new DateTime(timeTo.Year, timeTo.Month, 1).AddMonths(1).AddDays(-1);
 
             try
             {
@@ -54,25 +54,25 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                     if (r.Report1 != null)
                     {
-                        var validFrom = r.Report1.SelectMany(report => report.Card).Where(report => report.Driver_Activity_Data != null).SelectMany(report => report.Driver_Activity_Data).SelectMany(driverActivityData => driverActivityData).ToArray();
-                        driverActivityDataAll.AddRange(validFrom);
+                        var nestedRecords = r.Report1.SelectMany(report => report.Card).Where(report => report.Driver_Activity_Data != null).SelectMany(report => report.Driver_Activity_Data).SelectMany(driverActivityData => driverActivityData).ToArray();
+                        driverActivityDataAll.AddRange(nestedRecords);
                     }
 
 
                     var driverActivityItems= new List<DateTime>();
                     foreach (var driverActivityData in driverActivityDataAll)
                     {
-                        DateTime myResult;
+                        DateTime recordDate;
                         // Only records with change entries, a date in exactly this format, and a
                         // date inside the requested range take part in the monthly totals.
-                        if (driverActivityData.activityChangeInfo != null && DateTime.TryParseExact(driverActivityData.activityRecordDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out myResult) && myResult >= timeFrom && myResult <= timeTo)
+                        if (driverActivityData.activityChangeInfo != null && DateTime.TryParseExact(driverActivityData.activityRecordDate, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out recordDate) && recordDate >= timeFrom && recordDate <= timeTo)
                         {
                             // Each record date is counted only once, so a day that appears in both
                             // the main card data and the Report1 data is not summed twice.
-                            if (driverActivityItems.Contains(myResult)) continue;
-                            else driverActivityItems.Add(myResult);
+                            if (driverActivityItems.Contains(recordDate)) continue;
+                            else driverActivityItems.Add(recordDate);
 
-                            var activityItem = new ActivityItem(myResult);
+                            var activityItem = new ActivityItem(recordDate);
                             for (int i = 0; i < driverActivityData.activityChangeInfo.Length; i++)
                             {
                                 if (i < driverActivityData.activityChangeInfo.Length - 1)
@@ -88,28 +88,28 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                                     h1 = driverActivityData.activityChangeInfo[i + 1];
 
-                                    TimeSpan timePrevious;
-                                    if (!TimeSpan.TryParse(h1.Time, out timePrevious)) continue;
+                                    TimeSpan timeNext;
+                                    if (!TimeSpan.TryParse(h1.Time, out timeNext)) continue;
                                     // A zero time on any entry after the first of the day marks
                                     // the end of the day, so it is treated as 24:00; without this
                                     // the span would come out negative.
-                                    if (i != 0 && timePrevious == TimeSpan.Zero) timePrevious = TimeSpan.FromDays(1);
+                                    if (i != 0 && timeNext == TimeSpan.Zero) timeNext = TimeSpan.FromDays(1);
                                     switch (activity1)
                                     {
                                         case 0:
-                                            activityItem.RestTime += timePrevious - timeCurr;
+                                            activityItem.RestTime += timeNext - timeCurr;
                                             break;
 
                                         case 1:
-                                            activityItem.ReadyTime += timePrevious - timeCurr;
+                                            activityItem.ReadyTime += timeNext - timeCurr;
                                             break;
 
                                         case 2:
-                                            activityItem.WorkTime += timePrevious - timeCurr;
+                                            activityItem.WorkTime += timeNext - timeCurr;
                                             break;
 
                                         case 3:
-                                            activityItem.DrivingTime += timePrevious - timeCurr;
+                                            activityItem.DrivingTime += timeNext - timeCurr;
                                             break;
                                     }
                                 }
@@ -127,24 +127,24 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                                     // The last change of the day runs to midnight, so its span is
                                     // 24:00 minus its start, e.g. a start of 22:30 adds 1:30.
-                                    var timePrevious = TimeSpan.FromDays(1);
+                                    var timeNext = TimeSpan.FromDays(1);
 
                                     switch (activity1)
                                     {
                                         case 0:
-                                            activityItem.RestTime += timePrevious - timeCurr;
+                                            activityItem.RestTime += timeNext - timeCurr;
                                             break;
 
                                         case 1:
-                                            activityItem.ReadyTime += timePrevious - timeCurr;
+                                            activityItem.ReadyTime += timeNext - timeCurr;
                                             break;
 
                                         case 2:
-                                            activityItem.WorkTime += timePrevious - timeCurr;
+                                            activityItem.WorkTime += timeNext - timeCurr;
                                             break;
 
                                         case 3:
-                                            activityItem.DrivingTime += timePrevious - timeCurr;
+                                            activityItem.DrivingTime += timeNext - timeCurr;
                                             break;
                                     }
 
@@ -154,20 +154,20 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
                     }
                
-                    var certificatesXml = new XmlDocument();
+                    var reportXml = new XmlDocument();
                     // External resolution is switched off so that loading the report text never
                     // fetches outside resources.
-                    certificatesXml.XmlResolver = null;
-                    certificatesXml.LoadXml(cardDataReport.XmlData);
+                    reportXml.XmlResolver = null;
+                    reportXml.LoadXml(cardDataReport.XmlData);
 
                     // Формирует список отчетов "Report"
-                    var listOfReports = certificatesXml.ChildNodes.OfType<XmlNode>().Where(x => x.Name == "Report").Select(listReport => new {listReport}).ToList();  
+                    var listOfReports = reportXml.ChildNodes.OfType<XmlNode>().Where(x => x.Name == "Report").Select(listReport => new {listReport}).ToList();  
 
                     // Формирует лист "Карт"
-                    var listOfCars = listOfReports.SelectMany(t => t.listReport.ChildNodes.Cast<XmlNode>(), (t, listCard) => new {t.listReport, listCard}).Where(a => a.listCard.Name == "Card").Select(a => a.listCard).ToList();
+                    var listOfCards = listOfReports.SelectMany(t => t.listReport.ChildNodes.Cast<XmlNode>(), (t, listCard) => new {t.listReport, listCard}).Where(a => a.listCard.Name == "Card").Select(a => a.listCard).ToList();
 
                     // Формирует лист "DriverActivity"
-                    var driverActivity = listOfCars.SelectMany(t => t.ChildNodes.Cast<XmlNode>(), (t, childNode) => new {t.ChildNodes, childNode}).Where(a => a.childNode.Name == "Driver_Activity_Data").Select(a => a.childNode).ToList();
+                    var driverActivity = listOfCards.SelectMany(t => t.ChildNodes.Cast<XmlNode>(), (t, childNode) => new {t.ChildNodes, childNode}).Where(a => a.childNode.Name == "Driver_Activity_Data").Select(a => a.childNode).ToList();
 
                     // Формирует лист "CardDriverActivity"
                     var cardDriverActivity = driverActivity.SelectMany(t => t.ChildNodes.Cast<XmlNode>(), (t, childNode) => new {t.ChildNodes, childNode}).Where(a => a.childNode.Name == "CardDriverActivity").Select(a => a.childNode).ToList();
@@ -183,7 +183,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         // Unlike the daily totals, breach checks cover whole calendar months
                         // around the requested range, so a window that starts mid-month still sees
                         // the earlier days of that month.
-                        if (activityRecordDateNode != null && DateTime.TryParseExact(activityRecordDateNode.InnerText, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out activityRecordDate) && activityRecordDate >= firstDayOfMounth && activityRecordDate <= lastDayOfMounth)
+                        if (activityRecordDateNode != null && DateTime.TryParseExact(activityRecordDateNode.InnerText, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out activityRecordDate) && activityRecordDate >= firstDayOfMonth && activityRecordDate <= lastDayOfMonth)
                         {
                             foreach (var xNode in node.ChildNodes.OfType<XmlNode>().Where(x => x.Name == "activityChangeInfo"))
                             {
@@ -215,7 +215,7 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                     var list = new List<ActivityInterval>();
                     // Every day up to and including the last day of the final month.
-                    for (var curDate = firstDayOfMounth; curDate <= lastDayOfMounth; curDate = curDate.AddDays(1))
+                    for (var curDate = firstDayOfMonth; curDate <= lastDayOfMonth; curDate = curDate.AddDays(1))
                     {
                         var activityChangeInfo = new SortedList<DateTime, ActivityChangeInfo>(activityChange.Where(a => a.Key.Date == curDate.Date).ToDictionary(a => a.Key, a => a.Value));
                         for (int i = 0; i < activityChangeInfo.Count; i++)
@@ -249,10 +249,10 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
                     }
 
-                    for (var curDate = firstDayOfMounth; curDate <= lastDayOfMounth; curDate = curDate.AddDays(1))
+                    for (var curDate = firstDayOfMonth; curDate <= lastDayOfMonth; curDate = curDate.AddDays(1))
                     {
                         var sum = TimeSpan.Zero;
-                        var curMinInterval = TimeSpan.Zero;
+                        var continuousDrivingTime = TimeSpan.Zero;
                         var a = intervals.Where(ai => ai.Activity == Activities.Driving && (ai.Begin.Date == curDate.Date || ai.End.Date == curDate.Date)).ToArray();
                         for (var i = 0; i < a.Length; i++)
                         {
@@ -270,7 +270,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 disturbances.Add(item);
                                 break;
                             }
-                            curMinInterval += end1 - begin1;
+                            continuousDrivingTime += end1 - begin1;
                             if (i < a.Length - 1)
                             {
                                 // Accumulation stops as soon as the next period starts more than
@@ -279,7 +279,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                             }
                             // Periods are summed until the running total exceeds 4 hours; only the
                             // first such breach of the day is recorded.
-                            if (curMinInterval > TimeSpan.FromHours(4))
+                            if (continuousDrivingTime > TimeSpan.FromHours(4))
                             {
                                 var item = new CategoryIntervalServer(curDate);
                                 item.Start = begin1.TimeOfDay.ToString();
@@ -317,7 +317,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
 
 
-                        var isMoreRelevantInterval = true;
+                        var firstOver2Hours = true;
                         foreach (var ai in a.Where(ai =>
                                 {
                                     if (ai.Activity == Activities.Driving)
@@ -337,9 +337,9 @@ namespace Selriren.Zalvinia.CardReport.Server
                             {
                                 // The first joined driving period over 2 hours in a day is
                                 // allowed; each later one that day is reported.
-                                if(isMoreRelevantInterval)
+                                if(firstOver2Hours)
                                 {
-                                    isMoreRelevantInterval = false;
+                                    firstOver2Hours = false;
                                 }
                                 else
                                 {
@@ -353,14 +353,14 @@ namespace Selriren.Zalvinia.CardReport.Server
                             }
                         }
                     }
-                    for (var curDate = firstDayOfMounth; curDate <= lastDayOfMounth; curDate = curDate.AddDays(1))
+                    for (var curDate = firstDayOfMonth; curDate <= lastDayOfMonth; curDate = curDate.AddDays(1))
                     {
                         var sum = TimeSpan.Zero;
 
                         // The window covers the current date and the 13 dates before it, 14
                         // calendar days (two weeks) in all, counting intervals by their start date.
-                        var ai1 = list.Where(ai => ai.Activity == Activities.Driving && (ai.Begin.Date >= curDate.Date.AddDays(-13) && ai.Begin.Date <= curDate.Date)).ToList();
-                        foreach (var ai in ai1)
+                        var twoWeeksIntervals = list.Where(ai => ai.Activity == Activities.Driving && (ai.Begin.Date >= curDate.Date.AddDays(-13) && ai.Begin.Date <= curDate.Date)).ToList();
+                        foreach (var ai in twoWeeksIntervals)
                         {
                             sum += ai.End - ai.Begin;
                             // A breach is recorded only on an interval starting on the current
@@ -382,7 +382,7 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                 // One summary item is made per calendar month, and only for months that have at
                 // least one counted day.
-                for (var currentDate = firstDayOfMounth; currentDate < lastDayOfMounth; currentDate = currentDate.AddMonths(1))
+                for (var currentDate = firstDayOfMonth; currentDate < lastDayOfMonth; currentDate = currentDate.AddMonths(1))
                 {
                     var dayInfos = dayItems.Where(a => a.Date >= currentDate && a.Date < currentDate.AddMonths(1)).ToList();
                     if (dayInfos.Count > 0)
@@ -397,8 +397,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                         }
                         // The breach count for a month counts every breach recorded on a date in
                         // that month, so one day can add several.
-                        var countDisturbances = disturbances.Count(d => d.Date >= currentDate && d.Date < currentDate.AddMonths(1));
-                        item.DisturbancesCount = countDisturbances;
+                        item.DisturbancesCount = disturbances.Count(d => d.Date >= currentDate && d.Date < currentDate.AddMonths(1));
                         ActivityItems.Add(item);
                     }
                 }
