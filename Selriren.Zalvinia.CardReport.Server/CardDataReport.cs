@@ -326,7 +326,7 @@ namespace Selriren.Zalvinia.CardReport.Server
       DateTime timeTo;
       // The parsed range is stored with the file and drives the overlap queries above.
       DddParser.GetBufferRange(data, out timeFrom, out timeTo);
-      var dddElements = DddParser.ParseToObjects(data) as List<DddElement>;
+      var dddElements = DddParser.ParseToObjects(data);
       if (dddElements == null) return null;
       var xml = DddParser.WriteTachoXml(dddElements);
       var result = new AddCardDataResult
@@ -479,17 +479,17 @@ namespace Selriren.Zalvinia.CardReport.Server
           }
 
           // Every upload adds a new file row, even when the same data was stored before.
-          var cardDatas = db.CardDatas.Create();
-          cardDatas.Data = data;
-          cardDatas.DateTo = timeTo;
-          cardDatas.DateFrom = timeFrom;
-          cardDatas.CardCardId = cardSet.CardId;
-          cardDatas.UploadDate = DateTime.UtcNow;
+          var cardData = db.CardDatas.Create();
+          cardData.Data = data;
+          cardData.DateTo = timeTo;
+          cardData.DateFrom = timeFrom;
+          cardData.CardCardId = cardSet.CardId;
+          cardData.UploadDate = DateTime.UtcNow;
           if (cardDownloadDateTimeElement != null)
           {
-            cardDatas.LoadingDate = DateTime.Parse(cardDownloadDateTimeElement.Value);
+            cardData.LoadingDate = DateTime.Parse(cardDownloadDateTimeElement.Value);
           }
-          db.CardDatas.Add(cardDatas);
+          db.CardDatas.Add(cardData);
 
           db.SaveChanges();
         }
