@@ -96,19 +96,19 @@ namespace Selriren.Zalvinia.CardReport.Server
                                     if (i != 0 && timeNext == TimeSpan.Zero) timeNext = TimeSpan.FromDays(1);
                                     switch (activity1)
                                     {
-                                        case 0:
+                                        case (int)Activities.Rest:
                                             activityItem.RestTime += timeNext - timeCurr;
                                             break;
 
-                                        case 1:
+                                        case (int)Activities.Ready:
                                             activityItem.ReadyTime += timeNext - timeCurr;
                                             break;
 
-                                        case 2:
+                                        case (int)Activities.Work:
                                             activityItem.WorkTime += timeNext - timeCurr;
                                             break;
 
-                                        case 3:
+                                        case (int)Activities.Driving:
                                             activityItem.DrivingTime += timeNext - timeCurr;
                                             break;
                                     }
@@ -131,19 +131,19 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                                     switch (activity1)
                                     {
-                                        case 0:
+                                        case (int)Activities.Rest:
                                             activityItem.RestTime += timeNext - timeCurr;
                                             break;
 
-                                        case 1:
+                                        case (int)Activities.Ready:
                                             activityItem.ReadyTime += timeNext - timeCurr;
                                             break;
 
-                                        case 2:
+                                        case (int)Activities.Work:
                                             activityItem.WorkTime += timeNext - timeCurr;
                                             break;
 
-                                        case 3:
+                                        case (int)Activities.Driving:
                                             activityItem.DrivingTime += timeNext - timeCurr;
                                             break;
                                     }

@@ -112,16 +112,16 @@ namespace Selriren.Zalvinia.CardReport.Server
 
                                             switch (currentActivity)
                                             {
-                                                case 0:
+                                                case (int)Activities.Rest:
                                                     activity.RestTime += (nextTime - currentTime);
                                                     break;
-                                                case 1:
+                                                case (int)Activities.Ready:
                                                     activity.ReadyTime += (nextTime - currentTime);
                                                     break;
-                                                case 2:
+                                                case (int)Activities.Work:
                                                     activity.WorkTime += (nextTime - currentTime);
                                                     break;
-                                                case 3:
+                                                case (int)Activities.Driving:
                                                     activity.DrivingTime += (nextTime - currentTime);
                                                     break;
                                             }
@@ -143,16 +143,16 @@ namespace Selriren.Zalvinia.CardReport.Server
                                             TimeSpan nextTime = TimeSpan.FromDays(1);
                                             switch (currentActivity)
                                             {
-                                                case 0:
+                                                case (int)Activities.Rest:
                                                     activity.RestTime += (nextTime - currentTime);
                                                     break;
-                                                case 1:
+                                                case (int)Activities.Ready:
                                                     activity.ReadyTime += (nextTime - currentTime);
                                                     break;
-                                                case 2:
+                                                case (int)Activities.Work:
                                                     activity.WorkTime += (nextTime - currentTime);
                                                     break;
-                                                case 3:
+                                                case (int)Activities.Driving:
                                                     activity.DrivingTime += (nextTime - currentTime);
                                                     break;
                                             }
