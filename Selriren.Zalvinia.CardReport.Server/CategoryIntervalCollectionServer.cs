@@ -10,17 +10,17 @@ namespace Selriren.Zalvinia.CardReport.Server
     /// </summary>
     public void Add(CategoryIntervalServer interval)
     {
-      bool isIntervalExist = false;
+      bool intervalExists = false;
       foreach (CategoryIntervalServer item in this)
       {
         if (item.Start == interval.Start && item.End == interval.End)
         {
-          isIntervalExist = true;
+          intervalExists = true;
           item.ToolTipText += Environment.NewLine + interval.ToolTipText;
           break;
         }
       }
-      if (!isIntervalExist)
+      if (!intervalExists)
       {
         base.Add(interval);
       }
