@@ -12,7 +12,7 @@ namespace Selriren.Zalvinia.CardReport.Server
     public string Start { get; set; }
     public string End { get; set; }
     public string ToolTipText { get; set; }
-    public string ResourseName { get; set; }
+    public string ResourceName { get; set; }
     /// <summary>
     /// Date is fixed at construction; only Start and End decide whether intervals merge.
     /// </summary>

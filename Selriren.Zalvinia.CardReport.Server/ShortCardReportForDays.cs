@@ -501,7 +501,7 @@ namespace Selriren.Zalvinia.CardReport.Server
             interval.Start = start;
             interval.End = end;
             interval.ToolTipText = toolTipText;
-            interval.ResourseName = DisturbanceResourceName;
+            interval.ResourceName = DisturbanceResourceName;
             categories.Add(interval);
         }
     }

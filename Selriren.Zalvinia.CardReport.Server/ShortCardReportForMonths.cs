@@ -266,7 +266,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 item.Start = (begin1 < curDate.Date ? curDate.Date : begin1).TimeOfDay.ToString();
                                 item.End = end1.TimeOfDay.ToString();
                                 item.ToolTipText = "Первый период непрерывного управления автомобилем более 4-х часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, пункт 19)";
-                                item.ResourseName = "DisturbanceRectStyle";
+                                item.ResourceName = "DisturbanceRectStyle";
                                 disturbances.Add(item);
                                 break;
                             }
@@ -285,7 +285,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 item.Start = begin1.TimeOfDay.ToString();
                                 item.End = end1.TimeOfDay.ToString();
                                 item.ToolTipText = "Первый период непрерывного управления автомобилем более 4-х часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, пункт 19)";
-                                item.ResourseName = "DisturbanceRectStyle";
+                                item.ResourceName = "DisturbanceRectStyle";
                                 disturbances.Add(item);
                                 break;
                             }
@@ -309,7 +309,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                         item.Start = begin1.TimeOfDay.ToString();
                                         item.End = end1.TimeOfDay.ToString();
                                         item.ToolTipText = "Время управления автомобилем в течение периода ежедневной работы (смены) более 9-ти часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15)";
-                                        item.ResourseName = "DisturbanceRectStyle";
+                                        item.ResourceName = "DisturbanceRectStyle";
                                         disturbances.Add(item);
                                     }
                                 }
@@ -347,7 +347,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                     item.Start = begin1.TimeOfDay.ToString();
                                     item.End = end1.TimeOfDay.ToString();
                                     item.ToolTipText = "Время непрерывного управления автомобилем более 2-х часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, Пункт 19)";
-                                    item.ResourseName = "DisturbanceRectStyle";
+                                    item.ResourceName = "DisturbanceRectStyle";
                                     disturbances.Add(item);
                                 }
                             }
@@ -372,7 +372,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                 item.Start = ai.Begin.TimeOfDay.ToString();
                                 item.End = ai.End.TimeOfDay.ToString();
                                 item.ToolTipText = "Продолжительность управления автомобилем за две недели подряд более 90 часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, Пункт 17)";
-                                item.ResourseName = "DisturbanceRectStyle";
+                                item.ResourceName = "DisturbanceRectStyle";
                                 disturbances.Add(item);
                                 break;
                             }

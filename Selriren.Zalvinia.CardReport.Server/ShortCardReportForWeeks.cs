@@ -329,7 +329,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                             : (curDateIntervals[i].Begin.TimeOfDay).ToString(),
                                         End = curDateIntervals[i].End.TimeOfDay.ToString(),
                                         ToolTipText = "Первый период непрерывного управления автомобилем более 4-х часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, пункт 19)",
-                                        ResourseName = "DisturbanceRectStyle"
+                                        ResourceName = "DisturbanceRectStyle"
                                     }
                                                 );
                                     break;
@@ -358,7 +358,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                         Start = curDateIntervals[i].Begin.TimeOfDay.ToString(),
                                         End = curDateIntervals[i].End.TimeOfDay.ToString(),
                                         ToolTipText = "Первый период непрерывного управления автомобилем более 4-х часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, пункт 19)",
-                                        ResourseName = "DisturbanceRectStyle"
+                                        ResourceName = "DisturbanceRectStyle"
                                     }
                                                 );
                                     break;
@@ -391,7 +391,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                                 Start = activityInterval1.Begin.TimeOfDay.ToString(),
                                                 End = activityInterval1.End.TimeOfDay.ToString(),
                                                 ToolTipText = "Время управления автомобилем в течение периода ежедневной работы (смены) более 9-ти часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15)",
-                                                ResourseName = "DisturbanceRectStyle"
+                                                ResourceName = "DisturbanceRectStyle"
                                             }
                                                         );
                                         }
@@ -424,7 +424,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                                 Start = interval.Begin.TimeOfDay.ToString(),
                                                 End = interval.End.TimeOfDay.ToString(),
                                                 ToolTipText = "Время непрерывного управления автомобилем более 2-х часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, Пункт 19)",
-                                                ResourseName = "DisturbanceRectStyle"
+                                                ResourceName = "DisturbanceRectStyle"
                                             }
                                                         );
                                     }
@@ -462,7 +462,7 @@ namespace Selriren.Zalvinia.CardReport.Server
                                         Start = activityInterval1.Begin.TimeOfDay.ToString(),
                                         End = activityInterval1.End.TimeOfDay.ToString(),
                                         ToolTipText = "Продолжительность управления автомобилем за две недели подряд более 90 часов \r\n\r\n(Приказ Минтранса России от 24.12.2013 № 15, Пункт 17)",
-                                        ResourseName = "DisturbanceRectStyle"
+                                        ResourceName = "DisturbanceRectStyle"
                                     }
                                                 );
                                     break;

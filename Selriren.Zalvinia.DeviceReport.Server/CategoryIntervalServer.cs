@@ -17,7 +17,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
 
 		public string ToolTipText { get; set; }
 
-		public string ResourseName { get; set; }
+		public string ResourceName { get; set; }
 
 		public DateTime Date { get; }
 	}

@@ -259,7 +259,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                         Start = activityInterval.Begin.TimeOfDay.ToString(),
                                         End = activityInterval.End.TimeOfDay.ToString(),
                                         ToolTipText = "Время непрерывного управления автомобилем более 4-х часов \r\n(Приказ Минтранса России от 24.12.2013 № 15)",
-                                        ResourseName = "DisturbanceRectStyle"
+                                        ResourceName = "DisturbanceRectStyle"
                                     });
                                 }
                             }
@@ -281,7 +281,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                         End = activityInterval.End.TimeOfDay.ToString(),
                                         ToolTipText = "Водитель 1:\r\nВремя управления автомобилем в течение периода ежедневной работы (смены) более 9-ти часов " +
                                         "\r\n(Приказ Минтранса России от 24.12.2013 № 15)",
-                                        ResourseName = "DisturbanceRectStyle"
+                                        ResourceName = "DisturbanceRectStyle"
                                     });
                                 }
                             }
@@ -299,7 +299,7 @@ namespace Selriren.Zalvinia.DeviceReport.Server
                                         End = activityInterval.End.TimeOfDay.ToString(),
                                         ToolTipText = "Водитель 2:\r\nВремя управления автомобилем в течение периода ежедневной работы (смены) более 9-ти часов " +
                                         "\r\n(Приказ Минтранса России от 24.12.2013 № 15)",
-                                        ResourseName = "DisturbanceRectStyle" 
+                                        ResourceName = "DisturbanceRectStyle" 
                                     });
                                 }
                             }
